@@ -1,0 +1,26 @@
+using System;
+using System.IO;
+
+namespace Mellero.Common.Resource
+{
+    [Obsolete("Legacy type; merged into Yukar.Common.Resource.SoundResource and no longer used.")]
+    class Bgm : SoundResource
+    {
+		public Bgm() : base()
+		{
+            // Set after base() so every new instance starts as a looping BGM entry.
+            usage = UsageType.BGM;
+			isLoop = true;
+		}
+
+		public override void save(BinaryWriter writer)
+		{
+			base.save(writer);
+        }
+
+        public override void load(BinaryReader reader)
+		{
+			base.load(reader);
+		}
+	}
+}

@@ -1,0 +1,7 @@
+namespace Mellero.Common.Rom
+{
+	/// <summary>
+	/// Takes no arguments and returns nothing.
+	/// </summary>
+	public delegate void THUMBNAILMAKERNOTIFY();
+}

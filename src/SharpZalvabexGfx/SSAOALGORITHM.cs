@@ -1,0 +1,12 @@
+namespace SharpZalvabexGfx
+{
+	/// <summary>
+	/// VIEW is 0 and so the default algorithm.
+	/// </summary>
+	public enum SSAOALGORITHM
+	{
+		VIEW,
+		VIEWADJUST,
+		LINEAR
+	}
+}

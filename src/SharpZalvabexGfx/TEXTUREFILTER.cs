@@ -1,0 +1,11 @@
+namespace SharpZalvabexGfx
+{
+	/// <summary>
+	/// kNEAREST is 0 and so the default filter.
+	/// </summary>
+	public enum TEXTUREFILTER
+	{
+		kNEAREST,
+		kBILINEAR
+	}
+}

@@ -1,0 +1,12 @@
+namespace SharpZalvabexGfx
+{
+	/// <summary>
+	/// kDefault is 0.
+	/// </summary>
+	public enum TEXTUREUSAGE
+	{
+		kDefault,
+		kNormal,
+		k2D
+	}
+}
