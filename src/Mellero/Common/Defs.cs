@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
-using SBSystem;
 using System.ComponentModel;
 using System.IO;
 using Mellero.Common.Rom;

@@ -5,8 +5,6 @@ using Microsoft.Xna.Framework;
 using SharpZalvabexMath;
 using SharpZalvabexPhysics;
 using Mellero.Common.Rom;
-using Yukar.Engine;
-using YukarSerializerPort;
 using Vector3 = SharpZalvabexMath.Vector3;
 
 namespace Mellero.Common.Resource

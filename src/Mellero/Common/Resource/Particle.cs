@@ -9,7 +9,6 @@ using Mellero.Common.GameData;
 using Microsoft.Xna.Framework;
 using SharpZalvabexMath;
 using SharpZalvabexGfx;
-using Mellero.Common.Component;
 using YamlDotNet.Serialization;
 using System.Runtime.ExceptionServices;
 

@@ -6,7 +6,6 @@ using System.IO;
 using System.Drawing;
 
 using Mellero.Common.Resource;
-using Mellero.Common.Rom.Export;
 using Mellero.Common.GameData;
 using YamlDotNet.Serialization;
 using YamlDotNet.Serialization.NamingConventions;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
-using Mellero.Common.Rom.PageLevel;
 using Mellero.Common.Resource;
 using YamlDotNet.Serialization;
 

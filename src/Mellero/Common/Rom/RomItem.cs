@@ -818,17 +818,6 @@ namespace Mellero.Common.Rom
 
 	}
 
-	public interface IAvailableInfo
-	{
-		string TargetTags { get; set; }
-
-		Guid Id { get; }
-
-		bool CanUse { get; }
-
-		int Level { get; }
-	}
-
 	public class AvailableConditionInfo : IChunk
 	{
 		public Guid condition;
