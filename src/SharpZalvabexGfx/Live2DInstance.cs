@@ -462,7 +462,7 @@ namespace SharpZalvabexGfx
             // held per instance.
             DisposeFrameBuffer();
 
-            var format = _isSRGB ? TEXTUREFFORMAT.kSRGBA32 : TEXTUREFFORMAT.kRGBA32;
+            var format = _isSRGB ? TEXTUREFFORMAT.kSRGBA8 : TEXTUREFFORMAT.kRGBA;
             _frameBuffer = Framebuffer.getTemporaryFramebuffer(format, TEXTUREFFORMAT.kINVALID, width, height);
             _frameBufferWidth = width;
             _frameBufferHeight = height;

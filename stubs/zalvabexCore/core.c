@@ -77,6 +77,22 @@ int obj_release(void *p)
     return left;
 }
 
+void obj_clear(void *p)
+{
+    Obj *o = p;
+    pthread_mutex_lock(&g_lock);
+    if (o && live_index(o) >= 0) {
+        for (Prop *q = o->props, *n; q; q = n) {
+            n = q->next;
+            free(q);
+        }
+        o->props = NULL;
+    }
+    pthread_mutex_unlock(&g_lock);
+}
+
+size_t obj_count(void) { return g_live_count; }
+
 static Prop **find(const Obj *o, const char *key)
 {
     Prop **q = (Prop **)&o->props;
@@ -161,12 +177,17 @@ static Logger *g_loggers;
 
 static void post(unsigned type, const char *msg)
 {
+    /* The callbacks run outside the lock: Logger's constructor takes its own lock, then this one. */
+    Logger copy[64];
+    int n = 0;
     printf("%s\n", msg);
     fflush(stdout);
     pthread_mutex_lock(&g_lock);
-    for (Logger *l = g_loggers; l; l = l->next)
-        l->proc(l->id, type, msg, (int)strlen(msg));
+    for (Logger *l = g_loggers; l && n < 64; l = l->next)
+        copy[n++] = *l;
     pthread_mutex_unlock(&g_lock);
+    for (int i = 0; i < n; i++)
+        copy[i].proc(copy[i].id, type, msg, (int)strlen(msg));
 }
 
 void zlog(unsigned type, const char *fmt, ...)

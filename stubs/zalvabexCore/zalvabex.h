@@ -59,4 +59,30 @@ size_t u16len(const uint16_t *s);
 /* Writes a line to the log: stdout and every registered external logger. */
 void zlog(unsigned type, const char *fmt, ...);
 
+/* Textures and materials (texture.c, material.c), for the parts that hand them out. A texture or
+ * material counts plain references (Obj.refs) and external ones apart and is freed when both are
+ * gone; ref_change adds d to one of them and returns the total left (-1 for no live object). */
+int ref_change(void *o, int ex, int d);
+/* The texture of an image file, shared by path (a plain reference added); NULL if unreadable. */
+void *tex_load(const char *path, int srgb);
+void tex_unref(void *t);
+void *material_new(const uint8_t *guid, const char *name);
+/* An instance of a material, holding a plain reference on it. */
+void *mtlinst_new(void *mtl);
+
+/* Start-up, frame loop and game view (entry.c, task.c, diag.c, gameview.c). zsys() is the engine's
+ * own object: the main window ("window"), the frame loop ("frameElapsed", "closeRequested",
+ * "frames") and settings that have no getter. znow: seconds on a monotonic clock. */
+Obj *zsys(void);
+double znow(void);
+/* Error bits that Entry reads (getGfxErrorFlag, getSndErrorFlag, popLastError); a part that fails
+ * sets them. */
+extern unsigned g_gfx_error, g_snd_error, g_platform_error;
+/* Drops every value stored on an object; obj_count: the live objects. */
+void obj_clear(void *o);
+size_t obj_count(void);
+/* Runs a game view's draw work (hooks, commands) in zalvabexGfxGameViewDraw; gameview.c has an
+ * empty weak default, the graphics part the real one. */
+void view_draw_callbacks(Obj *view);
+
 #endif

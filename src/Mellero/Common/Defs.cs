@@ -163,7 +163,7 @@ namespace Mellero.Common
         public void cleanupLocalVariables()
         {
             var availableEventGuids = new HashSet<Guid>();
-            foreach (var item in Catalog.sInstance.getFiltered<Event>())
+            foreach (var item in Catalog.sInstance.getFiltered<Rom.Event>())
             {
                 availableEventGuids.Add(item.guId);
             }

@@ -5,10 +5,10 @@ using System.Drawing;
 using System.Linq;
 using System.Text;
 using Mellero.Common.Rom;
-using Mellero.Common.Rom.Event;
-using Mellero.Common.Rom.LayoutProperties;
-using Mellero.Common.Rom.MenuSettings;
-using Mellero.Common.Rom.Script;
+using static Mellero.Common.Rom.Event;
+using static Mellero.Common.Rom.LayoutProperties;
+using static Mellero.Common.Rom.MenuSettings;
+using static Mellero.Common.Rom.Script;
 
 namespace Mellero.Common
 {

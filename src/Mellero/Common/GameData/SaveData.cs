@@ -202,15 +202,15 @@ namespace Mellero.Common.GameData
 
         public int calcStatus(GrowthParam inParam)
         {
-            return GrowthParam.calcStatus(inParam, level, paramPercent);
+            return GrowthParam.calcStatus(inParam, level, paramPercent, 0);
         }
         public int calcMaxHitPoint(Rom.Job rom)
         {
-            return GrowthParam.calcStatus(rom?.hpParam, level, paramPercent);
+            return GrowthParam.calcStatus(rom?.hpParam, level, paramPercent, 0);
         }
         public int calcMaxMagicPoint(Rom.Job rom)
         {
-            return GrowthParam.calcStatus(rom?.mpParam, level, paramPercent);
+            return GrowthParam.calcStatus(rom?.mpParam, level, paramPercent, 0);
         }
 
         /// <summary>

@@ -136,7 +136,7 @@ namespace Mellero.Common.Resource
         {
             // プレビュー用に raw アセットファイルを登録する
             Asset.beginForceRawAssetFileSection();
-            return new ModelInstance(inMd);
+            return new ModelInstance(inMd, null, Guid.Empty);
         }
 
         // csharpCheck-suppress useUsingStatement

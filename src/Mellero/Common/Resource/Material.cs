@@ -324,8 +324,8 @@ namespace Mellero.Common.Resource
 
 				if (texture != null && Path.GetExtension(texture.getFileName()).ToUpper() == ".HDR")
 				{
-					float b = m_material.getParameterF("brightness");
-					m_material.setParameterF("brightness", b * 256f);
+					float b = m_material.getParameterF("brightness", 0);
+					m_material.setParameterF("brightness", b * 256f, 0f, 0f, 0f);
 					updateText();
 				}
 

@@ -22,6 +22,22 @@ namespace Mellero.Common.Rom
 			new Guid ("B4853A19-0142-4A30-B31A-274CF4C5E991")
 		};
 
+		/// <summary>
+		/// Positions in predefinedAttributes, in the order of the A..H defence accessors. The last
+		/// two lie past the six entries, so lookups by them find nothing.
+		/// </summary>
+		public enum PredefinedAttributesIndex
+		{
+			FireIndex,
+			IceIndex,
+			ShokkIndex,
+			HolyIndex,
+			DarkIndex,
+			EarthIndex,
+			WindowsIndex,
+			WaterIndex
+		}
+
 		[Localizable]
 		public string description = "";
         public Guid scriptOnTrigger = Guid.Empty;

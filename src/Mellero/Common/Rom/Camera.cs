@@ -1372,7 +1372,7 @@ namespace Mellero.Common.Rom
 		/// memory. The identity fields saved above are then restored. If the source is missing, rom
 		/// is left unchanged.
 		/// </summary>
-		public static void CopyFromSource(Mellero.Common.Rom.Catalog catalog, Camera rom)
+		public static void CopyFromSource(Mellero.Common.Catalog catalog, Camera rom)
 		{
 			String name_save = rom.name;
 			Guid guId_save = rom.guId;

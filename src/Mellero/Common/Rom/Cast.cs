@@ -799,7 +799,7 @@ namespace Mellero.Common.Rom
         {
             get
             {
-                return GetAvailableSkillInfoAllList(Catalog.sInstance.getFilteredItemList<NSkill>())
+                return GetAvailableSkillInfoAllList(Catalog.sInstance.getFilteredItemList<NSkill>().Cast<RomItem>().ToList())
                     .Where(x => Catalog.sInstance.getItemFromGuid(x.skill) != null).ToList();
             }
         }
@@ -1629,13 +1629,13 @@ namespace Mellero.Common.Rom
         /// event is created and eventRef is updated to point at it. In both cases the event is tied
         /// back to this cast's guId.
         /// </summary>
-        public Script.Event getSourceEvent(Catalog catalog)
+        public Rom.Event getSourceEvent(Catalog catalog)
         {
-            var ev = catalog.getItemFromGuid(this.eventRef) as Script.Event;
+            var ev = catalog.getItemFromGuid(this.eventRef) as Rom.Event;
 
             if (ev == null)
             {
-                ev = Script.EventUtil.createCast(this, catalog, Script.Trigger.TALK);
+                ev = EventUtil.createCast(this, catalog, Script.Trigger.TALK);
 
                 this.eventRef = ev.guId;
             }

@@ -210,7 +210,7 @@ namespace Mellero.Common.Rom
         // マップの戦闘設定を上書きする
         public Map.BattleSetting DoOverride(Map.BattleSetting battleSetting) {
             // The argument is replaced by Clone's result before any field is written to it.
-            battleSetting = Clone(battleSetting);
+            battleSetting = Clone<Map.BattleSetting>(battleSetting);
 
             // When true, the map's own backdrop and center stay. When false, the id and center
             // come from editParam.BattleBg.

@@ -23,5 +23,15 @@ namespace Mellero.Common.Rom
                 dest.load(reader);
             }
         }
+
+        public static void writeChunk(this BinaryWriter writer, IChunk chunk)
+        {
+            RomItem.writeChunk(writer, chunk);
+        }
+
+        public static void readChunk(this BinaryReader reader, IChunk chunk)
+        {
+            RomItem.readChunk(reader, chunk);
+        }
     }
 }

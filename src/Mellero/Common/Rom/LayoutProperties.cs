@@ -1531,8 +1531,8 @@ namespace Mellero.Common.Rom
 
             // The title sound from game settings is moved onto title layouts that have none. The
             // setting is then cleared, so the move happens at most once for each value.
-            Catalog.Item loadedBGM = catalog.getItemFromGuid(catalog.getGameSettings().BGMTitle);
-            Catalog.Item loadedBGS = catalog.getItemFromGuid(catalog.getGameSettings().BGSTitle);
+            RomItem loadedBGM = catalog.getItemFromGuid(catalog.getGameSettings().BGMTitle);
+            RomItem loadedBGS = catalog.getItemFromGuid(catalog.getGameSettings().BGSTitle);
             foreach (var bg in layoutTitle)
             {
                 if (loadedBGM != null && bg.BGM == System.Guid.Empty)

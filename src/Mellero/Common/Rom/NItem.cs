@@ -474,7 +474,7 @@ namespace Mellero.Common.Rom
             _weapon = new Weapon(this);
             icon = new Resource.Icon.Ref();
             pictBookItem = guId;
-            InitializeEffectParamSettings(Common.Rom.Catalog.sInstance.getGameSettings(false));
+            InitializeEffectParamSettings(Common.Catalog.sInstance.getGameSettings(false));
             flavorTexts = new FlavorTexts(this);
         }
 
@@ -872,7 +872,7 @@ namespace Mellero.Common.Rom
             Event ret = catalog.getItemFromGuid(scriptOnNew, false) as Event;
             if (ret == null)
             {
-                ret = EventUtil.createEvent(this, catalog, Mellero.Common.Rom.Map.Script.Trigger.GETITEM);
+                ret = EventUtil.createEvent(this, catalog, Script.Trigger.GETITEM);
                 scriptOnNew = ret.guId;
             }
             ret.ParentGuid = this.guId;
@@ -947,7 +947,7 @@ namespace Mellero.Common.Rom
                 {
                     recv.Add(false);
                 }
-                GameSettings gameSettings = Common.Rom.Catalog.sInstance.getGameSettings(true);
+                GameSettings gameSettings = Common.Catalog.sInstance.getGameSettings(true);
                 StatusParamInfo mmpInfo = gameSettings.GetCastStatusParamInfo("mmp");
                 foreach (ConsumptionStatusValueChangeEffectParam cons in EffectParamSettings.GetConsumptionStatusValueChangeEffectParamList())
                 {
@@ -1106,7 +1106,7 @@ namespace Mellero.Common.Rom
         private void SetCanEnhancedExpendableParamList(List<int> inParamList)
         {
             // リストの順番は別途設定、順不同です。
-            GameSettings gameSettings = Common.Rom.Catalog.sInstance.getGameSettings(true);
+            GameSettings gameSettings = Common.Catalog.sInstance.getGameSettings(true);
             for (int idx = 0; idx < inParamList.Count; idx++)
             {
                 string statusxEffect = string.Empty;
@@ -1155,7 +1155,7 @@ namespace Mellero.Common.Rom
         private void SetCanEnhancedChangeParamList(List<int> inParamList)
         {
             // リストの順番は別途設定、順不同です。
-            GameSettings gameSettings = Common.Rom.Catalog.sInstance.getGameSettings(true);
+            GameSettings gameSettings = Common.Catalog.sInstance.getGameSettings(true);
             for (int idx = 0; idx < inParamList.Count; idx++)
             {
                 string statusxEffect = string.Empty;
@@ -1671,7 +1671,7 @@ namespace Mellero.Common.Rom
                 statussEffect.ChangeParam = changeParam;
             }
             if (Util.isEndOfStream(inReader)) return;
-            GameSettings gameSettings = Common.Rom.Catalog.sInstance.getGameSettings(true);
+            GameSettings gameSettings = Common.Catalog.sInstance.getGameSettings(true);
             int consumptionStatusValueChangeEffectParamCount = inReader.ReadInt32();
             for (int i = 0; i < consumptionStatusValueChangeEffectParamCount; ++i)
             {
@@ -1722,7 +1722,7 @@ namespace Mellero.Common.Rom
         }
         public int GetEquipParamIndex()
         {
-            return Common.Rom.Catalog.sInstance.getGameSettings(true).GetEquipParamIndex(GetEquipPos());
+            return Common.Catalog.sInstance.getGameSettings(true).GetEquipParamIndex(GetEquipPos());
         }
         public string GetCategoryName(GameSettings.Glossary glossary)
         {
@@ -2697,7 +2697,7 @@ namespace Mellero.Common.Rom
                     if (parent.EffectParamSettings.UseOldEffectParam)
                         return OldFormula;
                     var param = GetConsumptionValueFormulaEffectParam(ConsumptionValueFormulaEffectParam.FormulaEffectType.Damage);
-                    return (param != null) ? param.Formula : Common.Rom.Catalog.sInstance.getGameSettings(true).GetFormula(Mellero.Common.Rom.Formula.DefaultTagName, false);
+                    return (param != null) ? param.Formula : Common.Catalog.sInstance.getGameSettings(true).GetFormula(Mellero.Common.Rom.Formula.DefaultTagName, false);
                 }
                 set
                 {

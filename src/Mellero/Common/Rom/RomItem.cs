@@ -672,7 +672,7 @@ namespace Mellero.Common.Rom
 						append(nm(4) + " " + cond.index + "～" + cond.option); break;
 					case Event.Condition.Type.COND_TYPE_BATTLEAI_STATE:
 					{
-						var st = Rom.Catalog.sInstance.getItemFromGuid(cond.refGuid);
+						var st = Catalog.sInstance.getItemFromGuid(cond.refGuid);
 						// A non-zero option marks a negated condition, shown with the "でない"
 						// suffix.
 						var not = cond.option != 0 ? "でない" : "";
@@ -680,26 +680,26 @@ namespace Mellero.Common.Rom
 					}
 					case Event.Condition.Type.COND_TYPE_BATTLEAI_CONSUMPTION:
 					{
-						var cs = Rom.Catalog.sInstance.getGameSettings().GetCastStatusParamInfo(cond.refGuid);
+						var cs = Catalog.sInstance.getGameSettings().GetCastStatusParamInfo(cond.refGuid);
 						append(targetPrefix(cond) + (cs != null ? cs.ConsumptionName : "") + " " + cond.index + "～" + cond.option + "%"); break;
 					}
 					case Event.Condition.Type.COND_TYPE_BATTLEAI_DISTANCE:
 						append(targetPrefix(cond) + nm(12) + " " + cond.index + "～" + cond.option); break;
 					case Event.Condition.Type.COND_TYPE_BATTLEAI_EQUIPMENT:
 					{
-						var eq = Rom.Catalog.sInstance.getItemFromGuid(cond.refGuid);
+						var eq = Catalog.sInstance.getItemFromGuid(cond.refGuid);
 						var not = cond.option != 0 ? "でない" : "";
 						append(nm(13) + " " + (eq != null ? eq.name : "") + not); break;
 					}
 					case Event.Condition.Type.COND_TYPE_BATTLEAI_CLASS:
 					{
-						var cl = Rom.Catalog.sInstance.getItemFromGuid(cond.refGuid);
+						var cl = Catalog.sInstance.getItemFromGuid(cond.refGuid);
 						var not = cond.option != 0 ? "でない" : "";
 						append(nm(14) + " " + (cl != null ? cl.name : "") + not); break;
 					}
 					case Event.Condition.Type.COND_TYPE_BATTLEAI_STATUS:
 					{
-						var select = Rom.Catalog.sInstance.getGameSettings().GetCastStatusParamInfo(cond.refGuid);
+						var select = Catalog.sInstance.getGameSettings().GetCastStatusParamInfo(cond.refGuid);
 						// When the selected entry is the consumption parameter itself its
 						// consumption name is shown, otherwise its normal name.
 						var ss = select != null ? (select.Consumption && select.ConsumptionId == cond.refGuid ? select.ConsumptionName : select.name) : "";
