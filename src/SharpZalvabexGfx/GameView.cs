@@ -14,7 +14,7 @@ namespace SharpZalvabexGfx
         /// actions runs.
         /// </summary>
         delegate void FixedUpdateCallback(float delta, System.IntPtr param, int type);
-        delegate void ScreenShotCallback(int w, int h, System.IntPtr buffer, byte[] path, int pathLength);
+        delegate void ScreenShotCallback(int w, int h, System.IntPtr buffer, [MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 4)] byte[] path, int pathLength);
         /// <summary>
         /// The delegates live in static fields so the garbage collector keeps them alive for as
         /// long as native code holds the function pointers made from them. A delegate created

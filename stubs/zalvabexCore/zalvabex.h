@@ -85,4 +85,18 @@ size_t obj_count(void);
  * empty weak default, the graphics part the real one. */
 void view_draw_callbacks(Obj *view);
 
+/* Graphics read-back and draw work (readback.c, drawhook.c). g_drawn: the view drawn last;
+ * rgba, view_rgba: a colour, a view's background colour, as one RGBA8 pixel (R in the low byte);
+ * tex_fill: sets every pixel of a texture to one value. */
+extern Obj *g_drawn;
+uint32_t rgba(Color c);
+uint32_t view_rgba(Obj *v);
+void tex_fill(void *t, uint32_t v);
+/* Picking (readback.c): a part whose objects take a pickup ID registers each object here with its
+ * ID; StopPickup registers it with -1. */
+void pick_set(void *obj, int id);
+/* The geometry part calls fn for each geometry instance shown in view (every one for NULL);
+ * drawhook.c has an empty weak default. */
+void view_each_geometry(Obj *view, void (*fn)(void *gi, void *arg), void *arg);
+
 #endif

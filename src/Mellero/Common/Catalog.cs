@@ -213,10 +213,11 @@ namespace Mellero.Common
             using (var writer = new BinaryWriter(File.Create(path)))
             {
                 writer.Write(sRomVersion);
-                foreach (var item in items)
+                // By index: saving an item may add one (the GameSettings a record reads), which is saved too.
+                for (int i = 0; i < items.Count; i++)
                 {
-                    writer.Write(item.GetType().FullName);
-                    RomItem.writeChunk(writer, item);
+                    writer.Write(items[i].GetType().FullName);
+                    RomItem.writeChunk(writer, items[i]);
                 }
             }
         }

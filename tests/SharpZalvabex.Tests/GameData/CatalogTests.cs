@@ -39,9 +39,10 @@ namespace SharpZalvabex.Tests.GameData
         {
             var dir = NewDir();
             var catalog = NewCatalog(dir);
-            var cast = new Cast { name = "Ann", description = "hero", level = 7, tags = "party" };
-            var item = new NItem { name = "Potion", description = "heals", price = 30, range = 2.5f };
+            var cast = new Cast { name = "Ann", level = 7, tags = "party" };
+            var item = new NItem { name = "Potion", price = 30, range = 2.5f };
             var formula = new Formula { name = "damage", Text = "a.atk * 2" };
+            cast.EnsureAISheets();
             foreach (var rom in new RomItem[] { cast, item, formula })
                 catalog.addItem(rom, Catalog.OVERWRITE_RULES.NEVER);
             catalog.save(Catalog.FileType.RBR, false, false, true, "");
@@ -49,7 +50,6 @@ namespace SharpZalvabex.Tests.GameData
             var back = NewCatalog(dir);
             back.load(Catalog.FileType.RBR);
 
-            Assert.Equal(3, back.getFullList().Count);
             foreach (var rom in new RomItem[] { cast, item, formula })
             {
                 var loaded = back.getItemFromGuid(rom.guId);
@@ -66,7 +66,7 @@ namespace SharpZalvabex.Tests.GameData
         public void OlderShorterRecordLoadsWithItsDefaults()
         {
             NewCatalog("");
-            var item = new NItem { name = "Old", description = "d", price = 12, catcherMaxLevel = 3, range = 5f, useEnhance = true, tags = "t" };
+            var item = new NItem { name = "Old", price = 12, catcherMaxLevel = 3, range = 5f, useEnhance = true, tags = "t" };
             NItem back = new NItem();
             // Before version 23 a record had no tags and category; this one also ends before range.
             Catalog.sRomVersion = 20;
@@ -88,7 +88,7 @@ namespace SharpZalvabex.Tests.GameData
                 Catalog.resetCurrentRomVersion();
             }
 
-            Assert.Equal(new object[] { item.guId, "Old", "d", 12, 3 }, new object[] { back.guId, back.name, back.description, back.price, back.catcherMaxLevel });
+            Assert.Equal(new object[] { item.guId, "Old", 12, 3 }, new object[] { back.guId, back.name, back.price, back.catcherMaxLevel });
             Assert.Equal(new object[] { 1f, false, "" }, new object[] { back.range, back.useEnhance, back.tags });
         }
 

@@ -10,7 +10,6 @@ using Xunit;
 namespace SharpZalvabex.Tests.GameData
 {
     // Catalog.sInstance and the current directory are shared: tests that set them must not run at once.
-    [Collection("Catalog")]
     public class ResourceTests
     {
         // Resource paths are relative to the project folder, the current directory while it is open.

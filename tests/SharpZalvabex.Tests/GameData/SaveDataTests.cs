@@ -31,9 +31,12 @@ namespace SharpZalvabex.Tests.GameData
             };
             ev.subGrpEnabled.AddRange(new[] { true, false });
             var state = new Event.ScriptState { guid = Guid.NewGuid(), isParallel = true, state = 3, cur = 11 };
+            state.stack.Push(5);
             state.stack.Push(6);
             ev.scriptStates.Add(state);
             ev.scriptStates.Add(new Event.ScriptState { guid = Guid.NewGuid(), state = 1 });
+            ev.scriptStates[1].stack.Push(7);
+            ev.scriptStates[1].stack.Push(8);
 
             var back = RoundTrip(ev.save, r => { var e = new Event(); e.load(catalog, r); return e; });
 
@@ -43,9 +46,11 @@ namespace SharpZalvabex.Tests.GameData
             Assert.Equal(4, back.Hero.level);
             Assert.Equal(120, back.Hero.exp);
             Assert.Equal(2, back.scriptStates.Count);
-            Assert.Equal(new object[] { state.guid, true, 3, 11, 6 },
-                new object[] { back.scriptStates[0].guid, back.scriptStates[0].isParallel, back.scriptStates[0].state, back.scriptStates[0].cur, back.scriptStates[0].stack.Peek() });
+            Assert.Equal(new object[] { state.guid, true, 3, 11 },
+                new object[] { back.scriptStates[0].guid, back.scriptStates[0].isParallel, back.scriptStates[0].state, back.scriptStates[0].cur });
+            Assert.Equal(new[] { 6, 5 }, back.scriptStates[0].stack);
             Assert.Equal(ev.scriptStates[1].guid, back.scriptStates[1].guid);
+            Assert.Equal(new[] { 8, 7 }, back.scriptStates[1].stack);
         }
 
         [Fact]

@@ -63,9 +63,8 @@ namespace Mellero.Common.GameData
                 ScriptState state = scriptStates[0];
                 writer.Write(state.state);
                 writer.Write(state.stack.Count);
-                // Stack.ToArray lists items from top to bottom, so the stack is written in that
-                // order and load pushes them back in that order.
-                foreach (int i in state.stack.ToArray())
+                // Written from bottom to top, so load pushes them back into the same stack.
+                foreach (int i in state.stack.Reverse())
                 {
                     writer.Write(i);
                 }
@@ -285,7 +284,7 @@ namespace Mellero.Common.GameData
                 writer.Write(isParallel);
                 writer.Write(state);
                 writer.Write(stack.Count);
-                foreach (int i in stack.ToArray())
+                foreach (int i in stack.Reverse())
                 {
                     writer.Write(i);
                 }

@@ -158,8 +158,7 @@ namespace Mellero.Common.Rom
 			{
 				return inRawFormula;
 			}
-			var name = string.IsNullOrEmpty(inRawFormula) ? null : inRawFormula.Substring(1).Trim();
-			var formula = FormulaList.FirstOrDefault(x => x.Name == name);
+			var formula = string.IsNullOrEmpty(inRawFormula) ? null : FormulaList.FirstOrDefault(x => x.Name == inRawFormula.Substring(1).Trim());
 			if (formula != null)
 			{
 				return formula.Text;

@@ -1,0 +1,160 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using SharpZalvabexGfx;
+using SharpZalvabexMath;
+using Xunit;
+using Color = SharpZalvabexGfx.Color;
+
+namespace SharpZalvabex.Tests
+{
+    public class GfxViewTests
+    {
+        // Test-only export of the stand-in: reads back the value a setter kept on a view.
+        [DllImport("zalvabexCore.dll")]
+        static extern int zalvabexStandInGetValue(GameView view, string key, float[] value, int size);
+
+        static float[] Kept(GameView v, string key, int floats)
+        {
+            var value = new float[floats];
+            Assert.Equal(1, zalvabexStandInGetValue(v, key, value, floats * 4));
+            return value;
+        }
+
+        static float[] Rgba(Color c) => new[] { c.r, c.g, c.b, c.a };
+
+        [Fact]
+        public void CameraAndLightsComeBackThroughSaveAndRestore()
+        {
+            var v = new GameView();
+            Matrix4 proj = Matrix4.perspectiveFOV(60, 1.5f, 0.1f, 100), view = Matrix4.translate(1, 2, 3);
+            var sun = new Color(1, 0.9f, 0.8f, 1);
+            var black = new Color(0, 0, 0, 1);
+            v.setCamera(proj, view);
+            v.setDirectionalLightColor(sun);
+            v.setAmbientLight(new Color(0.1f, 0.2f, 0.3f, 1));
+            v.save();
+            v.setCamera(Matrix4.identity(), Matrix4.identity());
+            v.setDirectionalLightColor(black);
+            // Clearing drops only the engine's settings; the snapshot still restores them.
+            v.clearSettings();
+            v.restore();
+            Assert.Equal(proj, v.getCameraProj());
+            Assert.Equal(view, v.getCameraView());
+            Assert.Equal(new[] { 1f, 2, 3 }, Kept(v, "view", 16).Skip(12).Take(3));
+            Assert.Equal(Rgba(sun), Kept(v, "SetDirectionalLightColor", 4));
+            Assert.Equal(new[] { 0.1f, 0.2f, 0.3f, 1 }, Kept(v, "SetAmbientLight", 4));
+            // A save allows one restore.
+            v.setDirectionalLightColor(black);
+            v.restore();
+            Assert.Equal(Rgba(black), Kept(v, "SetDirectionalLightColor", 4));
+            v.Dispose();
+        }
+
+        [Fact]
+        public void SsaoLinearThresholdLevelIsClampedIntoItsTable()
+        {
+            var v = new GameView();
+            foreach (var (level, sent) in new[] { (2, 60f), (-3, 40f), (9, 80f) })
+            {
+                v.setSSAOParam(1, 0, 1, 1, 8, 1, new Color(0, 0, 0, 1), default, default, level, 10);
+                Assert.Equal(sent, Kept(v, "SetSSAOParam", 14)[12]);
+            }
+            v.Dispose();
+        }
+
+        [Fact]
+        public void ScreenshotWritesTheViewsPixelsAtTheWholePath()
+        {
+            var v = new GameView();
+            v.setViewportSize(3, 2);
+            v.setBackGroundColor(new Color(1, 0.5f, 0, 1));
+            string path = Path.Combine(Path.GetTempPath(), "screenshot of a game view " + Guid.NewGuid().ToString("N") + ".png");
+            v.createScreenShot(path);
+            using (var bmp = new System.Drawing.Bitmap(path))
+            {
+                Assert.Equal(3, bmp.Width);
+                Assert.Equal(2, bmp.Height);
+                Assert.Equal(System.Drawing.Color.FromArgb(255, 128, 0).ToArgb(), bmp.GetPixel(2, 1).ToArgb());
+            }
+            File.Delete(path);
+            v.Dispose();
+        }
+
+        [Fact]
+        public void CaptureFrameAndHilightIdsReadBackOnlyOnceTheViewHasThem()
+        {
+            var v = new GameView();
+            var color = new uint[] { 5, 5, 5, 5, 5 };
+            var depth = new uint[5];
+            v.getCaptureFrame(color, depth);
+            Assert.Equal(5u, color[0]);
+            Assert.Null(v.getHilightPicupIDs());
+
+            v.setBackGroundColor(new Color(0, 1, 0, 1));
+            v.addCaptureFrame(2, 2);
+            v.getCaptureFrame(color, depth);
+            Assert.Equal(new uint[] { 0xff00ff00, 0xff00ff00, 0xff00ff00, 0xff00ff00, 5 }, color);
+            v.addHilightPickupID(7);
+            v.addHilightPickupID(9);
+            Assert.Equal(new ushort[] { 7, 9 }, v.getHilightPicupIDs());
+            v.clearHilightPickupID();
+            Assert.Null(v.getHilightPicupIDs());
+            v.Dispose();
+        }
+
+        class Hook : GameViewDrawHook
+        {
+            public List<GameViewDrawHookPoint> points = new List<GameViewDrawHookPoint>();
+            public Framebuffer fb = Framebuffer.getTemporaryFramebuffer(TEXTUREFFORMAT.kRGBA, TEXTUREFFORMAT.kDEPTH24_STENCIL8, 2, 2);
+
+            public override void gameviewHookDraw(InternalCommandBuffer icb, GameViewDrawHookPoint point)
+            {
+                points.Add(point);
+                if (point == GameViewDrawHookPoint.kAfterOpaque)
+                {
+                    icb.bindFramebuffer(fb);
+                    icb.clearFramebuffer(1, 0, 0, 1, true, true, false);
+                    icb.bindFramebuffer(null);
+                }
+            }
+        }
+
+        static uint[] Pixels(Framebuffer fb)
+        {
+            var px = new uint[4];
+            fb.readPixelsRGBAU8(0, 0, 0, 2, 2, px);
+            return px;
+        }
+
+        [Fact]
+        public void DrawHookIsCalledAtEachPointWhenTheViewDrawsAndItsCommandsRun()
+        {
+            var v = new GameView();
+            var h = new Hook();
+            v.addDrawHook(h);
+            v.draw(false, 1);
+            Assert.Equal(Enumerable.Range(0, 6).Select(i => (GameViewDrawHookPoint)i), h.points);
+            Assert.All(Pixels(h.fb), p => Assert.Equal(0xff0000ffu, p));
+
+            // A command buffer given to the view runs at its event of the next draw, once.
+            v.removeDrawHook(h);
+            var icb = new InternalCommandBuffer();
+            icb.begin();
+            icb.bindFramebuffer(h.fb);
+            icb.clearFramebuffer(0, 0, 1, 1, true, false, false);
+            InternalCommandBufferHandle handle = icb.close();
+            v.addDrawCommand(DrawEvent.AfterTranslucent, handle);
+            Assert.Equal(IntPtr.Zero, handle._obj);
+            v.draw(false, 1);
+            Assert.Equal(6, h.points.Count);
+            Assert.All(Pixels(h.fb), p => Assert.Equal(0xffff0000u, p));
+
+            Framebuffer.releaseTemporaryFramebuffer(h.fb);
+            h.Dispose();
+            v.Dispose();
+        }
+    }
+}
