@@ -136,23 +136,17 @@ static void cmds_free(Obj *b)
 /* Copies the w x h window at x, y of the target (a framebuffer, or the view) into tex. */
 static void copy(Obj *target, Obj *view, void *tex, int x, int y, int w, int h)
 {
-    int tw = w, sx = x, sy = y;
-    uint32_t *p;
-    if (target) {
-        void *src = zalvabexGfxFramebufferGetTexture(target, 0);
-        tw = zalvabexGfxTextureGetWidth(src);
-        p = calloc((size_t)tw * zalvabexGfxTextureGetHeight(src) + 1, 4);
+    void *src = target ? zalvabexGfxFramebufferGetTexture(target, 0) : NULL;
+    int tw = src ? zalvabexGfxTextureGetWidth(src) : w, th = src ? zalvabexGfxTextureGetHeight(src) : h;
+    uint32_t *p = calloc((size_t)tw * th + 1, 4);
+    if (src)
         zalvabexGfxTextureGetPixels(src, p, 0);
-        w = x + w > tw ? tw - x : w;
-        h = y + h > zalvabexGfxTextureGetHeight(src) ? zalvabexGfxTextureGetHeight(src) - y : h;
-    } else {
-        p = calloc((size_t)w * h + 1, 4);
-        for (int i = 0; i < w * h; i++)
-            p[i] = view_rgba(view);
-        sx = sy = 0;
-    }
+    for (int i = 0; !src && i < w * h; i++)
+        p[i] = view_rgba(view);
+    if (!src)
+        x = y = 0;
     zalvabexGfxTextureEnableWrite(tex);
-    zalvabexGfxTextureStoreSubImage2DUInt32(tex, 0, 0, w, h, p, 0, sx, sy, tw, 0);
+    zalvabexGfxTextureStoreSubImage2DUInt32(tex, 0, 0, x + w > tw ? tw - x : w, y + h > th ? th - y : h, p, 0, x, y, tw, 0);
     zalvabexGfxTextureApply(tex);
     free(p);
 }
@@ -162,9 +156,6 @@ static void run(Obj *b, Obj *view)
     Cmds *s = obj_live(b) ? b->ext : NULL;
     Obj *target = NULL, *stack[STACK];
     int sp = 0;
-    float far = 1.0f;
-    uint32_t depth;
-    memcpy(&depth, &far, 4);
     for (int i = 0; s && i < s->n; i++) {
         Cmd *c = &s->c[i];
         if ((c->op == OP_BIND || c->op == OP_PUSH) && sp < STACK)
@@ -177,9 +168,9 @@ static void run(Obj *b, Obj *view)
             void *t[2];
             obj_get(target, "textures", t, sizeof t);
             if (c->i[0] && t[0])
-                tex_fill(t[0], rgba((Color){ c->f[0], c->f[1], c->f[2], c->f[3] }));
+                tex_fill(t[0], color_rgba((Color){ c->f[0], c->f[1], c->f[2], c->f[3] }));
             if (c->i[1] && t[1])
-                tex_fill(t[1], depth);
+                tex_fill(t[1], FAR_DEPTH);
         } else if (c->op == OP_COPY && obj_live(c->p))
             copy(obj_live(target) ? target : NULL, view, c->p, c->i[0], c->i[1], c->i[2], c->i[3]);
     }

@@ -28,7 +28,6 @@ static Vec3 g_pos[MAX_PICK];
 static float g_depth[MAX_PICK];
 static void *g_pick_tex, *g_depth_tex;
 
-static uint32_t far_depth(void) { float f = 1.0f; uint32_t u; memcpy(&u, &f, 4); return u; }
 static uint32_t *fill(uint32_t *b, size_t n, uint32_t v) { while (n--) b[n] = v; return b; }
 
 static void view_size(Obj *v, int *w, int *h)
@@ -43,12 +42,12 @@ static void view_size(Obj *v, int *w, int *h)
 }
 
 static uint32_t byte(float c) { return (uint32_t)lroundf((c < 0 ? 0 : c > 1 ? 1 : c) * 255); }
-uint32_t rgba(Color c) { return byte(c.r) | byte(c.g) << 8 | byte(c.b) << 16 | byte(c.a) << 24; }
+uint32_t color_rgba(Color c) { return byte(c.r) | byte(c.g) << 8 | byte(c.b) << 16 | byte(c.a) << 24; }
 uint32_t view_rgba(Obj *v)
 {
     Color c;
     obj_get(v, "background", &c, sizeof c);
-    return rgba(c);
+    return color_rgba(c);
 }
 
 void tex_fill(void *t, uint32_t v)
@@ -79,7 +78,7 @@ static void *renew(void **slot, void *t)
 
 API void zalvabexGfxGameViewGetImage(Obj *v, int x, int y, int w, int h, uint32_t *b) { fill(b, (size_t)w * h, view_rgba(v)); }
 API void zalvabexGfxGameViewGetNormal(Obj *v, int x, int y, int w, int h, uint32_t *b) { fill(b, (size_t)w * h, view_rgba(v)); }
-API void zalvabexGfxGameViewGetDepth(Obj *v, int x, int y, int w, int h, float *b) { fill((uint32_t *)b, (size_t)w * h, far_depth()); }
+API void zalvabexGfxGameViewGetDepth(Obj *v, int x, int y, int w, int h, float *b) { fill((uint32_t *)b, (size_t)w * h, FAR_DEPTH); }
 API void zalvabexGfxGameViewAddCapturFrame(Obj *v, int w, int h) { obj_set(v, "captureFrame", (int[2]){ w, h }, sizeof(int[2])); }
 
 API void zalvabexGfxGameViewRemoveCaptureFrame(Obj *v)
@@ -98,7 +97,7 @@ API int zalvabexGfxGameViewGetCaptureFrame(Obj *v, uint32_t **color, uint32_t **
     obj_get(v, "captureFrame", s, sizeof s);
     size_t n = (size_t)s[0] * s[1];
     *color = fill(g_buf[0] = realloc(g_buf[0], n * 4 + 4), n, view_rgba(v));
-    *depth = fill(g_buf[1] = realloc(g_buf[1], n * 4 + 4), n, far_depth());
+    *depth = fill(g_buf[1] = realloc(g_buf[1], n * 4 + 4), n, FAR_DEPTH);
     return (int)n;
 }
 
@@ -114,7 +113,7 @@ static void *capture(Obj *v, const char *key, int fmt, uint32_t px)
 }
 
 API void *zalvabexGfxGameViewGetCaptureColorTexture(Obj *v) { return capture(v, "captureColor", 0, view_rgba(v)); }
-API void *zalvabexGfxGameViewGetCaptureDepthTexture(Obj *v) { return capture(v, "captureDepth", FMT_DEPTH, far_depth()); }
+API void *zalvabexGfxGameViewGetCaptureDepthTexture(Obj *v) { return capture(v, "captureDepth", FMT_DEPTH, FAR_DEPTH); }
 
 typedef void (*ShotCallback)(int w, int h, void *buffer, const char *path, int length);
 
@@ -297,7 +296,7 @@ API void *zalvabexGfxGameViewGetBaseDepthTexture(void)
     if (!obj_live(g_drawn))
         return NULL;
     return renew(&g_depth_tex, tex_filled(zalvabexGfxGameViewGetCurrentGameView3DScreenWidth(),
-                                          zalvabexGfxGameViewGetCurrentGameView3DScreenHeight(), FMT_DEPTH, far_depth()));
+                                          zalvabexGfxGameViewGetCurrentGameView3DScreenHeight(), FMT_DEPTH, FAR_DEPTH));
 }
 
 static void ids_add(Obj *v, const char *key, uint16_t id)

@@ -86,17 +86,25 @@ size_t obj_count(void);
 void view_draw_callbacks(Obj *view);
 
 /* Graphics read-back and draw work (readback.c, drawhook.c). g_drawn: the view drawn last;
- * rgba, view_rgba: a colour, a view's background colour, as one RGBA8 pixel (R in the low byte);
- * tex_fill: sets every pixel of a texture to one value. */
+ * color_rgba, view_rgba: a colour, a view's background colour, as one RGBA8 pixel (R in the low
+ * byte); tex_fill: sets every pixel of a texture to one value; FAR_DEPTH: the depth pixel of
+ * the far plane (1.0f). */
+#define FAR_DEPTH 0x3f800000u
 extern Obj *g_drawn;
-uint32_t rgba(Color c);
+uint32_t color_rgba(Color c);
 uint32_t view_rgba(Obj *v);
 void tex_fill(void *t, uint32_t v);
 /* Picking (readback.c): a part whose objects take a pickup ID registers each object here with its
  * ID; StopPickup registers it with -1. */
 void pick_set(void *obj, int id);
+/* Keeps an object's "pickupID" (id < 0: the one it has) and "stopPickup" and calls pick_set as
+ * they say (geometry.c). */
+void pickup(void *o, int id, int stop);
 /* The geometry part calls fn for each geometry instance shown in view (every one for NULL);
  * drawhook.c has an empty weak default. */
 void view_each_geometry(Obj *view, void (*fn)(void *gi, void *arg), void *arg);
+
+/* The whole of a file as a zero-terminated string to free(), or NULL (model.c). */
+char *read_text(const char *path);
 
 #endif
