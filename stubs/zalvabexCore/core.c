@@ -77,17 +77,18 @@ int obj_release(void *p)
     return left;
 }
 
-void obj_clear(void *p)
+void obj_unset(void *p, const char *key)
 {
     Obj *o = p;
     pthread_mutex_lock(&g_lock);
-    if (o && live_index(o) >= 0) {
-        for (Prop *q = o->props, *n; q; q = n) {
-            n = q->next;
-            free(q);
-        }
-        o->props = NULL;
-    }
+    if (o && live_index(o) >= 0)
+        for (Prop **q = &o->props; *q; q = &(*q)->next)
+            if (strcmp((*q)->key, key) == 0) {
+                Prop *gone = *q;
+                *q = gone->next;
+                free(gone);
+                break;
+            }
     pthread_mutex_unlock(&g_lock);
 }
 

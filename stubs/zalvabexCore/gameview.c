@@ -113,14 +113,6 @@ API void zalvabexGfxGameViewRemoveSubGameView(Obj *v, Obj *sub)
 API void zalvabexGfxGameViewEnableAsSubGameView(Obj *v, BOOL32 flg) { obj_seti(v, "subView", flg); }
 
 /* Clears what the view was set to; the sub views it draws stay. */
-API void zalvabexGfxGameViewClearSettings(Obj *v)
-{
-    Subs s;
-    obj_get(v, "subs", &s, sizeof s);
-    obj_clear(v);
-    obj_set(v, "subs", &s, sizeof s);
-}
-
 API void zalvabexGfxGameViewSetCamera(Obj *v, Mat4 proj, Mat4 view)
 {
     obj_set(v, "proj", &proj, sizeof proj);

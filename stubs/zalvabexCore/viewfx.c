@@ -90,11 +90,19 @@ API void zalvabexGfxGameViewSetCloudShadowTexture(Obj *v, int slot, void *tex)
 API void zalvabexGfxGameViewUse2DGizmo(Obj *v) { obj_seti(v, "Use2DGizmo", 1); }
 API RBOOL zalvabexGfxGameViewIsDebugPause(Obj *v) { return obj_geti(v, "DebugPause") != 0; }
 
+#define ENTRY(name, T) { #name, sizeof(T) },
+static const struct { const char *key; size_t size; } env[] = { ENV1(ENTRY) ENVN(ENTRY) };
+
+/* Drops the rendering environment; the view's camera, sub-views, hooks and world stay. */
+API void zalvabexGfxGameViewClearSettings(Obj *v)
+{
+    for (size_t i = 0; i < sizeof env / sizeof env[0]; i++)
+        obj_unset(v, env[i].key);
+}
+
 /* Copies the values src was given; what src never had set stays as it is on v. */
 API void zalvabexGfxGameViewCopyBaseRenderingEnviroment(Obj *v, Obj *src)
 {
-#define ENTRY(name, T) { #name, sizeof(T) },
-    static const struct { const char *key; size_t size; } env[] = { ENV1(ENTRY) ENVN(ENTRY) };
     unsigned char b[sizeof(Grading)];
     for (size_t i = 0; i < sizeof env / sizeof env[0]; i++)
         if (obj_get(src, env[i].key, b, env[i].size))

@@ -78,8 +78,8 @@ double znow(void);
 /* Error bits that Entry reads (getGfxErrorFlag, getSndErrorFlag, popLastError); a part that fails
  * sets them. */
 extern unsigned g_gfx_error, g_snd_error, g_platform_error;
-/* Drops every value stored on an object; obj_count: the live objects. */
-void obj_clear(void *o);
+/* Drops one value stored on an object; obj_count: the live objects. */
+void obj_unset(void *o, const char *key);
 size_t obj_count(void);
 /* Runs a game view's draw work (hooks, commands) in zalvabexGfxGameViewDraw; gameview.c has an
  * empty weak default, the graphics part the real one. */
