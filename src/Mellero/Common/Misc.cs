@@ -407,9 +407,9 @@ namespace Mellero.Common
             // Uses the experience total that exactly reaches the given level, so progress within
             // that level is 0. Level 1 has no entry and uses 0.
             int exp = 0;
-            if( level > 0 && IsValidIndex( expList, level - 1 ) )
+            if( level > 0 && IsValidIndex( expList, level - 2 ) )
             {
-                exp = expList[level - 1];
+                exp = expList[level - 2];
             }
             return GetExpInfo( expList, exp, level );
         }

@@ -1468,8 +1468,8 @@ namespace Mellero.Common.Rom
 			}
 			else
 			{
-				Microsoft.Xna.Framework.Matrix matrix2 = Microsoft.Xna.Framework.Matrix.CreateFromAxisAngle(new Microsoft.Xna.Framework.Vector3(0.0f, 1.0f, 0.0f), MathHelper.ToRadians(c1.angle.Y)) * Microsoft.Xna.Framework.Matrix.CreateFromAxisAngle(new Microsoft.Xna.Framework.Vector3(1.0f, 0.0f, 0.0f), MathHelper.ToRadians(c1.angle.X));
-				Microsoft.Xna.Framework.Matrix matrix3 = Microsoft.Xna.Framework.Matrix.CreateFromAxisAngle(new Microsoft.Xna.Framework.Vector3(0.0f, 1.0f, 0.0f), MathHelper.ToRadians(c2.angle.Y)) * Microsoft.Xna.Framework.Matrix.CreateFromAxisAngle(new Microsoft.Xna.Framework.Vector3(1.0f, 0.0f, 0.0f), MathHelper.ToRadians(c2.angle.X));
+				Microsoft.Xna.Framework.Matrix matrix2 = Microsoft.Xna.Framework.Matrix.CreateFromAxisAngle(new Microsoft.Xna.Framework.Vector3(1.0f, 0.0f, 0.0f), MathHelper.ToRadians(c1.angle.X)) * Microsoft.Xna.Framework.Matrix.CreateFromAxisAngle(new Microsoft.Xna.Framework.Vector3(0.0f, 1.0f, 0.0f), MathHelper.ToRadians(c1.angle.Y));
+				Microsoft.Xna.Framework.Matrix matrix3 = Microsoft.Xna.Framework.Matrix.CreateFromAxisAngle(new Microsoft.Xna.Framework.Vector3(1.0f, 0.0f, 0.0f), MathHelper.ToRadians(c2.angle.X)) * Microsoft.Xna.Framework.Matrix.CreateFromAxisAngle(new Microsoft.Xna.Framework.Vector3(0.0f, 1.0f, 0.0f), MathHelper.ToRadians(c2.angle.Y));
 				Microsoft.Xna.Framework.Quaternion tmpQuat = Microsoft.Xna.Framework.Quaternion.Slerp(matrix2.Rotation, matrix3.Rotation, ratio);
 				tmpQuat.Normalize();
 				matrix = Microsoft.Xna.Framework.Matrix.CreateFromQuaternion(tmpQuat);

@@ -2704,7 +2704,7 @@ namespace Mellero.Common.Rom
             for (int i = inAll ? 1 : inLevel; i < inLevel + 1; ++i)
             {
                 ret.AddRange(
-                    this.AvailableConditionList.Where(x => x.Enabled && (x.level == inLevel || (inAll && x.level < inLevel))
+                    this.AvailableConditionList.Where(x => x.Enabled && x.level == i
                     ).Select(x => inCatalog.getItemFromGuid(x.condition)).OfType<Condition>().Where(x => x != null).ToList());
             }
 

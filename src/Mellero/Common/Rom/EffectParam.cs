@@ -1333,9 +1333,9 @@ namespace Mellero.Common.Rom
         public override void save(System.IO.BinaryWriter writer) {
             base.save(writer);
 
-            // For Step the value is left out of the data entirely; on load the end-of-stream check
-            // leaves ChangeType at whatever value it already holds.
-            if(ChangeType == Condition.AttachConditionTermsType.Step) {
+            // For AddCondition the value is left out of the data entirely; on load the end-of-stream
+            // check leaves ChangeType at that default, as in AttachConditionEffectParam.
+            if(ChangeType == Condition.AttachConditionTermsType.AddCondition) {
                 return;
             }
 
@@ -1344,7 +1344,7 @@ namespace Mellero.Common.Rom
 
         public override void load(System.IO.BinaryReader reader) {
             base.load(reader);
-            // Data written with ChangeType Step ends here, so the read is guarded by the
+            // Data written with ChangeType AddCondition ends here, so the read is guarded by the
             // end-of-stream check.
             if(Util.isEndOfStream(reader)) { return; }
             ChangeType = (Condition.AttachConditionTermsType)reader.ReadInt32();

@@ -69,7 +69,7 @@ namespace Mellero.Common.Rom
                 // Clamps the level into 1..Count and converts it to a zero-based index; a level of
                 // 0 or below reads entry 0, and a level above the table length reads the last
                 // entry. For example, with a 99-entry table, level 150 returns chart[98].
-                return chart[Math.Min(maxValue, Math.Max(0, inLevel)) - 1];
+                return chart[Math.Min(maxValue, Math.Max(1, inLevel)) - 1];
             }
         }
 
