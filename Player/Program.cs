@@ -1,6 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
+using System.Linq;
+using Mellero.Common;
+using Mellero.Common.Plugin;
+using Mellero.Common.Resource;
 using SharpZalvabex;
+using SharpZalvabexAudio;
 using SharpZalvabexBase;
 using SharpZalvabexGfx;
 using SharpZalvabexMath;
@@ -9,9 +16,10 @@ namespace Player
 {
     /// <summary>
     /// The game's start: brings the engine up with a window, draws the main view once a frame
-    /// until the window is closed, then shuts the engine down.
+    /// until the window is closed, then shuts the engine down. The project folder given on the command
+    /// line (else the current directory) is opened as its catalog, with its plugins.
     /// </summary>
-    class Program
+    public class Program
     {
         /// <summary>
         /// Each frame's update runs the view's fixed update and draws it.
@@ -29,6 +37,48 @@ namespace Player
             }
         }
 
+        /// <summary>
+        /// Opens the project in the folder, which becomes the current directory (resource paths are
+        /// relative to it): its catalog file when it has one, whose loading registers the textures with
+        /// the engine, else an empty catalog with its GameSettings. The sounds are loaded into the engine
+        /// and added to sounds. Then the plugins of the project and of the executable's folder, and the
+        /// battle plugin. Prints what it loaded.
+        /// </summary>
+        public static PluginManager loadProject(string projDir, List<Sound> sounds)
+        {
+            projDir = Path.GetFullPath(projDir);
+            Util.SetCurrentDirectory(projDir);
+            Catalog catalog = Catalog.sInstance = new Catalog { ProjectDir = projDir };
+            if (File.Exists(Path.Combine(projDir, "catalog.rbr")))
+                catalog.load(Catalog.FileType.RBR);
+            else
+                catalog.getGameSettings(true);
+            var items = catalog.getFullList();
+            Console.WriteLine(projDir + ": " + items.Count + " items (" + string.Join(", ", items.GroupBy(x => x.GetType().Name).Select(g => g.Key + " " + g.Count())) + ")");
+            foreach (var res in catalog.getFiltered<Mellero.Common.Resource.Texture>())
+            {
+                var tex = res.getTexture();
+                Console.WriteLine("texture " + res.path + ": " + (tex == null ? "not registered" : tex.getWidth() + "x" + tex.getHeight() + ", registered with the engine"));
+            }
+            foreach (var res in catalog.getFiltered<SoundResource>())
+            {
+                var sound = Sound.load(res.path);
+                if (sound != null)
+                    sounds.Add(sound);
+                Console.WriteLine("sound " + res.path + ": " + (sound == null ? "not registered" : sound.getChannelCount() + " channel(s), " + sound.getSamplingRate() + " Hz, registered with the engine"));
+            }
+
+            var plugins = new PluginManager();
+            plugins.LoadPlugins(projDir, AppDomain.CurrentDomain.BaseDirectory);
+            Console.WriteLine("plugins: " + plugins.GetAllEntries().Count);
+            foreach (var group in plugins.GetAllEntries().GroupBy(x => x.GetPluginType()))
+                Console.WriteLine("  " + group.Key + ": " + string.Join(", ", group.Select(x => "\"" + x.GetName() + "\" " + x.path)));
+            foreach (var error in plugins.GetErrors())
+                Console.WriteLine("plugin error " + error.path + ": " + error.exception.Message);
+            Console.WriteLine("battle plugin: " + EnginePluginManager.LoadBattlePlugin());
+            return plugins;
+        }
+
         static int Main(string[] args)
         {
             Entry.platformInitialize();
@@ -42,6 +92,8 @@ namespace Player
             string locale = CultureInfo.CurrentCulture.Name;
             Locale.setLocale(locale);
             GfxDriver.initialize("OpenGL");
+            var sounds = new List<Sound>();
+            loadProject(args.Length > 0 ? args[0] : Directory.GetCurrentDirectory(), sounds);
 
             GameView view = new GameView();
             view.setViewport(0, 0, (int)Entry.getMainWindowWidth(), (int)Entry.getMainWindowHeight());
@@ -58,6 +110,8 @@ namespace Player
             task.Dispose();
             task.Release();
             view.Dispose();
+            sounds.ForEach(s => s.Release());
+            Catalog.sInstance.getFullList().ForEach(x => x.onCatalogCleanup());
 
             Entry.finalize();
             Entry.platformFinalize();

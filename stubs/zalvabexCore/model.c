@@ -13,7 +13,7 @@
 #include <strings.h>
 #include <sys/stat.h>
 
-enum { KIND_MODEL = 0x4D444C44, KIND_MINST = 0x4D494E54, KIND_NODE = 0x4E4F4445, KIND_INFO = 0x4D494E46, MAX_LIST = 256 };
+enum { KIND_MODEL = 0x4D444C44, KIND_MINST = 0x4D494E54, KIND_NODE = 0x4E4F4445, KIND_INFO = 0x4D494E46, MAX_LIST = 4096 };
 
 API void zalvabexGfxMaterialRemoveRef(void *m);
 API void zalvabexGfxMaterialInstanceDelete(void *i);
@@ -283,7 +283,7 @@ static int material_count(Obj *m)
 /* The material at index i, made from the GUID set there and the material info's name. */
 API void *zalvabexGfxModelDataGetMaterial(Obj *m, uint32_t i)
 {
-    if (!obj_live(m) || (int)i >= material_count(m))
+    if (!obj_live(m) || i >= (uint32_t)material_count(m))
         return NULL;
     void *mtl = obj_getp(m, k("mtl%d", i));
     if (!mtl) {
@@ -442,7 +442,7 @@ API void zalvabexGfxModelInstanceRemoveRef(Obj *o)
 }
 
 API int zalvabexGfxModelInstanceGetMaterialCount(Obj *o) { return obj_geti(o, "nmi"); }
-API void *zalvabexGfxModelInstanceGetMaterialInstance(Obj *o, uint32_t i) { return (int)i < obj_geti(o, "nmi") ? obj_getp(o, k("mi%d", i)) : NULL; }
+API void *zalvabexGfxModelInstanceGetMaterialInstance(Obj *o, uint32_t i) { return i < (uint32_t)obj_geti(o, "nmi") ? obj_getp(o, k("mi%d", i)) : NULL; }
 
 API void zalvabexGfxModelInstanceSetMaterial(Obj *o, int i, void *mtl)
 {

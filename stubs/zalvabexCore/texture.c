@@ -125,6 +125,21 @@ static const char *resolve(const char *path, char *buf, size_t size)
     return buf;
 }
 
+/* Loaded textures are shared by the file itself: one relative path may name other files elsewhere. */
+static void full_path(const char *path, char *full)
+{
+    if (!realpath(path, full))
+        snprintf(full, PATH_MAX, "%s", path);
+}
+
+static void set_path(Obj *t, const char *path)
+{
+    char full[PATH_MAX];
+    full_path(path, full);
+    obj_sets(t, "path", path);
+    obj_sets(t, "full", full);
+}
+
 static Obj *tex_new(int w, int h, int fmt, int srgb, int mips)
 {
     Obj *t = obj_new(KIND_TEXTURE);
@@ -163,16 +178,17 @@ static int tex_read(Obj *t)
 /* The texture of an image file, shared by path: a plain reference is added to one already loaded. */
 void *tex_load(const char *path, int srgb)
 {
-    char buf[4096];
+    char buf[4096], full[PATH_MAX];
     Obj *t = NULL;
     resolve(path, buf, sizeof buf);
+    full_path(buf, full);
     pthread_mutex_lock(&g_lock);
     for (int i = 0; i < g_nfiles && !t; i++)
-        if (!strcmp(obj_gets(g_files[i], "path"), buf))
+        if (!strcmp(obj_gets(g_files[i], "full"), full))
             (t = g_files[i])->refs++;
     if (!t) {
         t = tex_new(0, 0, FMT_RGBA, srgb, 1);
-        obj_sets(t, "path", buf);
+        set_path(t, buf);
         if (tex_read(t)) {
             g_files = realloc(g_files, (g_nfiles + 1) * sizeof(Obj *));
             g_files[g_nfiles++] = t;
@@ -278,7 +294,7 @@ API void zalvabexGfxTextureGetFileName(void *t, const char **s, int *len)
     *len = (int)strlen(*s);
 }
 
-API void zalvabexGfxTextureRenamePath(void *t, const char *path) { obj_sets(t, "path", path); }
+API void zalvabexGfxTextureRenamePath(void *t, const char *path) { set_path(t, path); }
 
 API RBOOL zalvabexGfxTextureIsReloadRequired(void *t)
 {

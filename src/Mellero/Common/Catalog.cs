@@ -210,10 +210,14 @@ namespace Mellero.Common
                 Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
 
             resetCurrentRomVersion();
+            // The GameSettings that records read while they load comes first, so loading finds it.
+            var settings = getGameSettings(true);
+            items.Remove(settings);
+            items.Insert(0, settings);
             using (var writer = new BinaryWriter(File.Create(path)))
             {
                 writer.Write(sRomVersion);
-                // By index: saving an item may add one (the GameSettings a record reads), which is saved too.
+                // By index: saving an item may add one (a single record another reads), which is saved too.
                 for (int i = 0; i < items.Count; i++)
                 {
                     writer.Write(items[i].GetType().FullName);

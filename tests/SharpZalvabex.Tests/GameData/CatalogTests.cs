@@ -56,6 +56,8 @@ namespace SharpZalvabex.Tests.GameData
                 Assert.IsType(rom.GetType(), loaded);
                 Assert.True(RomItem.equalChunk(rom, loaded), rom.GetType().Name);
             }
+            // The GameSettings the Cast made while saving is loaded before the records that read it.
+            Assert.Single(back.getFiltered<GameSettings>());
             Assert.Equal(formula, back.getItemFromGuid<Formula>(formula.guId));
             Assert.False(new RomItem.GenericChunk<Formula>(formula).CheckDiff(back.getItemFromGuid(formula.guId)));
             formula.Text = "a.atk * 3";
