@@ -156,5 +156,28 @@ namespace SharpZalvabex.Tests
             h.Dispose();
             v.Dispose();
         }
+
+        [Fact]
+        public void GizmoTakesItsOriginFromTheSelectionAndDragsTheHighlightedAxis()
+        {
+            var v = new GameView();
+            Assert.Null(v.getManipulator());
+            v.addManipulator();
+            Manipulator m = v.getManipulator();
+            var one = new Vector3(1, 1, 1);
+            var selection = new[] { new Transform(new Vector3(0, 2, 4), Vector3.zero, one), new Transform(new Vector3(2, 4, 0), Vector3.zero, one) };
+            m.setOrigin(0, true, true, selection);
+            Assert.Equal(new Vector3(1, 3, 2), m.getOrigin());
+            m.setOrigin(0, true, false, selection);
+            Assert.Equal(new Vector3(0, 2, 4), m.getOrigin());
+
+            m.hilight((int)Manipulator.TransformAxis.Y);
+            m.begin(0.5f, 0.5f, 0xffff);
+            m.proc(0.6f, 0.5f, selection);
+            m.end();
+            Assert.Equal(Manipulator.TransformAxis.Y, m.getTransformAxis());
+            Assert.Equal(new Vector3(2, 4, 0), selection[1].translate);
+            v.Dispose();
+        }
     }
 }
