@@ -195,5 +195,5 @@ API void zalvabexBaseAssetCreateAllAssetsInternalFormatWithCallback(AssetCallbac
         }
 }
 
-/* Textures bound to a material's normal slot: the stand-in's materials record no bindings. */
+/* Textures bound to a material's normal-map slot: the stand-in's shaders define no such slot. */
 API int zalvabexBaseAssetFindTexturesBoundAsNormal(void **buffer, int size) { return 0; }

@@ -1,11 +1,12 @@
-/* Stand-in for the native engine zalvabexCore.dll: the object store every part uses, and
- * logging (LogPost and the external loggers that Logger registers). */
+/* Stand-in for the native engine zalvabexCore.dll: the object store every part uses, the small
+ * helpers they share, and logging (LogPost and the external loggers that Logger registers). */
 #define _GNU_SOURCE
 #include "zalvabex.h"
 #include <pthread.h>
 #include <stdarg.h>
 #include <stdio.h>
 #include <stdlib.h>
+#include <sys/stat.h>
 
 struct Prop {
     Prop *next;
@@ -158,12 +159,74 @@ const char *obj_gets(const void *p, const char *key)
     return q ? (const char *)q->data : "";
 }
 
-size_t u16len(const uint16_t *s)
+void zlock(void) { pthread_mutex_lock(&g_lock); }
+void zunlock(void) { pthread_mutex_unlock(&g_lock); }
+
+const char *keyf(const char *fmt, ...)
 {
-    size_t n = 0;
-    while (s && s[n])
-        n++;
+    static __thread char s[4][64];
+    static __thread unsigned next;
+    char *k = s[next++ % 4];
+    va_list ap;
+    va_start(ap, fmt);
+    vsnprintf(k, sizeof s[0], fmt, ap);
+    va_end(ap);
+    return k;
+}
+
+int obj_push(void *o, const char *count, const char *fmt, const void *v, size_t size)
+{
+    int n = obj_geti(o, count);
+    obj_set(o, keyf(fmt, n), v, size);
+    obj_seti(o, count, n + 1);
     return n;
+}
+
+void obj_appendf(void *o, const char *key, const char *fmt, ...)
+{
+    char *add, *all;
+    va_list ap;
+    va_start(ap, fmt);
+    if (vasprintf(&add, fmt, ap) < 0)
+        add = NULL;
+    va_end(ap);
+    pthread_mutex_lock(&g_lock);
+    if (add && asprintf(&all, "%s%s", obj_gets(o, key), add) >= 0) {
+        obj_sets(o, key, all);
+        free(all);
+    }
+    pthread_mutex_unlock(&g_lock);
+    free(add);
+}
+
+void out_str(const char *s, const char **str, int *len)
+{
+    *str = s;
+    *len = (int)strlen(s);
+}
+
+void *read_file(const char *path, size_t *size)
+{
+    FILE *f = path ? fopen(path, "rb") : NULL;
+    if (!f)
+        return NULL;
+    fseek(f, 0, SEEK_END);
+    long n = ftell(f);
+    rewind(f);
+    char *b = n >= 0 ? malloc((size_t)n + 1) : NULL;
+    size_t got = b ? fread(b, 1, (size_t)n, f) : 0;
+    fclose(f);
+    if (b)
+        b[got] = 0;
+    if (b && size)
+        *size = got;
+    return b;
+}
+
+int64_t file_mtime(const char *path)
+{
+    struct stat st;
+    return stat(path, &st) ? -1 : (int64_t)st.st_mtim.tv_sec * 1000000000 + st.st_mtim.tv_nsec;
 }
 
 /* ---- logging ---- */

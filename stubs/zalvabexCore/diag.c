@@ -1,19 +1,13 @@
 /* Stand-in for the native engine zalvabexCore.dll: diagnostics of SharpZalvabexBase (DebugUI,
  * PerformanceMeter) and the error reports Entry reads. Logging itself is in core.c. */
 #include "zalvabex.h"
-#include <stdio.h>
-#include <stdlib.h>
 
 enum { KIND_PERIOD = 0x50455244 };
 
 /* Develop hints are shown on screen by the engine; here they are kept, one line each, and logged. */
 API void zalvabexBaseDebugUIAddDevelopHint(const char *msg, Color bg, Color text)
 {
-    const char *old = obj_gets(zsys(), "hints");
-    char *all = malloc(strlen(old) + strlen(msg) + 2);
-    sprintf(all, "%s%s\n", old, msg);
-    obj_sets(zsys(), "hints", all);
-    free(all);
+    obj_appendf(zsys(), "hints", "%s\n", msg);
     zlog(0, "hint: %s", msg);
 }
 
@@ -32,17 +26,17 @@ API Obj *zalvabexBasePerformanceMeterNewPeriod(const char *name, int type)
 API Obj *zalvabexBasePerformanceMeterClosePeriod(Obj *o)
 {
     double start;
-    char key[32];
     if (!obj_get(o, "start", &start, sizeof start))
         return NULL;
-    snprintf(key, sizeof key, "period%d", obj_geti(o, "type"));
+    const char *key = keyf("period%d", obj_geti(o, "type"));
     obj_setf(zsys(), key, obj_getf(zsys(), key) + (float)(znow() - start));
     obj_free(o);
     return NULL;
 }
 
-API uint32_t zalvabexGfxGetGfxErrorState(void) { return g_gfx_error; }
-API uint32_t zalvabexSoundGetSndErrorState(void) { return g_snd_error; }
+/* No part of the stand-in fails in a way these flags report. */
+API uint32_t zalvabexGfxGetGfxErrorState(void) { return 0; }
+API uint32_t zalvabexSoundGetSndErrorState(void) { return 0; }
 
 API uint32_t zalvabexPlatformPlatformPopLastError(void)
 {
@@ -59,8 +53,7 @@ API void zalvabexGfxSetGfxFileError(int type, const char *filename)
 
 API int zalvabexGfxGetGfxFileError(const char **filename, int *length)
 {
-    *filename = obj_gets(zsys(), "fileErrorName");
-    *length = (int)strlen(*filename);
+    out_str(obj_gets(zsys(), "fileErrorName"), filename, length);
     return obj_geti(zsys(), "fileError");
 }
 

@@ -8,12 +8,6 @@
 #include "zalvabex.h"
 #include <stdlib.h>
 
-void *zalvabexGfxTextureCreateWithFormat(int w, int h, int fmt, int mips);
-int zalvabexGfxTextureGetWidth(void *t), zalvabexGfxTextureGetHeight(void *t);
-void zalvabexGfxTextureGetPixels(void *t, uint32_t *buf, int level);
-void zalvabexGfxTextureEnableWrite(void *t), zalvabexGfxTextureApply(void *t);
-void zalvabexGfxTextureStoreSubImage2DUInt32(void *t, int x, int y, int w, int h, const uint32_t *b, int fmt, int sx, int sy, int stride, int level);
-
 enum { KIND_HOOK = 0x484f4f4b, KIND_CMDS = 0x434d4453, KIND_FB = 0x46425546, KIND_VBO = 0x56424f21, MAX_LIST = 32, STACK = 8 };
 enum { OP_DRAW, OP_BIND, OP_REVERT, OP_PUSH, OP_POP, OP_CLEAR, OP_COPY };
 

@@ -4,18 +4,19 @@
 #include "zalvabex.h"
 #include <dirent.h>
 #include <errno.h>
-#include <stdio.h>
 #include <strings.h>
 
 enum { KIND_SYS = 0x53595354, KIND_WINDOW = 0x57494E44, WM_SIZE = 5, WM_ACTIVATE = 6, WM_CLOSE = 0x10 };
 
-unsigned g_gfx_error, g_snd_error, g_platform_error;
+unsigned g_platform_error;
 
 Obj *zsys(void)
 {
     static Obj *o;
+    zlock();
     if (!o)
         o = obj_new(KIND_SYS);
+    zunlock();
     return o;
 }
 
@@ -133,9 +134,4 @@ API void zalvabexPlatformPlatformRemoveMiniMeterMenu(void) { obj_seti(zsys(), "n
 API void zalvabexPlatformPlatformSetShadowQuality(int q) { obj_seti(zsys(), "shadowQuality", q); }
 API void zalvabexPlatformPlatformSetTextureQuality(int q) { obj_seti(zsys(), "textureQuality", q); }
 
-API void zalvabexPlatformPlatformSetPostProcess(int name, BOOL32 flg)
-{
-    char key[32];
-    snprintf(key, sizeof key, "postProcess%d", name);
-    obj_seti(zsys(), key, flg);
-}
+API void zalvabexPlatformPlatformSetPostProcess(int name, BOOL32 flg) { obj_seti(zsys(), keyf("postProcess%d", name), flg); }

@@ -45,7 +45,6 @@ API RBOOL zalvabexIOExistsResourceFile(const char *path)
 API int64_t zalvabexIOGetResourceFileSize(const char *path) { return file_size(path); }
 API Obj *zalvabexIOFSNewFS(void) { return obj_new(KIND_FS); }
 API void zalvabexIOFSDeleteFS(Obj *fs) { obj_free(fs); }
-API int64_t zalvabexIOFSGetFileSize(Obj *fs, const char *path) { return obj_live(fs) ? file_size(path) : 0; }
 
 /* Reads the whole file into output, which holds its size. */
 API void zalvabexIOFSReadFile(Obj *fs, const char *path, unsigned char *output)

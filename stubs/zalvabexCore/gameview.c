@@ -4,9 +4,6 @@
  * Wrappers made by getMainGameView/getTaskGameView delete the view when disposed, so the view
  * gets one reference for each pointer handed out that way. */
 #include "zalvabex.h"
-#include <stdio.h>
-
-float zalvabexNonameGetMainWindowWidth(void), zalvabexNonameGetMainWindowHeight(void);
 
 enum { KIND_GAMEVIEW = 0x47564557, MAX_SUBS = 16, PERIOD_FIXED_UPDATE = 1, PERIOD_DRAW_CALL = 13 };
 typedef void (*FixedUpdateCallback)(float delta, void *param, int type);
@@ -41,19 +38,8 @@ API Obj *zalvabexGfxGameViewGetMainGameView(void) { return hand_out(g_main); }
 /* The task system draws the main view. */
 API Obj *zalvabexBaseTaskGetGameView(void) { return hand_out(g_main); }
 
-static void block(Obj *v, int type, double start)
-{
-    char key[16];
-    snprintf(key, sizeof key, "block%d", type);
-    obj_setf(v, key, (float)(znow() - start));
-}
-
-API float zalvabexGfxGameViewGetBlockElapsed(Obj *v, int type)
-{
-    char key[16];
-    snprintf(key, sizeof key, "block%d", type);
-    return obj_getf(v, key);
-}
+static void block(Obj *v, int type, double start) { obj_setf(v, keyf("block%d", type), (float)(znow() - start)); }
+API float zalvabexGfxGameViewGetBlockElapsed(Obj *v, int type) { return obj_getf(v, keyf("block%d", type)); }
 
 /* Draws the view, then its sub views that draw always. */
 static void execute(Obj *v)
@@ -112,7 +98,6 @@ API void zalvabexGfxGameViewRemoveSubGameView(Obj *v, Obj *sub)
 
 API void zalvabexGfxGameViewEnableAsSubGameView(Obj *v, BOOL32 flg) { obj_seti(v, "subView", flg); }
 
-/* Clears what the view was set to; the sub views it draws stay. */
 API void zalvabexGfxGameViewSetCamera(Obj *v, Mat4 proj, Mat4 view)
 {
     obj_set(v, "proj", &proj, sizeof proj);
@@ -131,15 +116,23 @@ API void zalvabexGfxGameViewSetViewportSize(Obj *v, int width, int height)
     obj_set(v, "viewportSize", r, sizeof r);
 }
 
-/* The 3D screen of the view drawn last: its viewport size, else its viewport, else the window. */
+void view_size(Obj *v, int *w, int *h)
+{
+    int s[2], r[4];
+    if (obj_get(v, "viewportSize", s, sizeof s))
+        *w = s[0], *h = s[1];
+    else if (obj_get(v, "viewport", r, sizeof r))
+        *w = r[2], *h = r[3];
+    else
+        *w = (int)zalvabexNonameGetMainWindowWidth(), *h = (int)zalvabexNonameGetMainWindowHeight();
+}
+
+/* The 3D screen of the view drawn last. */
 static int screen(int i)
 {
-    int size[2], r[4];
-    if (obj_get(g_current, "viewportSize", size, sizeof size))
-        return size[i];
-    if (obj_get(g_current, "viewport", r, sizeof r))
-        return r[2 + i];
-    return (int)(i ? zalvabexNonameGetMainWindowHeight() : zalvabexNonameGetMainWindowWidth());
+    int s[2];
+    view_size(g_current, &s[0], &s[1]);
+    return s[i];
 }
 
 API int zalvabexGfxGameViewGetCurrentGameView3DScreenWidth(void) { return screen(0); }

@@ -6,8 +6,6 @@
  * its own geometry instance and material instance, over a material the caller keeps alive;
  * primitives and lights are released as physics objects (an Obj's last reference). */
 #include "zalvabex.h"
-#include <pthread.h>
-#include <stdio.h>
 #include <stdlib.h>
 
 enum { KIND_GEOM = 0x47454F4D, KIND_GINST = 0x47494E53, KIND_PRIM = 0x5052494D, KIND_LIGHT = 0x4C494748, MAX_VD = 64, MAX_ITEMS = 16, MAX_GEOMS = 1024 };
@@ -19,7 +17,6 @@ typedef struct { int16_t material; uint32_t start, count; } SubMesh;
 /* Plane's vertex: position, colour, uv, normal. */
 typedef struct { Vec3 pos; Color color; Vec2 uv; Vec3 normal; } PNTC;
 
-static pthread_mutex_t g_lock = PTHREAD_MUTEX_INITIALIZER;
 static VD g_vds[MAX_VD];
 static int g_nvds;
 /* Geometry instances and primitives made, freed ones dropped when met. */
@@ -34,13 +31,13 @@ API int zalvabexGfxVertexDescriptorCreate(const VDItem *items, int count)
 {
     VD vd = { count < MAX_ITEMS ? count : MAX_ITEMS, { { 0, 0 } } };
     memcpy(vd.items, items, (size_t)vd.count * sizeof(VDItem));
-    pthread_mutex_lock(&g_lock);
+    zlock();
     int i = 0;
     while (i < g_nvds && memcmp(&g_vds[i], &vd, sizeof vd))
         i++;
     if (i == g_nvds && g_nvds < MAX_VD)
         g_vds[g_nvds++] = vd;
-    pthread_mutex_unlock(&g_lock);
+    zunlock();
     return i < MAX_VD ? i : -1;
 }
 
@@ -105,10 +102,8 @@ API void zalvabexGfxGeomInfoSetSubMeshCount(Obj *g, int n) { obj_seti(g, "submes
 
 API void zalvabexGfxGeomInfoSetSubMesh(Obj *g, int i, int16_t material, uint32_t start, uint32_t count)
 {
-    char key[16];
-    snprintf(key, sizeof key, "submesh%d", i);
     if (i >= 0 && i < obj_geti(g, "submeshes"))
-        obj_set(g, key, &(SubMesh){ material, start, count }, sizeof(SubMesh));
+        obj_set(g, keyf("submesh%d", i), &(SubMesh){ material, start, count }, sizeof(SubMesh));
 }
 
 API void zalvabexGfxGeomInfoSetVertexBuffer(Obj *g, Buffer *vb, int vdh)
@@ -141,7 +136,7 @@ static int geom_live(Obj *o) { return obj_live(o) && (o->kind == KIND_GINST || o
 
 static Obj *geom_add(Obj *o)
 {
-    pthread_mutex_lock(&g_lock);
+    zlock();
     int n = 0;
     for (int i = 0; i < g_ngeoms; i++)
         if (geom_live(g_geoms[i]))
@@ -149,7 +144,7 @@ static Obj *geom_add(Obj *o)
     if (n < MAX_GEOMS)
         g_geoms[n++] = o;
     g_ngeoms = n;
-    pthread_mutex_unlock(&g_lock);
+    zunlock();
     return o;
 }
 
@@ -157,10 +152,10 @@ static Obj *geom_add(Obj *o)
 void view_each_geometry(Obj *view, void (*fn)(void *gi, void *arg), void *arg)
 {
     Obj *tab[MAX_GEOMS];
-    pthread_mutex_lock(&g_lock);
+    zlock();
     int n = g_ngeoms;
     memcpy(tab, g_geoms, (size_t)n * sizeof(Obj *));
-    pthread_mutex_unlock(&g_lock);
+    zunlock();
     for (int i = 0; i < n; i++)
         if (geom_live(tab[i]) && obj_geti(tab[i], "visible") && (!view || obj_geti(tab[i], "displayID") == obj_geti(view, "displayID")))
             fn(tab[i], arg);

@@ -1,6 +1,6 @@
 /* Stand-in for zalvabexCore.dll: Controller and Peripheral of SharpZalvabexIO. There is no input
- * device here: a device's raw values change only through zalvabexStandInSetInput, the one export
- * that the real library lacks, which tests call. Each name of a controller keeps a current and a
+ * device here: a device's raw values change only through zalvabexStandInSetInput (a test-only
+ * export that the real library lacks) and the Peripheral's mouse setters. Each name of a controller keeps a current and a
  * previous value; zalvabexIOControllerUpdate copies current to previous and reads the current
  * value anew from the inputs bound to the name. Device 0 is the keyboard and mouse; gamepads
  * count from 1. */
@@ -39,20 +39,24 @@ API Obj *zalvabexIOControllerNewController(void)
 {
     Obj *o = obj_new(KIND_CONTROLLER);
     o->ext = calloc(1, sizeof(Inputs));
+    zlock();
     for (int i = 0; i < MAX_CONTROLLERS; i++)
         if (!g_controllers[i]) {
             g_controllers[i] = o;
             break;
         }
+    zunlock();
     return o;
 }
 
 API void zalvabexIOControllerDeleteController(Obj *o)
 {
+    zlock();
     for (int i = 0; i < MAX_CONTROLLERS; i++)
         if (g_controllers[i] == o)
             g_controllers[i] = NULL;
     obj_free(o);
+    zunlock();
 }
 
 static Name *find(Obj *o, const char *name)
@@ -79,6 +83,7 @@ API void zalvabexIOControllerAddInput(Obj *o, const char *name, int device, int 
 /* The value of a name is that of its strongest input past its threshold, else 0. */
 API void zalvabexIOControllerUpdate(float delta)
 {
+    zlock();
     for (int c = 0; c < MAX_CONTROLLERS; c++) {
         Inputs *in = g_controllers[c] ? g_controllers[c]->ext : NULL;
         for (int i = 0; in && i < in->count; i++) {
@@ -92,6 +97,7 @@ API void zalvabexIOControllerUpdate(float delta)
             }
         }
     }
+    zunlock();
 }
 
 static Name none;

@@ -16,20 +16,7 @@ typedef void (*JsonVisit)(Obj *o, const char *path, const char *str, double num)
 typedef struct { char id[64]; float center, amplitude, frequency; } Breath;
 typedef struct { char name[64]; int loop; float time, duration; } Motion;
 
-static const char *k(const char *fmt, int i)
-{
-    static __thread char s[32];
-    snprintf(s, sizeof s, fmt, i);
-    return s;
-}
-
-static int push(Obj *o, const char *count, const char *fmt, const char *s)
-{
-    int n = obj_geti(o, count);
-    obj_sets(o, k(fmt, n), s);
-    obj_seti(o, count, n + 1);
-    return n;
-}
+static int push(Obj *o, const char *count, const char *fmt, const char *s) { return obj_push(o, count, fmt, s, strlen(s) + 1); }
 
 /* ---- a JSON reader that reports each string, number and literal with its path of keys and
  * indexes, e.g. "FileReferences/Motions/Idle/0/File" ---- */
@@ -107,7 +94,7 @@ static int read_json(Obj *o, const char *file, JsonVisit f)
 {
     char path[1024] = "", *text;
     snprintf(path, sizeof path, "%s%s", obj_gets(o, "dir"), file);
-    text = read_text(path);
+    text = read_file(path, NULL);
     path[0] = 0;
     int ok = text && jval(text, path, f, o);
     free(text);
@@ -129,7 +116,7 @@ static void on_model(Obj *o, const char *path, const char *s, double num)
     if (sscanf(path, "Motions/%63[^/]/%d/%15s", group, &i, key) == 3 && !strcmp(key, "File")) {
         char name[80];
         snprintf(name, sizeof name, "%s_%d", group, i);
-        obj_sets(o, k("motf%d", push(o, "nmot", "mot%d", name)), s);
+        obj_sets(o, keyf("motf%d", push(o, "nmot", "mot%d", name)), s);
     }
     if (sscanf(path, "Expressions/%d/%15s", &i, key) == 2 && !strcmp(key, "Name"))
         push(o, "nexp", "exp%d", s);
@@ -144,7 +131,7 @@ static void on_display(Obj *o, const char *path, const char *s, double num)
     if (s && sscanf(path, "Parameters/%d/%15s", &i, key) == 2 && (!strcmp(key, "Id") || !strcmp(key, "Name"))) {
         if (!strcmp(key, "Id"))
             obj_seti(o, "nparam", i + 1);
-        obj_sets(o, k(strcmp(key, "Id") ? "pname%d" : "pid%d", i), s);
+        obj_sets(o, keyf(strcmp(key, "Id") ? "pname%d" : "pid%d", i), s);
     }
 }
 
@@ -180,10 +167,7 @@ API void zalvabexGfxLive2DInstanceLoadModel(Obj *o)
 {
     char moc[1024];
     snprintf(moc, sizeof moc, "%s%s", obj_gets(o, "dir"), obj_gets(o, "moc"));
-    FILE *f = obj_geti(o, "setting") ? fopen(moc, "rb") : NULL;
-    obj_seti(o, "model", f != NULL);
-    if (f)
-        fclose(f);
+    obj_seti(o, "model", obj_geti(o, "setting") && file_mtime(moc) >= 0);
     obj_seti(o, "nparam", 0);
     if (*obj_gets(o, "displayinfo"))
         read_json(o, obj_gets(o, "displayinfo"), on_display);
@@ -198,10 +182,9 @@ API int32_t zalvabexGfxLive2DIsReady(Obj *o) { return obj_geti(o, "ready"); }
 static void each(Obj *o, const char *count, const char *fmt, StringCallback cb)
 {
     for (int i = 0, n = obj_geti(o, count); i < n; i++)
-        cb(obj_gets(o, k(fmt, i)));
+        cb(obj_gets(o, keyf(fmt, i)));
 }
 
-API void zalvabexGfxLive2DGetUsedFileNames(Obj *o, StringCallback cb) { each(o, "nused", "used%d", cb); }
 API void zalvabexGfxLive2DGetMotionNames(Obj *o, StringCallback cb) { each(o, "nmot", "mot%d", cb); }
 API void zalvabexGfxLive2DGetExpressionNames(Obj *o, StringCallback cb) { each(o, "nexp", "exp%d", cb); }
 
@@ -215,14 +198,14 @@ API void zalvabexGfxLive2DGetUsedFileNames_2(Obj *o, const char ***strings, int 
     free(o->ext);
     const char **a = o->ext = calloc((size_t)*count + 1, sizeof(char *));
     for (int i = 0; i < *count; i++)
-        a[i] = obj_gets(o, k("used%d", i));
+        a[i] = obj_gets(o, keyf("used%d", i));
     *strings = a;
 }
 
 API void zalvabexGfxLive2DGetParameters(Obj *o, ParameterCallback cb)
 {
     for (int i = 0, n = obj_geti(o, "ready") ? obj_geti(o, "nparam") : 0; i < n; i++)
-        cb(obj_gets(o, k("pid%d", i)), obj_gets(o, k("pname%d", i)), 0, 0, 0);
+        cb(obj_gets(o, keyf("pid%d", i)), obj_gets(o, keyf("pname%d", i)), 0, 0, 0);
 }
 
 API void zalvabexGfxLive2DGetCanvasSize(Obj *o, float *w, float *h) { *w = *h = 0; }
@@ -237,12 +220,12 @@ API void zalvabexGfxLive2DInstancePlayMotionWithFade(Obj *o, const char *name, B
 {
     Motion m;
     int i = 0, n = obj_geti(o, "nmot");
-    while (i < n && strcmp(obj_gets(o, k("mot%d", i)), name))
+    while (i < n && strcmp(obj_gets(o, keyf("mot%d", i)), name))
         i++;
     if (i == n || (obj_get(o, "motion", &m, sizeof m) && !force && (m.loop || m.time < m.duration)))
         return;
     obj_setf(o, "duration", 0);
-    read_json(o, obj_gets(o, k("motf%d", i)), on_motion);
+    read_json(o, obj_gets(o, keyf("motf%d", i)), on_motion);
     memset(&m, 0, sizeof m);
     snprintf(m.name, sizeof m.name, "%s", name);
     m.loop = loop != 0, m.duration = obj_getf(o, "duration");
@@ -304,9 +287,7 @@ API void zalvabexGfxLive2DInstanceClearBreathParameters(Obj *o) { obj_seti(o, "n
 API void zalvabexGfxLive2DInstanceAddBreathParameter(Obj *o, const char *id, float center, float amplitude, float frequency)
 {
     Breath b = { "", center, amplitude, frequency };
-    int n = obj_geti(o, "nbreath");
     snprintf(b.id, sizeof b.id, "%s", id);
-    obj_set(o, k("breath%d", n), &b, sizeof b);
-    obj_seti(o, "nbreath", n + 1);
+    obj_push(o, "nbreath", "breath%d", &b, sizeof b);
 }
 API void zalvabexGfxLive2DInstanceApplyBreathParameters(Obj *o) { obj_seti(o, "breathApplied", obj_geti(o, "nbreath")); }

@@ -3,8 +3,6 @@
  * Locale.LanguageID; the most specific entry of the table that the name starts with wins. */
 #include "zalvabex.h"
 #include <ctype.h>
-#include <stdio.h>
-#include <stdlib.h>
 
 enum { JA, EN_US, FR, DE, IT, ES, ZH_HANS, KO, NL, PT, RU, ZH_HANT, EN_GB, FR_CA, ES_419, UNDEFINED };
 static const struct { const char *name; int id; } g_names[] = {
@@ -42,9 +40,5 @@ API int zalvabexNonameGetChangeLanguageRequested(void) { return -1; }
 /* Entries are kept as "name=locale" lines, "*" before the checked one; a null name is a separator. */
 API void zalvabexPlatformPlatformAddLanguageMenu(const char *name, const char *locale, BOOL32 checked)
 {
-    const char *old = obj_gets(zsys(), "languageMenu");
-    char *all = malloc(strlen(old) + (name ? strlen(name) + strlen(locale) : 0) + 4);
-    sprintf(all, name ? "%s%s%s=%s\n" : "%s-\n", old, checked ? "*" : "", name, locale);
-    obj_sets(zsys(), "languageMenu", all);
-    free(all);
+    obj_appendf(zsys(), "languageMenu", name ? "%s%s=%s\n" : "-\n", checked ? "*" : "", name, locale);
 }

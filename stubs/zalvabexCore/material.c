@@ -3,7 +3,6 @@
  * the ones given parameters or textures, kept by slot name and channel; shaders are registered by
  * name (the file name without folder and extension) with reference counts. */
 #include "zalvabex.h"
-#include <pthread.h>
 #include <stdio.h>
 #include <stdlib.h>
 
@@ -12,20 +11,11 @@ enum { T_VEC4 = 3, T_INT = 7, T_BOOL = 10, T_TEXTURE = 14, T_INVALID = 15, TEXTU
 
 typedef void (*CompileProgress)(int current, int total, const char *name);
 static CompileProgress g_progress;
-/* Guards the shader registry (g_shaders, g_nshaders) and the state handle tables. */
-static pthread_mutex_t g_lock = PTHREAD_MUTEX_INITIALIZER;
 static Obj **g_shaders;
 static int g_nshaders;
 static int g_outline;
 static float g_outline_width;
 static Color g_outline_color;
-
-static const char *key(const char *prefix, const char *name)
-{
-    static __thread char k[64];
-    snprintf(k, sizeof k, "%s%s", prefix, name);
-    return k;
-}
 
 static Obj *shader_find(const char *name)
 {
@@ -42,7 +32,7 @@ static Obj *shader_get(const char *path)
     const char *base = strrchr(path, '/') ? strrchr(path, '/') + 1 : path, *dot = strrchr(base, '.');
     char name[256];
     snprintf(name, sizeof name, "%.*s", (int)(dot ? dot - base : (long)strlen(base)), base);
-    pthread_mutex_lock(&g_lock);
+    zlock();
     Obj *s = shader_find(name);
     int made = !s;
     if (s)
@@ -54,7 +44,7 @@ static Obj *shader_get(const char *path)
         g_shaders = realloc(g_shaders, (g_nshaders + 1) * sizeof(Obj *));
         g_shaders[g_nshaders++] = s;
     }
-    pthread_mutex_unlock(&g_lock);
+    zunlock();
     if (made && g_progress)
         g_progress(1, 1, name);
     return s;
@@ -62,14 +52,14 @@ static Obj *shader_get(const char *path)
 
 static void shader_unref(void *s)
 {
-    pthread_mutex_lock(&g_lock);
+    zlock();
     if (ref_change(s, 0, -1) == 0) {
         for (int i = 0; i < g_nshaders; i++)
             if (g_shaders[i] == s)
                 g_shaders[i] = g_shaders[--g_nshaders];
         obj_free(s);
     }
-    pthread_mutex_unlock(&g_lock);
+    zunlock();
 }
 
 /* ---- Shader ---- */
@@ -78,9 +68,9 @@ API void *zalvabexGfxShaderCreateByPath(const char *path) { return shader_get(pa
 API void *zalvabexGfxShaderLoadShader(const char *path) { return shader_get(path); }
 API void *zalvabexGfxShaderFindByName(const char *name)
 {
-    pthread_mutex_lock(&g_lock);
+    zlock();
     void *s = shader_find(name);
-    pthread_mutex_unlock(&g_lock);
+    zunlock();
     return s;
 }
 API void zalvabexGfxShaderDelete(void *s) { shader_unref(s); }
@@ -101,7 +91,7 @@ API void zalvabexGfxShaderBeginUse(void *s) {}
 API RBOOL zalvabexGfxShaderGetCacheFileNames(void *s, const char **names, int *len) { return 0; }
 
 API int zalvabexGfxShaderGetDrawPass(void *s) { return obj_geti(s, "pass"); }
-API RBOOL zalvabexGfxShaderIsSrgbTexture(void *s, const char *slot) { return obj_geti(s, key("srgb:", slot)) != 0; }
+API RBOOL zalvabexGfxShaderIsSrgbTexture(void *s, const char *slot) { return obj_geti(s, keyf("srgb:%s", slot)) != 0; }
 API void zalvabexGfxShaderGetGuid(void *s, uint8_t *g) { obj_get(s, "guid", g, 16); }
 API uint32_t zalvabexGfxShaderGetLocalUniformBufferSize(void *s) { return (uint32_t)obj_geti(s, "ubsize"); }
 
@@ -112,11 +102,11 @@ API void zalvabexGfxShaderSetParameterF(void *s, const char *slot, uint8_t *buf,
     int off;
     if (!obj_live(s))
         return;
-    if (!obj_get(s, key("u:", slot), &off, sizeof off)) {
+    if (!obj_get(s, keyf("u:%s", slot), &off, sizeof off)) {
         off = obj_geti(s, "ubsize");
         if (off + 16 > UNIFORM_MAX)
             return;
-        obj_seti(s, key("u:", slot), off);
+        obj_seti(s, keyf("u:%s", slot), off);
         obj_seti(s, "ubsize", off + 16);
     }
     memcpy(buf + off, (float[4]){ f0, f1, f2, f3 }, 16);
@@ -139,24 +129,16 @@ void *material_new(const uint8_t *guid, const char *name)
     return m;
 }
 
-static const char *slot_name(void *m, int i)
-{
-    char k[16];
-    snprintf(k, sizeof k, "slot%d", i);
-    return obj_gets(m, k);
-}
+static const char *slot_name(void *m, int i) { return obj_gets(m, keyf("slot%d", i)); }
 
 /* Registers a slot the first time it is given a value. */
 static void slot_add(void *m, const char *slot, int type)
 {
-    int n = obj_geti(m, "nslot"), t;
-    char k[16];
-    if (!obj_live(m) || obj_get(m, key("type:", slot), &t, sizeof t))
+    int t;
+    if (!obj_live(m) || obj_get(m, keyf("type:%s", slot), &t, sizeof t))
         return;
-    snprintf(k, sizeof k, "slot%d", n);
-    obj_sets(m, k, slot);
-    obj_seti(m, "nslot", n + 1);
-    obj_seti(m, key("type:", slot), type);
+    obj_push(m, "nslot", "slot%d", slot, strlen(slot) + 1);
+    obj_seti(m, keyf("type:%s", slot), type);
 }
 
 /* At zero references the material lets go of its shader and textures. */
@@ -166,7 +148,7 @@ static void material_change(void *m, int ex, int d)
         return;
     shader_unref(obj_getp(m, "shader"));
     for (int i = obj_geti(m, "nslot"); i-- > 0;)
-        tex_unref(obj_getp(m, key("tex:", slot_name(m, i))));
+        tex_unref(obj_getp(m, keyf("tex:%s", slot_name(m, i))));
     obj_free(m);
 }
 
@@ -175,12 +157,6 @@ API void zalvabexGfxMaterialAddRef(void *m) { material_change(m, 0, 1); }
 API void zalvabexGfxMaterialRemoveRef(void *m) { material_change(m, 0, -1); }
 API void zalvabexGfxMaterialAddExRef(void *m) { material_change(m, 1, 1); }
 API void zalvabexGfxMaterialRemoveExRef(void *m) { material_change(m, 1, -1); }
-
-static void out_str(const char *s, const char **str, int *len)
-{
-    *str = s;
-    *len = (int)strlen(s);
-}
 
 API void zalvabexGfxMaterialGetName(void *m, const char **s, int *len) { out_str(obj_gets(m, "name"), s, len); }
 API void zalvabexGfxMaterialSetName(void *m, const char *name) { obj_sets(m, "name", name); }
@@ -219,36 +195,36 @@ API void zalvabexGfxMaterialPrepareShaderPrograms(void *m) { obj_seti(m, "prepar
 API void zalvabexGfxMaterialSetParameterF(void *m, const char *slot, float f0, float f1, float f2, float f3)
 {
     slot_add(m, slot, T_VEC4);
-    obj_set(m, key("f:", slot), (float[4]){ f0, f1, f2, f3 }, 16);
+    obj_set(m, keyf("f:%s", slot), (float[4]){ f0, f1, f2, f3 }, 16);
 }
 
 API void zalvabexGfxMaterialSetParameterI(void *m, const char *slot, int i0, int i1, int i2, int i3)
 {
     slot_add(m, slot, T_INT);
-    obj_set(m, key("i:", slot), (int[4]){ i0, i1, i2, i3 }, 16);
+    obj_set(m, keyf("i:%s", slot), (int[4]){ i0, i1, i2, i3 }, 16);
 }
 
 API void zalvabexGfxMaterialSetParameterB(void *m, const char *slot, BOOL32 b)
 {
     slot_add(m, slot, T_BOOL);
-    obj_seti(m, key("b:", slot), b != 0);
+    obj_seti(m, keyf("b:%s", slot), b != 0);
 }
 
 API float zalvabexGfxMaterialGetParameterF(void *m, const char *slot, int ch)
 {
     float v[4];
-    obj_get(m, key("f:", slot), v, sizeof v);
+    obj_get(m, keyf("f:%s", slot), v, sizeof v);
     return ch >= 0 && ch < 4 ? v[ch] : 0;
 }
 
 API int zalvabexGfxMaterialGetParameterI(void *m, const char *slot, int ch)
 {
     int v[4];
-    obj_get(m, key("i:", slot), v, sizeof v);
+    obj_get(m, keyf("i:%s", slot), v, sizeof v);
     return ch >= 0 && ch < 4 ? v[ch] : 0;
 }
 
-API RBOOL zalvabexGfxMaterialGetParameterB(void *m, const char *slot) { return obj_geti(m, key("b:", slot)) != 0; }
+API RBOOL zalvabexGfxMaterialGetParameterB(void *m, const char *slot) { return obj_geti(m, keyf("b:%s", slot)) != 0; }
 
 /* Ranges and enumerations come from shader definitions, which the stand-in does not read. */
 API float zalvabexGfxMaterialGetParameterMin(void *m, const char *slot, int ch) { return 0; }
@@ -261,7 +237,7 @@ API RBOOL zalvabexGfxMaterialGetSlotName(void *m, int i, int *type, int32_t *hid
     if (!obj_live(m) || i < 0 || i >= obj_geti(m, "nslot"))
         return 0;
     out_str(slot_name(m, i), s, len);
-    *type = obj_geti(m, key("type:", *s));
+    *type = obj_geti(m, keyf("type:%s", *s));
     *hide = 0;
     return 1;
 }
@@ -269,7 +245,7 @@ API RBOOL zalvabexGfxMaterialGetSlotName(void *m, int i, int *type, int32_t *hid
 API int zalvabexGfxMaterialGetSlotType(void *m, const char *slot)
 {
     int t;
-    return obj_get(m, key("type:", slot), &t, sizeof t) ? t : T_INVALID;
+    return obj_get(m, keyf("type:%s", slot), &t, sizeof t) ? t : T_INVALID;
 }
 
 /* The material holds a plain reference on each texture it is given. */
@@ -280,8 +256,8 @@ static void set_texture(void *m, const char *slot, void *tex)
         return;
     }
     slot_add(m, slot, T_TEXTURE);
-    void *old = obj_getp(m, key("tex:", slot));
-    obj_setp(m, key("tex:", slot), tex);
+    void *old = obj_getp(m, keyf("tex:%s", slot));
+    obj_setp(m, keyf("tex:%s", slot), tex);
     tex_unref(old);
 }
 
@@ -293,15 +269,15 @@ API void zalvabexGfxMaterialSetTexture(void *m, const char *slot, void *tex)
 }
 
 API void zalvabexGfxMaterialSetTextureFileName(void *m, const char *slot, const char *file) { set_texture(m, slot, tex_load(file, 0)); }
-API void *zalvabexGfxMaterialGetTextureBySlotName(void *m, const char *slot) { return obj_getp(m, key("tex:", slot)); }
+API void *zalvabexGfxMaterialGetTextureBySlotName(void *m, const char *slot) { return obj_getp(m, keyf("tex:%s", slot)); }
 API int zalvabexGfxMaterialGetMaterialTextureNumMax(void) { return TEXTURE_MAX; }
 
 /* The index counts texture slots only, in the order they were first set. */
 API void *zalvabexGfxMaterialGetTextureByIndex(void *m, int index)
 {
     for (int i = 0, n = obj_geti(m, "nslot"); i < n; i++)
-        if (obj_geti(m, key("type:", slot_name(m, i))) == T_TEXTURE && index-- == 0)
-            return obj_getp(m, key("tex:", slot_name(m, i)));
+        if (obj_geti(m, keyf("type:%s", slot_name(m, i))) == T_TEXTURE && index-- == 0)
+            return obj_getp(m, keyf("tex:%s", slot_name(m, i)));
     return NULL;
 }
 
@@ -370,11 +346,11 @@ API void zalvabexGfxMaterialInstanceDelete(void *i)
     obj_free(i);
 }
 
-API void zalvabexGfxMaterialInstanceSetInteger(void *i, const char *n, int v) { obj_seti(i, key("p:", n), v); }
-API void zalvabexGfxMaterialInstanceSetFloat(void *i, const char *n, float v) { obj_setf(i, key("p:", n), v); }
-API void zalvabexGfxMaterialInstanceSetVector2(void *i, const char *n, Vec2 v) { obj_set(i, key("p:", n), &v, sizeof v); }
-API void zalvabexGfxMaterialInstanceSetVector3(void *i, const char *n, Vec3 v) { obj_set(i, key("p:", n), &v, sizeof v); }
-API void zalvabexGfxMaterialInstanceSetColor(void *i, const char *n, Color v) { obj_set(i, key("p:", n), &v, sizeof v); }
+API void zalvabexGfxMaterialInstanceSetInteger(void *i, const char *n, int v) { obj_seti(i, keyf("p:%s", n), v); }
+API void zalvabexGfxMaterialInstanceSetFloat(void *i, const char *n, float v) { obj_setf(i, keyf("p:%s", n), v); }
+API void zalvabexGfxMaterialInstanceSetVector2(void *i, const char *n, Vec2 v) { obj_set(i, keyf("p:%s", n), &v, sizeof v); }
+API void zalvabexGfxMaterialInstanceSetVector3(void *i, const char *n, Vec3 v) { obj_set(i, keyf("p:%s", n), &v, sizeof v); }
+API void zalvabexGfxMaterialInstanceSetColor(void *i, const char *n, Color v) { obj_set(i, keyf("p:%s", n), &v, sizeof v); }
 API void zalvabexGfxMaterialInstanceUpdateAnimation(void *i, float delta) { obj_setf(i, "time", obj_getf(i, "time") + delta); }
 
 /* ---- MaterialInfo: a model file's material description, made by the model loader with the
@@ -392,7 +368,7 @@ API void zalvabexGfxMaterialInfoGetSpecularTextureName(void *p, const char **s, 
 static int handle(void **tab, int *n, const void *v, size_t size)
 {
     int i = 0;
-    pthread_mutex_lock(&g_lock);
+    zlock();
     while (i < *n && memcmp((char *)*tab + i * size, v, size))
         i++;
     if (i == *n) {
@@ -400,7 +376,7 @@ static int handle(void **tab, int *n, const void *v, size_t size)
         memcpy((char *)*tab + i * size, v, size);
         (*n)++;
     }
-    pthread_mutex_unlock(&g_lock);
+    zunlock();
     return i;
 }
 

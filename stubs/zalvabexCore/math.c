@@ -8,6 +8,8 @@
 
 #define M(a, r, c) ((a).m[(r) * 4 + (c)])
 
+const Mat4 IDENTITY = { { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 } };
+
 static Vec3 sub(Vec3 a, Vec3 b) { return (Vec3){ a.x - b.x, a.y - b.y, a.z - b.z }; }
 static Vec3 cross(Vec3 a, Vec3 b) { return (Vec3){ a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x }; }
 static float len(Vec3 a) { return sqrtf(a.x * a.x + a.y * a.y + a.z * a.z); }
@@ -26,7 +28,7 @@ API Mat4 zalvabexMathMatrix4Mul(Mat4 a, Mat4 b)
 /* Gauss-Jordan with partial pivoting; a singular matrix gives all zeros. */
 API Mat4 zalvabexMathMatrix4Inverse(Mat4 a)
 {
-    Mat4 o = { { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 } };
+    Mat4 o = IDENTITY;
     for (int c = 0; c < 4; c++) {
         int p = c;
         for (int r = c + 1; r < 4; r++)

@@ -7,17 +7,11 @@
  * made from the GUIDs set on the model. Instances keep their materials, motions, morphs and node
  * matrices; the played motion runs on the clock. */
 #include "zalvabex.h"
-#include <pthread.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <strings.h>
-#include <sys/stat.h>
 
 enum { KIND_MODEL = 0x4D444C44, KIND_MINST = 0x4D494E54, KIND_NODE = 0x4E4F4445, KIND_INFO = 0x4D494E46, MAX_LIST = 4096 };
-
-API void zalvabexGfxMaterialRemoveRef(void *m);
-API void zalvabexGfxMaterialInstanceDelete(void *i);
-API Mat4 zalvabexMathMatrix4Mul(Mat4 a, Mat4 b);
 
 typedef struct { char name[64]; float start, end; } Anim;
 typedef struct { char name[64], stack[64]; void *data; float start, end; int loop, combine; } Motion;
@@ -25,59 +19,18 @@ typedef struct { char name[64]; float blend, speed; int force; double t0; } Play
 /* A list handed out (motion entities, name lists, instance lists): items of size bytes. */
 typedef struct { int n; size_t size; char items[]; } List;
 
-static pthread_mutex_t g_lock = PTHREAD_MUTEX_INITIALIZER;
 static Obj *g_models[MAX_LIST], *g_insts[MAX_LIST];
 static int g_nmodels, g_ninsts;
 
-static const char *k(const char *fmt, int i)
-{
-    static __thread char s[80];
-    snprintf(s, sizeof s, fmt, i);
-    return s;
-}
-
-static const char *ks(const char *prefix, const char *name)
-{
-    static __thread char s[80];
-    snprintf(s, sizeof s, "%s%s", prefix, name);
-    return s;
-}
-
-static void out_str(const char *s, const char **str, int *len)
-{
-    *str = s;
-    *len = (int)strlen(s);
-}
-
 static void reg(Obj **tab, int *n, Obj *o, int add)
 {
-    pthread_mutex_lock(&g_lock);
+    zlock();
     for (int i = 0; i < *n; i++)
         if (tab[i] == o)
             tab[i] = tab[--*n];
     if (add && *n < MAX_LIST)
         tab[(*n)++] = o;
-    pthread_mutex_unlock(&g_lock);
-}
-
-char *read_text(const char *path)
-{
-    FILE *f = path && *path ? fopen(path, "rb") : NULL;
-    if (!f)
-        return NULL;
-    fseek(f, 0, SEEK_END);
-    long n = ftell(f);
-    fseek(f, 0, SEEK_SET);
-    char *s = malloc((size_t)n + 1);
-    s[fread(s, 1, (size_t)n, f)] = 0;
-    fclose(f);
-    return s;
-}
-
-static int64_t mtime(const char *path)
-{
-    struct stat st;
-    return stat(path, &st) ? 0 : (int64_t)st.st_mtim.tv_sec * 1000000000 + st.st_mtim.tv_nsec;
+    zunlock();
 }
 
 /* Path.ChangeExtension(path, ".def"). */
@@ -92,22 +45,15 @@ static const char *def_path(Obj *m)
     return s;
 }
 
-static int64_t files_time(Obj *m) { return mtime(obj_gets(m, "path")) + mtime(def_path(m)); }
+static int64_t files_time(Obj *m) { return file_mtime(obj_gets(m, "path")) + file_mtime(def_path(m)); }
 
 static void drop_infos(Obj *m)
 {
     for (int i = obj_geti(m, "ninfo"); i-- > 0;)
-        obj_free(obj_getp(m, k("info%d", i)));
+        obj_free(obj_getp(m, keyf("info%d", i)));
     obj_seti(m, "ninfo", 0);
     obj_seti(m, "ntex", 0);
     obj_seti(m, "nanim", 0);
-}
-
-static void push(Obj *m, const char *count, const char *fmt, const void *v, size_t size)
-{
-    int n = obj_geti(m, count);
-    obj_set(m, k(fmt, n), v, size);
-    obj_seti(m, count, n + 1);
 }
 
 /* Reads the model's description from def text (kept for saveDefFile). */
@@ -131,7 +77,7 @@ static void read_def(Obj *m, const char *text)
             while (*name == ' ')
                 name++;
             obj_sets(info, "name", name);
-            push(m, "ninfo", "info%d", &info, sizeof info);
+            obj_push(m, "ninfo", "info%d", &info, sizeof info);
         } else if (n >= 1 && !strcmp(w[0], "anim")) {
             Anim a = { "", 0, 0 };
             if (sscanf(line, "anim %63s %f %f", a.name, &a.start, &a.end) < 1)
@@ -140,16 +86,16 @@ static void read_def(Obj *m, const char *text)
                 obj_setf(m, "start", a.start);
             if (!obj_geti(m, "nanim") || a.end > obj_getf(m, "end"))
                 obj_setf(m, "end", a.end);
-            push(m, "nanim", "anim%d", &a, sizeof a);
+            obj_push(m, "nanim", "anim%d", &a, sizeof a);
         } else if (n >= 2 && ext && (!strcasecmp(ext, ".png") || !strcasecmp(ext, ".bmp") || !strcasecmp(ext, ".jpg") || !strcasecmp(ext, ".tga") || !strcasecmp(ext, ".dds")) && obj_geti(m, "ntex") < 64)
-            push(m, "ntex", "tex%d", last, strlen(last) + 1);
+            obj_push(m, "ntex", "tex%d", last, strlen(last) + 1);
     }
     obj_set(m, "mtime", &(int64_t){ files_time(m) }, sizeof(int64_t));
 }
 
 static void read_def_file(Obj *m, const char *path)
 {
-    char *text = read_text(path);
+    char *text = read_file(path, NULL);
     read_def(m, text ? text : "");
     free(text);
 }
@@ -162,17 +108,15 @@ static int model_vrm(Obj *m)
 
 static int node_add(Obj *m, const char *name, int parent)
 {
-    int n = obj_geti(m, "nnode");
-    obj_sets(m, k("node%d", n), name);
-    obj_seti(m, k("parent%d", n), parent);
-    obj_seti(m, "nnode", n + 1);
+    int n = obj_push(m, "nnode", "node%d", name, strlen(name) + 1);
+    obj_seti(m, keyf("parent%d", n), parent);
     return n;
 }
 
 static int node_find(Obj *m, const char *name)
 {
     for (int i = 0, n = obj_geti(m, "nnode"); i < n; i++)
-        if (!strcmp(obj_gets(m, k("node%d", i)), name))
+        if (!strcmp(obj_gets(m, keyf("node%d", i)), name))
             return i;
     return -1;
 }
@@ -197,8 +141,8 @@ API Obj *zalvabexGfxModelDataConstruct(const char *path, const uint8_t *guid, BO
 
 static void material_drop(Obj *m, int i)
 {
-    zalvabexGfxMaterialRemoveRef(obj_getp(m, k("mtl%d", i)));
-    obj_setp(m, k("mtl%d", i), NULL);
+    zalvabexGfxMaterialRemoveRef(obj_getp(m, keyf("mtl%d", i)));
+    obj_setp(m, keyf("mtl%d", i), NULL);
 }
 
 static void model_change(Obj *m, int ex, int d)
@@ -244,10 +188,10 @@ API RBOOL zalvabexGfxModelDataIsModified(Obj *m)
 API void zalvabexGfxModelDataReloadModified(void)
 {
     Obj *tab[MAX_LIST];
-    pthread_mutex_lock(&g_lock);
+    zlock();
     int n = g_nmodels;
     memcpy(tab, g_models, sizeof tab);
-    pthread_mutex_unlock(&g_lock);
+    zunlock();
     for (int i = 0; i < n; i++)
         if (zalvabexGfxModelDataIsModified(tab[i]))
             zalvabexGfxModelDataReconstruct(tab[i]);
@@ -262,17 +206,17 @@ API void zalvabexGfxModelDataSaveDefFile(Obj *m, const char *path)
     }
 }
 
-API Obj *zalvabexGfxModelDataGetMaterialInfo(Obj *m, int i) { return i >= 0 && i < obj_geti(m, "ninfo") ? obj_getp(m, k("info%d", i)) : NULL; }
+API Obj *zalvabexGfxModelDataGetMaterialInfo(Obj *m, int i) { return i >= 0 && i < obj_geti(m, "ninfo") ? obj_getp(m, keyf("info%d", i)) : NULL; }
 
 API int zalvabexGfxModelDataGetMaterialInfoIndex(Obj *m, const char *name)
 {
     for (int i = 0, n = obj_geti(m, "ninfo"); i < n; i++)
-        if (!strcmp(obj_gets(obj_getp(m, k("info%d", i)), "name"), name))
+        if (!strcmp(obj_gets(obj_getp(m, keyf("info%d", i)), "name"), name))
             return i;
     return -1;
 }
 
-API void zalvabexGfxModelDataSetMaterialInfoBlendType(Obj *m, const char *name, int type) { obj_seti(m, ks("blend:", name), type); }
+API void zalvabexGfxModelDataSetMaterialInfoBlendType(Obj *m, const char *name, int type) { obj_seti(m, keyf("blend:%s", name), type); }
 
 static int material_count(Obj *m)
 {
@@ -285,12 +229,12 @@ API void *zalvabexGfxModelDataGetMaterial(Obj *m, uint32_t i)
 {
     if (!obj_live(m) || i >= (uint32_t)material_count(m))
         return NULL;
-    void *mtl = obj_getp(m, k("mtl%d", i));
+    void *mtl = obj_getp(m, keyf("mtl%d", i));
     if (!mtl) {
         uint8_t guid[16];
         Obj *info = zalvabexGfxModelDataGetMaterialInfo(m, (int)i);
-        obj_get(m, k("mguid%d", i), guid, 16);
-        obj_setp(m, k("mtl%d", i), mtl = material_new(guid, obj_gets(info, "name")));
+        obj_get(m, keyf("mguid%d", i), guid, 16);
+        obj_setp(m, keyf("mtl%d", i), mtl = material_new(guid, obj_gets(info, "name")));
     }
     return mtl;
 }
@@ -300,7 +244,7 @@ API void zalvabexGfxModelDataSetMaterialGUID(Obj *m, int i, const uint8_t *guid)
     if (!obj_live(m) || i < 0)
         return;
     material_drop(m, i);
-    obj_set(m, k("mguid%d", i), guid, 16);
+    obj_set(m, keyf("mguid%d", i), guid, 16);
     if (i >= obj_geti(m, "nmguid"))
         obj_seti(m, "nmguid", i + 1);
 }
@@ -309,7 +253,7 @@ API void zalvabexGfxModelDataClearMaterialGUID(Obj *m)
 {
     for (int i = obj_geti(m, "nmguid"); i-- > 0;) {
         material_drop(m, i);
-        obj_set(m, k("mguid%d", i), (uint8_t[16]){ 0 }, 16);
+        obj_set(m, keyf("mguid%d", i), (uint8_t[16]){ 0 }, 16);
     }
     obj_seti(m, "nmguid", 0);
 }
@@ -323,7 +267,7 @@ API int zalvabexGfxModelDataGetMotionNameCount(Obj *m) { return obj_geti(m, "nan
 API void zalvabexGfxModelDataGetMotionName(Obj *m, int i, char *buf, int *len)
 {
     Anim a;
-    obj_get(m, k("anim%d", i), &a, sizeof a);
+    obj_get(m, keyf("anim%d", i), &a, sizeof a);
     *len = (int)strlen(a.name);
     memcpy(buf, a.name, (size_t)*len);
 }
@@ -344,7 +288,7 @@ API List *zalvabexGfxModelDataLoadMotionEntity(Obj *m)
         return NULL;
     List *l = list_new(obj_geti(m, "nanim"), sizeof(Anim));
     for (int i = 0; i < l->n; i++)
-        obj_get(m, k("anim%d", i), list_at(l, i), sizeof(Anim));
+        obj_get(m, keyf("anim%d", i), list_at(l, i), sizeof(Anim));
     return l;
 }
 
@@ -364,11 +308,11 @@ API void zalvabexGfxModelDataGetTextureNameList(Obj *m, const char **str, int *l
 {
     *count = obj_geti(m, "ntex");
     for (int i = 0; i < *count; i++)
-        out_str(obj_gets(m, k("tex%d", i)), &str[i], &len[i]);
+        out_str(obj_gets(m, keyf("tex%d", i)), &str[i], &len[i]);
 }
 
 API int zalvabexGfxModelDataGetNodeCount(Obj *m) { return obj_geti(m, "nnode"); }
-API void zalvabexGfxModelDataGetNodeName(Obj *m, int i, const char **s, int *len) { out_str(obj_gets(m, k("node%d", i)), s, len); }
+API void zalvabexGfxModelDataGetNodeName(Obj *m, int i, const char **s, int *len) { out_str(obj_gets(m, keyf("node%d", i)), s, len); }
 
 #define PROP(get, set, T, AT, RT, key) \
     API RT zalvabexGfxModelData##get(Obj *m) { T v; obj_get(m, key, &v, sizeof v); return (RT)v; } \
@@ -415,8 +359,10 @@ API Obj *zalvabexGfxModelInstanceConstruct(Obj *m, void **mtls, int n, const uin
     obj_set(o, "stamp", stamp, 16);
     if (!mtls)
         n = material_count(m);
-    for (int i = 0; i < n; i++)
-        obj_setp(o, k("mi%d", i), mtlinst_new(mtls ? mtls[i] : zalvabexGfxModelDataGetMaterial(m, (uint32_t)i)));
+    for (int i = 0; i < n; i++) {
+        void *mi = mtlinst_new(mtls ? mtls[i] : zalvabexGfxModelDataGetMaterial(m, (uint32_t)i));
+        obj_setp(o, keyf("mi%d", i), mi);
+    }
     obj_seti(o, "nmi", n);
     reg(g_insts, &g_ninsts, o, 1);
     return o;
@@ -434,28 +380,28 @@ API void zalvabexGfxModelInstanceRemoveRef(Obj *o)
         return;
     reg(g_insts, &g_ninsts, o, 0);
     for (int i = obj_geti(o, "nmi"); i-- > 0;)
-        zalvabexGfxMaterialInstanceDelete(obj_getp(o, k("mi%d", i)));
+        zalvabexGfxMaterialInstanceDelete(obj_getp(o, keyf("mi%d", i)));
     for (int i = obj_geti(o, "nnodeobj"); i-- > 0;)
-        obj_free(obj_getp(o, k("nodeobj%d", i)));
+        obj_free(obj_getp(o, keyf("nodeobj%d", i)));
     model_change(obj_getp(o, "model"), 0, -1);
     obj_free(o);
 }
 
 API int zalvabexGfxModelInstanceGetMaterialCount(Obj *o) { return obj_geti(o, "nmi"); }
-API void *zalvabexGfxModelInstanceGetMaterialInstance(Obj *o, uint32_t i) { return i < (uint32_t)obj_geti(o, "nmi") ? obj_getp(o, k("mi%d", i)) : NULL; }
+API void *zalvabexGfxModelInstanceGetMaterialInstance(Obj *o, uint32_t i) { return i < (uint32_t)obj_geti(o, "nmi") ? obj_getp(o, keyf("mi%d", i)) : NULL; }
 
 API void zalvabexGfxModelInstanceSetMaterial(Obj *o, int i, void *mtl)
 {
     if (!obj_live(o) || i < 0 || i >= obj_geti(o, "nmi"))
         return;
-    zalvabexGfxMaterialInstanceDelete(obj_getp(o, k("mi%d", i)));
-    obj_setp(o, k("mi%d", i), mtlinst_new(mtl));
+    zalvabexGfxMaterialInstanceDelete(obj_getp(o, keyf("mi%d", i)));
+    obj_setp(o, keyf("mi%d", i), mtlinst_new(mtl));
 }
 
 static int motion_find(Obj *o, const char *name, Motion *mo)
 {
     for (int i = 0, n = obj_geti(o, "nmot"); i < n; i++) {
-        obj_get(o, k("mot%d", i), mo, sizeof *mo);
+        obj_get(o, keyf("mot%d", i), mo, sizeof *mo);
         if (!strcmp(mo->name, name))
             return i;
     }
@@ -474,9 +420,9 @@ API void zalvabexGfxModelInstanceAddMotion(Obj *o, const char *name, void *data,
     snprintf(mo.stack, sizeof mo.stack, "%s", stack);
     mo.data = data, mo.start = start, mo.end = end, mo.loop = loop != 0, mo.combine = combine != 0;
     if (i < 0)
-        push(o, "nmot", "mot%d", &mo, sizeof mo);
+        obj_push(o, "nmot", "mot%d", &mo, sizeof mo);
     else
-        obj_set(o, k("mot%d", i), &mo, sizeof mo);
+        obj_set(o, keyf("mot%d", i), &mo, sizeof mo);
 }
 
 API RBOOL zalvabexGfxModelInstanceContainsMotion(Obj *o, const char *name)
@@ -533,7 +479,7 @@ static List *names_list(Obj *o, const char *count, const char *fmt, size_t off, 
     List *l = list_new(obj_geti(o, count), 64);
     char item[sizeof(Motion)];
     for (int i = 0; i < l->n; i++) {
-        obj_get(o, k(fmt, i), item, size);
+        obj_get(o, keyf(fmt, i), item, size);
         memcpy(list_at(l, i), item + off, 64);
     }
     return l;
@@ -563,21 +509,21 @@ API void zalvabexGfxModelInstanceSetMorphBlend(Obj *o, const char *name, float b
     char item[64] = "";
     if (!obj_live(o))
         return;
-    if (!obj_get(o, ks("morph:", name), &v, sizeof v)) {
+    if (!obj_get(o, keyf("morph:%s", name), &v, sizeof v)) {
         snprintf(item, sizeof item, "%s", name);
-        push(o, "nmorph", "morph%d", item, sizeof item);
+        obj_push(o, "nmorph", "morph%d", item, sizeof item);
     }
-    obj_setf(o, ks("morph:", name), blend);
+    obj_setf(o, keyf("morph:%s", name), blend);
 }
 
-API float zalvabexGfxModelInstanceGetMorphBlend(Obj *o, const char *name) { return obj_getf(o, ks("morph:", name)); }
+API float zalvabexGfxModelInstanceGetMorphBlend(Obj *o, const char *name) { return obj_getf(o, keyf("morph:%s", name)); }
 API void zalvabexGfxModelInstanceGetStampGUID(Obj *o, uint8_t *g) { obj_get(o, "stamp", g, 16); }
 API RBOOL zalvabexGfxModelInstanceIsVrm(Obj *o) { return zalvabexGfxModelDataIsVrm(obj_getp(o, "model")); }
 
 /* The instances made with a stamp GUID, each pointer valid while the instance lives. */
 API List *zalvabexGfxModelInstanceCreateListByStampID(const uint8_t *guid, int *count)
 {
-    pthread_mutex_lock(&g_lock);
+    zlock();
     List *l = list_new(g_ninsts, sizeof(Obj *));
     int n = 0;
     for (int i = 0; i < g_ninsts; i++) {
@@ -586,7 +532,7 @@ API List *zalvabexGfxModelInstanceCreateListByStampID(const uint8_t *guid, int *
         if (!memcmp(g, guid, 16))
             memcpy(list_at(l, n++), &g_insts[i], sizeof(Obj *));
     }
-    pthread_mutex_unlock(&g_lock);
+    zunlock();
     *count = l->n = n;
     return l;
 }
@@ -600,12 +546,12 @@ static Obj *node_obj(Obj *o, int i)
 {
     if (!obj_live(o) || i < 0)
         return NULL;
-    Obj *n = obj_getp(o, k("nodeobj%d", i));
+    Obj *n = obj_getp(o, keyf("nodeobj%d", i));
     if (!n) {
         n = obj_new(KIND_NODE);
         obj_setp(n, "inst", o);
         obj_seti(n, "index", i);
-        obj_setp(o, k("nodeobj%d", i), n);
+        obj_setp(o, keyf("nodeobj%d", i), n);
         if (i >= obj_geti(o, "nnodeobj"))
             obj_seti(o, "nnodeobj", i + 1);
     }
@@ -624,19 +570,19 @@ API void zalvabexGfxModelInstanceSetNodeMatrix(Obj *o, const char *name, Mat4 mt
         return;
     if (i < 0)
         i = node_add(m, name, 0);
-    obj_set(o, k("matrix%d", i), &mtx, sizeof mtx);
+    obj_set(o, keyf("matrix%d", i), &mtx, sizeof mtx);
 }
 
 static Obj *node_rel(Obj *n, int rel)
 {
     Obj *o = obj_getp(n, "inst"), *m = obj_getp(o, "model");
-    int i = obj_geti(n, "index"), parent = obj_geti(m, k("parent%d", i));
+    int i = obj_geti(n, "index"), parent = obj_geti(m, keyf("parent%d", i));
     if (!obj_live(n) || !obj_live(m))
         return NULL;
     if (rel == 0)
         return node_obj(o, parent);
     for (int j = rel == 1 ? 0 : i + 1, c = obj_geti(m, "nnode"); j < c; j++)
-        if (obj_geti(m, k("parent%d", j)) == (rel == 1 ? i : parent) && j != 0)
+        if (obj_geti(m, keyf("parent%d", j)) == (rel == 1 ? i : parent) && j != 0)
             return node_obj(o, j);
     return NULL;
 }
@@ -650,12 +596,12 @@ API Mat4 zalvabexGfxNodeInstanceGetWorldMatrix(Obj *n)
 {
     Mat4 w = { { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 } }, l;
     for (Obj *p = n; obj_live(p); p = zalvabexGfxNodeInstanceGetParent(p))
-        if (obj_get(obj_getp(p, "inst"), k("matrix%d", obj_geti(p, "index")), &l, sizeof l))
+        if (obj_get(obj_getp(p, "inst"), keyf("matrix%d", obj_geti(p, "index")), &l, sizeof l))
             w = zalvabexMathMatrix4Mul(w, l);
     return w;
 }
 
-API void zalvabexGfxNodeInstanceSetIgnoreMotion(Obj *n, int channel, BOOL32 flg) { obj_seti(n, k("ignore%d", channel), flg != 0); }
+API void zalvabexGfxNodeInstanceSetIgnoreMotion(Obj *n, int channel, BOOL32 flg) { obj_seti(n, keyf("ignore%d", channel), flg != 0); }
 
 /* ---- settings an instance keeps ---- */
 
@@ -670,7 +616,7 @@ API void zalvabexGfxModelInstanceSetBuildingLightOn(Obj *o, BOOL32 v) { obj_seti
 API void zalvabexGfxModelInstanceEnableFrustumCulling(Obj *o, BOOL32 v) { obj_seti(o, "culling", v != 0); }
 API void zalvabexGfxModelInstanceClearNodePosturePhysicsOverrideFlag(Obj *o) { obj_seti(o, "physicsOverride", 0); }
 API void zalvabexGfxModelInstanceVrmTeleportRequest(Obj *o) { obj_seti(o, "teleports", obj_geti(o, "teleports") + 1); }
-API void zalvabexGfxModelInstanceSetLODThreshold(Obj *o, int level, float v) { obj_setf(o, k("lod%d", level), v); }
+API void zalvabexGfxModelInstanceSetLODThreshold(Obj *o, int level, float v) { obj_setf(o, keyf("lod%d", level), v); }
 API void zalvabexGfxModelInstanceSetUseLOD(Obj *o, BOOL32 v) { obj_seti(o, "useLOD", v != 0); }
 /* The model has one level, drawn whenever LOD is in use. */
 API int zalvabexGfxModelInstanceGetUseLODLevel(Obj *o) { return obj_geti(o, "useLOD") ? 0 : -1; }

@@ -13,8 +13,6 @@
 #include <stdio.h>
 #include <stdlib.h>
 
-Mat4 zalvabexMathMatrix4Mul(Mat4 a, Mat4 b);
-
 enum { KIND_WORLD = 0x50574C44, KIND_BODY = 0x50424459, KIND_VEHICLE = 0x50564843, KIND_POBJ = 0x504F424A,
        KIND_TARGET = 0x5054474E, MAX_BODIES = 256, MAX_PAIRS = 256, MAX_NODES = 32, MAX_INACTIVE = 64 };
 enum { N_UPDATE, N_START, N_CONTACT, N_END, N_DESTROY };
@@ -34,7 +32,6 @@ typedef struct {
 typedef struct { Obj *body; char name[64]; Mat4 m; int control; } Node;
 typedef struct { Mat4 local, world; Obj *parent; int enabled, count; Node node[MAX_NODES]; } PObj;
 
-static const Mat4 IDENTITY = { { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 } };
 static const Vec3 ZERO;
 static uint32_t g_inactive[MAX_INACTIVE];
 static int g_ninactive, g_next_id;
@@ -424,11 +421,7 @@ API void zalvabexPhysicsPhysicsNodeSetRstitution(Obj *o, float v) { obj_setf(o, 
 API void zalvabexPhysicsPhysicsNodeSetFriction(Obj *o, float v) { obj_setf(o, "friction", v); }
 API void zalvabexPhysicsPhysicsNodeSetName(Obj *o, const char *name) { obj_sets(o, "name", name); }
 
-API void zalvabexPhysicsPhysicsNodeGetName(Obj *o, const char **name, int32_t *length)
-{
-    *name = obj_gets(o, "name");
-    *length = (int32_t)strlen(*name);
-}
+API void zalvabexPhysicsPhysicsNodeGetName(Obj *o, const char **name, int32_t *length) { out_str(obj_gets(o, "name"), name, length); }
 
 API void zalvabexPhysicsPhysicsNodeSetWorldMatrix(Obj *o, Mat4 m) { BODY(o); b->mtx = m; }
 API Mat4 zalvabexPhysicsPhysicsNodeGetWorldMatrix(Obj *o) { BODY(o, IDENTITY); return b->mtx; }
@@ -590,20 +583,8 @@ API Obj *zalvabexPhysicsPhysicsObjectGetCollider(Obj *o, const char *name) { ret
 API void zalvabexPhysicsPhysicsObjectSetDisplayID(void *o, uint32_t id) { obj_seti(o, "displayID", (int)id); }
 API uint32_t zalvabexPhysicsPhysicsObjectGetDisplayID(void *o) { return (uint32_t)obj_geti(o, "displayID"); }
 
-API void zalvabexPhysicsPhysicsObjectSetPickupID(void *o, uint16_t id)
-{
-    obj_seti(o, "pickupID", id);
-    if (obj_live(o) && !obj_geti(o, "stopPickup"))
-        pick_set(o, id);
-}
-
-API void zalvabexPhysicsPhysicsObjectStopPickup(void *o, BOOL32 stop)
-{
-    int id;
-    obj_seti(o, "stopPickup", stop != 0);
-    if (obj_live(o))
-        pick_set(o, !stop && obj_get(o, "pickupID", &id, sizeof id) ? id : -1);
-}
+API void zalvabexPhysicsPhysicsObjectSetPickupID(void *o, uint16_t id) { pickup(o, id, obj_geti(o, "stopPickup")); }
+API void zalvabexPhysicsPhysicsObjectStopPickup(void *o, BOOL32 stop) { pickup(o, -1, stop); }
 
 API void zalvabexPhysicsPhysicsObjectSetParent(Obj *o, Obj *parent, const char *nodename) { POBJ(o); P->parent = parent; }
 

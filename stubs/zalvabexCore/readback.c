@@ -7,14 +7,6 @@
 #include <math.h>
 #include <stdlib.h>
 
-Mat4 zalvabexMathMatrix4Mul(Mat4 a, Mat4 b), zalvabexMathMatrix4Inverse(Mat4 a);
-float zalvabexNonameGetMainWindowWidth(void), zalvabexNonameGetMainWindowHeight(void);
-int zalvabexGfxGameViewGetCurrentGameView3DScreenWidth(void), zalvabexGfxGameViewGetCurrentGameView3DScreenHeight(void);
-void *zalvabexGfxTextureCreateWithFormat(int w, int h, int fmt, int mips);
-void zalvabexGfxTextureEnableWrite(void *t), zalvabexGfxTextureApply(void *t);
-int zalvabexGfxTextureGetWidth(void *t), zalvabexGfxTextureGetHeight(void *t);
-void zalvabexGfxTextureStoreSubImage2DUInt32(void *t, int x, int y, int w, int h, const uint32_t *b, int fmt, int sx, int sy, int stride, int level);
-
 enum { NO_ID = 0xffff, MAX_PICK = 256, MAX_IDS = 64, KIND_VOLUME = 0x564f4c55, FMT_R16 = 3, FMT_DEPTH = 9 };
 typedef struct { int n; uint16_t id[MAX_IDS]; } Ids;
 typedef struct { Vec3 start, end; } Segment;
@@ -29,17 +21,6 @@ static float g_depth[MAX_PICK];
 static void *g_pick_tex, *g_depth_tex;
 
 static uint32_t *fill(uint32_t *b, size_t n, uint32_t v) { while (n--) b[n] = v; return b; }
-
-static void view_size(Obj *v, int *w, int *h)
-{
-    int s[2], r[4];
-    if (obj_get(v, "viewportSize", s, sizeof s))
-        *w = s[0], *h = s[1];
-    else if (obj_get(v, "viewport", r, sizeof r))
-        *w = r[2], *h = r[3];
-    else
-        *w = (int)zalvabexNonameGetMainWindowWidth(), *h = (int)zalvabexNonameGetMainWindowHeight();
-}
 
 static uint32_t byte(float c) { return (uint32_t)lroundf((c < 0 ? 0 : c > 1 ? 1 : c) * 255); }
 uint32_t color_rgba(Color c) { return byte(c.r) | byte(c.g) << 8 | byte(c.b) << 16 | byte(c.a) << 24; }
@@ -142,7 +123,7 @@ static Mat4 camera(Obj *v)
 {
     Mat4 p, w;
     if (!obj_get(v, "proj", &p, sizeof p))
-        return (Mat4){ { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 } };
+        return IDENTITY;
     obj_get(v, "view", &w, sizeof w);
     return zalvabexMathMatrix4Mul(w, p);
 }
@@ -235,6 +216,7 @@ API RBOOL zalvabexGfxViewVolumeSegmentClip(Obj *vol, Segment s, Segment *out)
 void pick_set(void *obj, int id)
 {
     int i = 0;
+    zlock();
     while (i < g_npick && g_pick[i].obj != obj)
         i++;
     if (i < g_npick)
@@ -243,15 +225,18 @@ void pick_set(void *obj, int id)
         g_pick[g_npick].obj = obj;
         g_pick[g_npick++].id = id;
     }
+    zunlock();
 }
 
 /* The ids under any point of a view with a pickup frame, the top one first. */
 static int picks(Obj *v, uint16_t *ids, int max)
 {
     int n = 0;
+    zlock();
     for (int i = g_npick; obj_geti(v, "pickupFrame") > 0 && i-- > 0 && n < max;)
         if (obj_live(g_pick[i].obj))
             ids[n++] = (uint16_t)g_pick[i].id;
+    zunlock();
     return n;
 }
 

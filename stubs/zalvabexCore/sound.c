@@ -2,10 +2,8 @@
  * a wave sound is the real header and samples of a WAV file, and each SE player keeps its
  * settings and a clock, so it knows where it is, and ends when its passes are played. */
 #include "zalvabex.h"
-#include <stdio.h>
 #include <stdlib.h>
 #include <math.h>
-#include <time.h>
 
 typedef struct {
     int channels;
@@ -39,15 +37,11 @@ static uint32_t le(const unsigned char *p, int n)
 
 API Obj *zalvabexSoundWaveSoundLoadSound(const char *path)
 {
-    FILE *f = fopen(path, "rb");
-    if (!f)
+    size_t got;
+    unsigned char *b = read_file(path, &got);
+    if (!b)
         return NULL;
-    fseek(f, 0, SEEK_END);
-    long size = ftell(f);
-    unsigned char *b = malloc(size > 12 ? size : 12);
-    rewind(f);
-    size = (long)fread(b, 1, size, f);
-    fclose(f);
+    long size = (long)got;
     unsigned char *fmt = NULL, *data = NULL;
     uint32_t data_len = 0;
     if (size >= 12 && !memcmp(b, "RIFF", 4) && !memcmp(b + 8, "WAVE", 4))
@@ -120,13 +114,6 @@ API void zalvabexSoundSoundSystemSetListenerMatrix(Mat4 m) { g_listener = m; }
 API void zalvabexSoundSoundSystemSetDistanceScaleMaxDistance(float d) { g_max_distance = d; }
 API BOOL32 zalvabexSoundCheckAndRecoverSoundDeviceIfNeeded(void) { return 1; }
 
-static double now(void)
-{
-    struct timespec t;
-    clock_gettime(CLOCK_MONOTONIC, &t);
-    return t.tv_sec + t.tv_nsec * 1e-9;
-}
-
 static void release(Player *p)
 {
     obj_release(p->wave);
@@ -138,7 +125,7 @@ static Player *player(int id)
 {
     Player *p = id >= 0 && id < MAX_PLAYERS && g_players[id].wave ? &g_players[id] : NULL;
     Wave *w = p ? wave(p->wave) : NULL;
-    if (w && p->playing && p->loops && p->seek + (now() - p->t0) * w->rate * p->speed >= (double)w->frames * p->loops)
+    if (w && p->playing && p->loops && p->seek + (znow() - p->t0) * w->rate * p->speed >= (double)w->frames * p->loops)
         release(p), p = NULL;
     return p;
 }
@@ -147,7 +134,7 @@ static Player *player(int id)
 static uint32_t position(Player *p)
 {
     Wave *w = wave(p->wave);
-    double f = p->seek + (p->playing ? (now() - p->t0) * w->rate * p->speed : 0);
+    double f = p->seek + (p->playing ? (znow() - p->t0) * w->rate * p->speed : 0);
     double end = w->loop_end > 0 ? (double)w->loop_end : w->frames, start = w->loop_start < end ? w->loop_start : 0;
     return (uint32_t)(f >= end && end > start ? start + fmod(f - end, end - start) : f);
 }
@@ -155,15 +142,19 @@ static uint32_t position(Player *p)
 API int zalvabexSoundGetSEId(Obj *o, int type, int surround, int rolloff, float min_dist, float max_dist)
 {
     int busy = 0, id = -1;
+    zlock();
     for (int i = 0; i < MAX_PLAYERS; i++)
         if (!player(i))
             id = id < 0 ? i : id;
         else
             busy += g_players[i].type == type;
     if (!wave(o) || id < 0 || (type < g_type_count && busy >= g_type_max[type]))
-        return -1;
-    o->refs++;
-    g_players[id] = (Player){ o, type, surround, rolloff, 1, 0, 0, min_dist, max_dist, 1, 0, 1 };
+        id = -1;
+    else {
+        o->refs++;
+        g_players[id] = (Player){ o, type, surround, rolloff, 1, 0, 0, min_dist, max_dist, 1, 0, 1 };
+    }
+    zunlock();
     return id;
 }
 
@@ -173,7 +164,7 @@ static void start(int id, int is3d, Vec3 pos)
     if (!p)
         return;
     p->playing = 1;
-    p->t0 = now();
+    p->t0 = znow();
     p->seek = 0;
     if (is3d)
         p->is3d = 1, p->pos = pos;
@@ -204,7 +195,7 @@ API void zalvabexSoundSoundSystemSeekPosition(int id, uint32_t pos)
 {
     Player *p = player(id);
     if (p)
-        p->seek = pos, p->t0 = now();
+        p->seek = pos, p->t0 = znow();
 }
 
 API void zalvabexSoundSoundSystemSetLoopCount(int id, int count)
@@ -237,7 +228,7 @@ API void zalvabexSoundSetSESpeed(int id, float v)
     Player *p = player(id);
     if (p) {
         p->seek = position(p);
-        p->t0 = now();
+        p->t0 = znow();
         p->speed = v;
     }
 }

@@ -1,11 +1,9 @@
 /* Stand-in for zalvabexCore.dll: SpriteBatch. It draws nothing: queued sprites, rectangles, text and
  * command buffer makers are kept as records (texture, matrix, colour, clip) in the batch's ext until
- * zalvabexGfxSpriteBatchDraw turns them into commands with clearItems set. */
+ * zalvabexGfxSpriteBatchDraw drops them with clearItems set. */
 #include "zalvabex.h"
 #include <math.h>
 #include <stdlib.h>
-
-Mat4 zalvabexMathMatrix4Mul(Mat4 a, Mat4 b);
 
 enum { KIND_SPRITEBATCH = 0x53505254, MAXCLIP = 64 };
 enum { REC_SPRITE, REC_SPRITE_VR, REC_FILL_RECT, REC_LINE_RECT, REC_TEXT, REC_MAKER };
@@ -100,7 +98,7 @@ API void zalvabexGfxSpriteBatchDrawText(void *sb, Mat4 mtx, void *font, const ch
 
 API void zalvabexGfxSpriteBatchAddCommandBufferMaker(void *sb, void *maker)
 {
-    queue(sb, REC_MAKER, (Mat4){ { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 } }, maker, (Vec2){ 0, 0 }, (Vec2){ 0, 0 }, (Color){ 1, 1, 1, 1 }, 0, 0);
+    queue(sb, REC_MAKER, IDENTITY, maker, (Vec2){ 0, 0 }, (Vec2){ 0, 0 }, (Color){ 1, 1, 1, 1 }, 0, 0);
 }
 
 /* Sprites queued after this are marked as masked until ResetMask. */

@@ -30,18 +30,22 @@ API Obj *zalvabexBaseTaskAddExternalTask(int id, TaskProc proc)
     Obj *o = obj_new(KIND_TASK);
     obj_seti(o, "id", id);
     obj_setp(o, "proc", (void *)proc);
+    zlock();
     if (g_task_count < MAX_TASKS)
         g_tasks[g_task_count++] = o;
+    zunlock();
     return o;
 }
 
 API void zalvabexBaseTaskRemoveExternalTask(Obj *o)
 {
+    zlock();
     for (int i = 0; i < g_task_count; i++)
         if (g_tasks[i] == o) {
             memmove(g_tasks + i, g_tasks + i + 1, (--g_task_count - i) * sizeof *g_tasks);
             break;
         }
+    zunlock();
 }
 
 API RBOOL zalvabexBaseTaskDeleteExternalTask(Obj *o)
@@ -58,8 +62,10 @@ API RBOOL zalvabexBaseTaskDeleteExternalTask(Obj *o)
 static void call(int type, float delta)
 {
     Obj *list[MAX_TASKS];
+    zlock();
     int n = g_task_count;
     memcpy(list, g_tasks, n * sizeof *list);
+    zunlock();
     for (int i = 0; i < n; i++) {
         if (!obj_live(list[i]) || obj_geti(list[i], "started") != (type != 0))
             continue;

@@ -5,16 +5,12 @@
  * header. Textures loaded from files are shared by path. */
 #include "zalvabex.h"
 #include <dirent.h>
-#include <pthread.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <strings.h>
-#include <sys/stat.h>
 
 enum { KIND_TEXTURE = 0x54455854, FMT_RGBA = 0, FMT_SRGBA8 = 11, FMT_SRGB8 = 12, FMT_RGB10_A2 = 13 };
 
-/* Guards the shared-by-path list (g_files, g_nfiles). */
-static pthread_mutex_t g_lock = PTHREAD_MUTEX_INITIALIZER;
 static Obj **g_files;
 static int g_nfiles;
 static char *g_dirs[64];
@@ -33,14 +29,14 @@ int ref_change(void *o, int ex, int d)
 
 static void tex_change(void *t, int ex, int d)
 {
-    pthread_mutex_lock(&g_lock);
+    zlock();
     if (ref_change(t, ex, d) == 0) {
         for (int i = 0; i < g_nfiles; i++)
             if (g_files[i] == t)
                 g_files[i] = g_files[--g_nfiles];
         obj_free(t);
     }
-    pthread_mutex_unlock(&g_lock);
+    zunlock();
 }
 
 void tex_unref(void *t) { tex_change(t, 0, -1); }
@@ -87,26 +83,6 @@ static uint32_t *bmp_pixels(const uint8_t *b, size_t n, int w, int h)
     return px;
 }
 
-static uint8_t *read_file(const char *path, size_t *n)
-{
-    FILE *f = fopen(path, "rb");
-    if (!f)
-        return NULL;
-    fseek(f, 0, SEEK_END);
-    long len = ftell(f);
-    rewind(f);
-    uint8_t *b = malloc(len > 0 ? (size_t)len : 1);
-    *n = fread(b, 1, len > 0 ? (size_t)len : 0, f);
-    fclose(f);
-    return b;
-}
-
-static int64_t mtime(const char *path)
-{
-    struct stat st;
-    return stat(path, &st) ? -1 : (int64_t)st.st_mtim.tv_sec * 1000000000 + st.st_mtim.tv_nsec;
-}
-
 /* The file a texture path names: as given (backslashes read as slashes), else found under the
  * pushed base directories, innermost first. */
 static const char *resolve(const char *path, char *buf, size_t size)
@@ -116,9 +92,9 @@ static const char *resolve(const char *path, char *buf, size_t size)
     for (char *c = p; *c; c++)
         if (*c == '\\')
             *c = '/';
-    for (int i = g_ndirs; mtime(p) < 0 && i-- > 0;) {
+    for (int i = g_ndirs; file_mtime(p) < 0 && i-- > 0;) {
         snprintf(buf, size, "%s/%s", g_dirs[i], p);
-        if (mtime(buf) >= 0)
+        if (file_mtime(buf) >= 0)
             return buf;
     }
     snprintf(buf, size, "%s", p);
@@ -171,7 +147,7 @@ static int tex_read(Obj *t)
     uint8_t *b = read_file(path, &n);
     int ok = tex_image(t, b, n);
     free(b);
-    obj_set(t, "mtime", &(int64_t){ mtime(path) }, sizeof(int64_t));
+    obj_set(t, "mtime", &(int64_t){ file_mtime(path) }, sizeof(int64_t));
     return ok;
 }
 
@@ -182,7 +158,7 @@ void *tex_load(const char *path, int srgb)
     Obj *t = NULL;
     resolve(path, buf, sizeof buf);
     full_path(buf, full);
-    pthread_mutex_lock(&g_lock);
+    zlock();
     for (int i = 0; i < g_nfiles && !t; i++)
         if (!strcmp(obj_gets(g_files[i], "full"), full))
             (t = g_files[i])->refs++;
@@ -197,7 +173,7 @@ void *tex_load(const char *path, int srgb)
             t = NULL;
         }
     }
-    pthread_mutex_unlock(&g_lock);
+    zunlock();
     return t;
 }
 
@@ -281,17 +257,12 @@ API void zalvabexGfxTextureSetAnisotropy(void *t, float v) { obj_setf(t, "aniso"
 API void zalvabexGfxTexturSetGuid(void *t, const uint8_t *g) { obj_set(t, "guid", g, 16); }
 API void zalvabexGfxTextureGetGuid(void *t, uint8_t *g) { obj_get(t, "guid", g, 16); }
 
-API void zalvabexGfxTextureGetFilePath(void *t, const char **s, int *len)
-{
-    *s = obj_gets(t, "path");
-    *len = (int)strlen(*s);
-}
+API void zalvabexGfxTextureGetFilePath(void *t, const char **s, int *len) { out_str(obj_gets(t, "path"), s, len); }
 
 API void zalvabexGfxTextureGetFileName(void *t, const char **s, int *len)
 {
     const char *p = obj_gets(t, "path"), *slash = strrchr(p, '/');
-    *s = slash ? slash + 1 : p;
-    *len = (int)strlen(*s);
+    out_str(slash ? slash + 1 : p, s, len);
 }
 
 API void zalvabexGfxTextureRenamePath(void *t, const char *path) { set_path(t, path); }
@@ -299,7 +270,7 @@ API void zalvabexGfxTextureRenamePath(void *t, const char *path) { set_path(t, p
 API RBOOL zalvabexGfxTextureIsReloadRequired(void *t)
 {
     int64_t was;
-    return obj_get(t, "mtime", &was, sizeof was) && mtime(obj_gets(t, "path")) != was;
+    return obj_get(t, "mtime", &was, sizeof was) && file_mtime(obj_gets(t, "path")) != was;
 }
 
 API void zalvabexGfxTextureReloadIfLoaded(void *t)
@@ -310,10 +281,10 @@ API void zalvabexGfxTextureReloadIfLoaded(void *t)
 
 API void zalvabexGfxTextureForceReloadFileTextures(void)
 {
-    pthread_mutex_lock(&g_lock);
+    zlock();
     for (int i = 0; i < g_nfiles; i++)
         tex_read(g_files[i]);
-    pthread_mutex_unlock(&g_lock);
+    zunlock();
 }
 
 API void zalvabexGfxTexturePushFindTextureBaseDirectory(const char *dir)
@@ -404,7 +375,7 @@ API void *zalvabexPluginLoaderPluginDescCreateLoadableFileList(const char *dir, 
 {
     DIR *d = opendir(dir);
     Obj *l = NULL;
-    char key[16], path[4096];
+    char path[4096];
     *count = 0;
     for (struct dirent *e; d && (e = readdir(d));) {
         const char *ext = strrchr(e->d_name, '.');
@@ -412,21 +383,14 @@ API void *zalvabexPluginLoaderPluginDescCreateLoadableFileList(const char *dir, 
             continue;
         if (!l)
             l = obj_new(0);
-        snprintf(key, sizeof key, "%d", (*count)++);
         snprintf(path, sizeof path, "%s/%s", dir, e->d_name);
-        obj_sets(l, key, path);
+        obj_sets(l, keyf("%d", (*count)++), path);
     }
     if (d)
         closedir(d);
     return l;
 }
 
-API void zalvabexPluginLoaderPluginGetFileName(void *l, int i, const char **s, int *len)
-{
-    char key[16];
-    snprintf(key, sizeof key, "%d", i);
-    *s = obj_gets(l, key);
-    *len = (int)strlen(*s);
-}
+API void zalvabexPluginLoaderPluginGetFileName(void *l, int i, const char **s, int *len) { out_str(obj_gets(l, keyf("%d", i)), s, len); }
 
 API void zalvabexPluginLoaderPluginDescDeleteLoadableFileList(void *l) { obj_free(l); }

@@ -3,7 +3,6 @@
  * its values on the view under its own name ("SetFogColor" ...; several values as one record);
  * copying a view's rendering environment copies every lighting, sky, fog and effect value. */
 #include "zalvabex.h"
-#include <stdio.h>
 
 typedef struct { float f[2]; } F2;
 typedef struct { float f[3]; } F3;
@@ -82,9 +81,7 @@ API void zalvabexGfxGameViewSetLutMap(Obj *v, const uint8_t *guid, float time)
 
 API void zalvabexGfxGameViewSetCloudShadowTexture(Obj *v, int slot, void *tex)
 {
-    char key[32];
-    snprintf(key, sizeof key, "SetCloudShadowTexture%d", slot);
-    obj_setp(v, key, tex);
+    obj_setp(v, keyf("SetCloudShadowTexture%d", slot), tex);
 }
 
 API void zalvabexGfxGameViewUse2DGizmo(Obj *v) { obj_seti(v, "Use2DGizmo", 1); }

@@ -53,8 +53,23 @@ void *obj_getp(const void *o, const char *key);
 void obj_sets(void *o, const char *key, const char *s);
 const char *obj_gets(const void *o, const char *key);
 
-/* A UTF-16 string from C# (wchar_t is 4 bytes on Linux, so UTF-16 arrives as uint16_t). */
-size_t u16len(const uint16_t *s);
+/* A key formatted printf-style, in one of a few buffers of the calling thread that later calls
+ * reuse: use it at once. Keys are cut to 63 bytes, as the store keeps them. */
+const char *keyf(const char *fmt, ...);
+/* Appends a value to a list kept on an object: count holds its length, fmt (with %d) names each
+ * item. Returns the item's index. */
+int obj_push(void *o, const char *count, const char *fmt, const void *v, size_t size);
+/* Appends printf-style text to a string kept on an object. */
+void obj_appendf(void *o, const char *key, const char *fmt, ...);
+/* The core's (recursive) lock: held while a shared registry changes; no callback runs under it. */
+void zlock(void);
+void zunlock(void);
+/* Hands a string out as the managed side takes it: its pointer and its length. */
+void out_str(const char *s, const char **str, int *len);
+/* The whole of a file, zero-terminated, to free(); NULL if unreadable. size (if not NULL) gets
+ * its length. file_mtime: its modification time in nanoseconds, -1 when there is no such file. */
+void *read_file(const char *path, size_t *size);
+int64_t file_mtime(const char *path);
 
 /* Writes a line to the log: stdout and every registered external logger. */
 void zlog(unsigned type, const char *fmt, ...);
@@ -75,15 +90,16 @@ void *mtlinst_new(void *mtl);
  * "frames") and settings that have no getter. znow: seconds on a monotonic clock. */
 Obj *zsys(void);
 double znow(void);
-/* Error bits that Entry reads (getGfxErrorFlag, getSndErrorFlag, popLastError); a part that fails
- * sets them. */
-extern unsigned g_gfx_error, g_snd_error, g_platform_error;
+/* The error that Entry's popLastError reads; the plugin scan sets it. */
+extern unsigned g_platform_error;
 /* Drops one value stored on an object; obj_count: the live objects. */
 void obj_unset(void *o, const char *key);
 size_t obj_count(void);
 /* Runs a game view's draw work (hooks, commands) in zalvabexGfxGameViewDraw; gameview.c has an
  * empty weak default, the graphics part the real one. */
 void view_draw_callbacks(Obj *view);
+/* A view's size: its viewport size, else its viewport, else the main window's (gameview.c). */
+void view_size(Obj *v, int *w, int *h);
 
 /* Graphics read-back and draw work (readback.c, drawhook.c). g_drawn: the view drawn last;
  * color_rgba, view_rgba: a colour, a view's background colour, as one RGBA8 pixel (R in the low
@@ -104,7 +120,17 @@ void pickup(void *o, int id, int stop);
  * drawhook.c has an empty weak default. */
 void view_each_geometry(Obj *view, void (*fn)(void *gi, void *arg), void *arg);
 
-/* The whole of a file as a zero-terminated string to free(), or NULL (model.c). */
-char *read_text(const char *path);
+/* Exports that other parts of the stand-in call: matrices (math.c; IDENTITY is the identity),
+ * textures (texture.c), the window and view (entry.c, gameview.c), materials (material.c). */
+extern const Mat4 IDENTITY;
+Mat4 zalvabexMathMatrix4Mul(Mat4 a, Mat4 b), zalvabexMathMatrix4Inverse(Mat4 a);
+void *zalvabexGfxTextureCreateWithFormat(int w, int h, int fmt, int mips);
+int zalvabexGfxTextureGetWidth(void *t), zalvabexGfxTextureGetHeight(void *t);
+void zalvabexGfxTextureGetPixels(void *t, uint32_t *buf, int level);
+void zalvabexGfxTextureEnableWrite(void *t), zalvabexGfxTextureApply(void *t);
+void zalvabexGfxTextureStoreSubImage2DUInt32(void *t, int x, int y, int w, int h, const uint32_t *b, int fmt, int sx, int sy, int stride, int level);
+float zalvabexNonameGetMainWindowWidth(void), zalvabexNonameGetMainWindowHeight(void);
+int zalvabexGfxGameViewGetCurrentGameView3DScreenWidth(void), zalvabexGfxGameViewGetCurrentGameView3DScreenHeight(void);
+void zalvabexGfxMaterialRemoveRef(void *m), zalvabexGfxMaterialInstanceDelete(void *i);
 
 #endif

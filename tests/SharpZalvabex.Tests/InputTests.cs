@@ -6,7 +6,7 @@ namespace SharpZalvabex.Tests
 {
     public class InputTests
     {
-        // The stand-in's one way to move a device's raw input (no device exists here).
+        // Test-only export of the stand-in: moves a device's raw input (no device exists here).
         [DllImport("zalvabexCore.dll")]
         static extern void zalvabexStandInSetInput(int device, int input, float value);
 

@@ -1,6 +1,6 @@
-using System.IO;
 using Mellero.Common.GameData;
 using Xunit;
+using static SharpZalvabex.Tests.GameData.Roms;
 using C = Mellero.Common.GameData.InputBindings.Category;
 using D = Mellero.Common.GameData.InputBindings.Device;
 
@@ -10,11 +10,8 @@ namespace SharpZalvabex.Tests.GameData
     {
         static InputBindings RoundTrip(InputBindings src)
         {
-            var ms = new MemoryStream();
-            src.save(new BinaryWriter(ms));
-            ms.Position = 0;
             var dst = new InputBindings();
-            dst.load(null, new BinaryReader(ms));
+            dst.load(null, Stream(src.save));
             return dst;
         }
 
@@ -59,18 +56,16 @@ namespace SharpZalvabex.Tests.GameData
         [Fact]
         public void AVersionOneStreamLoadsWithTheDefaultHashOverClearedTables()
         {
-            var ms = new MemoryStream();
-            var w = new BinaryWriter(ms);
-            // version 1: no hash; one table holding action 4 -> ["Enter"]
-            foreach (var n in new[] { 1, 1, 1, 4, 1 })
-                w.Write(n);
-            w.Write(false);
-            w.Write("Enter");
-            ms.Position = 0;
-
             var b = new InputBindings { BaseBindingsHashCode = 9 };
             b.SetInputName(C.Menu, D.Pad, 0, 0, "B");
-            b.load(null, new BinaryReader(ms));
+            b.load(null, Stream(w =>
+            {
+                // version 1: no hash; one table holding action 4 -> ["Enter"]
+                foreach (var n in new[] { 1, 1, 1, 4, 1 })
+                    w.Write(n);
+                w.Write(false);
+                w.Write("Enter");
+            }));
             Assert.Equal(0, b.BaseBindingsHashCode);
             Assert.Equal("Enter", b.GetInputName(C.Map, D.Key, 4, 0));
             Assert.Equal(0, b.GetCount(C.Menu, D.Pad, 0));

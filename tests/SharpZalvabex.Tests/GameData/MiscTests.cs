@@ -40,10 +40,22 @@ namespace SharpZalvabex.Tests.GameData
         }
 
         [Fact]
-        public void AClampThatOnlyTouchesTheCanvasHasNoArea()
+        public void ClampRectangleKeepsTouchingEdgesWithoutAreaAndZeroesAGap()
         {
-            Assert.False(Misc.HasArea(Misc.ClampRectangle(100, 100, new Rectangle(100, 0, 10, 10))));
+            int x = -10, y = 90, w = 30, h = 30;
+            Assert.True(Misc.ClampRectangle(100, 100, ref x, ref y, ref w, ref h));
+            Assert.Equal(new[] { 0, 90, 20, 10 }, new[] { x, y, w, h });
             Assert.True(Misc.HasArea(Misc.ClampRectangle(100, 100, 95, 95, 10, 10)));
+
+            // touching the right edge: a zero-width rectangle, not Empty, and without area
+            x = 100; y = 0; w = 10; h = 10;
+            Assert.True(Misc.ClampRectangle(100, 100, ref x, ref y, ref w, ref h));
+            Assert.Equal(new[] { 100, 0, 0, 10 }, new[] { x, y, w, h });
+            Assert.False(Misc.HasArea(Misc.ClampRectangle(100, 100, new Rectangle(100, 0, 10, 10))));
+
+            x = 200; y = 5; w = 10; h = 10;
+            Assert.False(Misc.ClampRectangle(100, 100, ref x, ref y, ref w, ref h));
+            Assert.Equal(new[] { 0, 0, 0, 0 }, new[] { x, y, w, h });
         }
 
         [Fact]

@@ -1,19 +1,13 @@
 using System;
 using System.Collections.Generic;
-using Mellero.Common;
 using Mellero.Common.Rom;
 using Xunit;
+using static SharpZalvabex.Tests.GameData.Roms;
 
 namespace SharpZalvabex.Tests.GameData
 {
     public class OldFormatTests
     {
-        static Catalog NewCatalog()
-        {
-            Catalog.sInstance = new Catalog();
-            return Catalog.sInstance;
-        }
-
         [Fact]
         public void OldHeroBecomesAnAllyCastWithItsStatsEquipmentAndSkills()
         {

@@ -6,6 +6,7 @@ using Mellero.Common.GameData;
 using Mellero.Common.Rom;
 using Microsoft.Xna.Framework;
 using Xunit;
+using static SharpZalvabex.Tests.GameData.Roms;
 using Cond = Mellero.Common.Rom.Event.Condition;
 
 namespace SharpZalvabex.Tests.GameData
@@ -13,28 +14,7 @@ namespace SharpZalvabex.Tests.GameData
     // Catalog.sInstance is shared: tests that set it must not run at once.
     public class RecordLogicTests
     {
-        static Catalog NewCatalog()
-        {
-            Catalog.sInstance = new Catalog();
-            Catalog.sInstance.getGameSettings(true);
-            return Catalog.sInstance;
-        }
-
-        static T Add<T>(T rom) where T : RomItem
-        {
-            Catalog.sInstance.addItem(rom, Catalog.OVERWRITE_RULES.NEVER);
-            return rom;
-        }
-
         static T Dup<T>(T chunk) where T : IChunk => (T)RomItem.duplicate(chunk);
-
-        static BinaryReader Stream(Action<BinaryWriter> write)
-        {
-            var stream = new MemoryStream();
-            write(new BinaryWriter(stream));
-            stream.Position = 0;
-            return new BinaryReader(stream);
-        }
 
         static float[] Angles(Camera.KeyFrame key)
         {
@@ -65,7 +45,7 @@ namespace SharpZalvabex.Tests.GameData
         }
 
         [Fact]
-        public void OldCameraKeysHoldTheSettingsAnglesWhateverTheSpin()
+        public void OldCameraKeysHoldTheSettingsAnglesWhateverTheSpinAndTheMiddleKeyIsSlerpedHalfway()
         {
             foreach (var spin in new[] { 0, 2 })
             {
@@ -77,6 +57,15 @@ namespace SharpZalvabex.Tests.GameData
                 Assert.Equal(new[] { -40f, 90f }, Angles(cam.keyFrameList[0]));
                 Assert.Equal(new[] { -40f, 30f }, Angles(cam.keyFrameList[2]));
             }
+
+            var from = new ThirdPersonCameraSettings { angle = new Vector3(0, 0, 0), distance = 10f, offset = new Vector3(1, 2, 3) };
+            var to = new ThirdPersonCameraSettings { angle = new Vector3(0, 90, 0), distance = 10f, offset = new Vector3(1, 2, 3) };
+            var slerped = new Camera();
+            slerped.convertOldCameraToNewCamera(1f, default(Camera.TargetType), default(Camera.TargetType), Guid.Empty, Guid.Empty, Vector3.Zero, from, to, 2);
+            Assert.Equal(3, slerped.keyFrameList.Count);
+            var p = slerped.keyFrameList[1].position;
+            float h = 10f * (float)Math.Sqrt(0.5);
+            Assert.Equal(new[] { 1f + h, 2f, 3f + h }, new[] { p.X, p.Y, p.Z }, new Near());
         }
 
         [Fact]

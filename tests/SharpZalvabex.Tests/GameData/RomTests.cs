@@ -5,6 +5,7 @@ using Mellero.Common;
 using Mellero.Common.GameData;
 using Mellero.Common.Rom;
 using Xunit;
+using static SharpZalvabex.Tests.GameData.Roms;
 using Event = Mellero.Common.Rom.Event;
 using Vector2 = Microsoft.Xna.Framework.Vector2;
 
@@ -13,19 +14,6 @@ namespace SharpZalvabex.Tests.GameData
     // Catalog.sInstance is shared: tests that set it must not run at once.
     public class RomTests
     {
-        static Catalog NewCatalog()
-        {
-            Catalog.sInstance = new Catalog();
-            Catalog.sInstance.getGameSettings(true);
-            return Catalog.sInstance;
-        }
-
-        static T Add<T>(T rom) where T : RomItem
-        {
-            Catalog.sInstance.addItem(rom, Catalog.OVERWRITE_RULES.NEVER);
-            return rom;
-        }
-
         static Script.IntAttr Int(int value) => new Script.IntAttr { value = value };
 
         [Fact]
@@ -269,7 +257,7 @@ namespace SharpZalvabex.Tests.GameData
             job.StatusParam.Normalize(GameSettings.StatusIDs, GameSettings.StatusKeys, true);
             job.availableSkills.Add(new SkillInfo { skill = Guid.NewGuid(), level = 4 });
             var menu = new MenuSettings { maxLineNum = 4, resolution = new Vector2(800, 600) };
-            menu.items.Add(new MenuSettings.MenuItem { text = "Buy", action = MenuSettings.MenuItem.ActionType.SHOP_BUY, subItems = { new MenuSettings.MenuItem { name = "sub" } } });
+            menu.items.Add(new MenuSettings.MenuItem { text = "Buy", subItems = { new MenuSettings.MenuItem { name = "sub" } } });
             menu.items[0].visibilitySwitch.condList.Add(condition);
 
             foreach (var chunk in new IChunk[] { gs, script, ev, map, state, job, menu, new Map.BattleSetting { battleBg = Guid.NewGuid(), battleBgCenterZ = 3 } })

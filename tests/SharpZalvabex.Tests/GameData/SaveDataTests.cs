@@ -5,18 +5,13 @@ using Mellero.Common;
 using Mellero.Common.GameData;
 using Microsoft.Xna.Framework;
 using Xunit;
+using static SharpZalvabex.Tests.GameData.Roms;
 
 namespace SharpZalvabex.Tests.GameData
 {
     public class SaveDataTests
     {
-        static T RoundTrip<T>(Action<BinaryWriter> save, Func<BinaryReader, T> load)
-        {
-            var stream = new MemoryStream();
-            save(new BinaryWriter(stream));
-            stream.Position = 0;
-            return load(new BinaryReader(stream));
-        }
+        static T RoundTrip<T>(Action<BinaryWriter> save, Func<BinaryReader, T> load) => load(Stream(save));
 
         [Fact]
         public void EventStateSavedAndLoadedBackIsEqual()

@@ -25,19 +25,9 @@ namespace Mellero.Common.Resource
             DISPLAY_SLICE2D = SPRITE,
         }
 
-        /// <summary>
-        /// Same order as SliceAnimationSet.Item.AnimationType, which converts it by number.
-        /// </summary>
-        public enum AnimationType
-        {
-            ANIMTYPE_SINGLE,
-            ANIMTYPE_REVERSE,
-            ANIMTYPE_LOOP,
-        }
-
         public DirectionType directionType = DirectionType.DIRTYPE_4;
         public int animationFrame = 1;
         public int animationSpeed = 1;
-        public AnimationType animationType = AnimationType.ANIMTYPE_LOOP;
+        public SliceAnimationSet.Item.AnimationType animationType = SliceAnimationSet.Item.AnimationType.ANIMTYPE_LOOP;
     }
 }

@@ -307,13 +307,10 @@ namespace Mellero.Common.Resource
         public override void load(BinaryReader reader)
         {
             base.load(reader);
-            // Paths are not text to translate.
-            BinaryReaderWrapper.sTemporaryIgnore = true;
             path = reader.ReadString();
             source = (ResourceSource)reader.ReadInt32();
             dlcGuid = Util.readGuid(reader);
             relatedPath = reader.ReadString();
-            BinaryReaderWrapper.sTemporaryIgnore = false;
             flags = (OptionFlags)reader.ReadInt32();
         }
     }

@@ -22,7 +22,7 @@ namespace Mellero.Common.Rom
 			ConditionEffectParam,
 		}
 
-		public TargetType Target { get; private set; }
+		private readonly TargetType target;
 
 		public List<EffectParamBase> EffectParamList { get; set; } = new List<EffectParamBase>();
 
@@ -34,7 +34,7 @@ namespace Mellero.Common.Rom
 
 		public EffectParamSettings(TargetType inTarget, bool inUseOldEffectParam)
 		{
-			Target = inTarget;
+			target = inTarget;
 			UseOldEffectParam = inUseOldEffectParam;
 		}
 
@@ -245,7 +245,7 @@ namespace Mellero.Common.Rom
 				case EffectParamBase.EffectType.MapImpact: return MapImpactEffectParamBase.CreateEffectParam(inId);
 				// An item's empty damage formula falls back to the default formula; a skill's or a
 				// condition's counts as 0.
-				case EffectParamBase.EffectType.ConsumptionValueFormula: return new ConsumptionValueFormulaEffectParam(Target != TargetType.ItemEffectParam);
+				case EffectParamBase.EffectType.ConsumptionValueFormula: return new ConsumptionValueFormulaEffectParam(target != TargetType.ItemEffectParam);
 				case EffectParamBase.EffectType.SkillAttribute: return new SkillAttributeEffectParam();
 				case EffectParamBase.EffectType.DamageDrain: return new DamageDrainEffectParam();
 				case EffectParamBase.EffectType.ReferenceId: return new ReferenceIdEffectParam();

@@ -57,7 +57,7 @@ namespace Mellero.Common.Rom
 				writer.Write((int)trigger);
 				writer.Write(graphic.ToByteArray());
 				writer.Write(script.ToByteArray());
-				Condition.writeList(writer, condList);
+				GameSettings.writeList(writer, condList);
 			}
 
 			public void load(BinaryReader reader)
@@ -66,7 +66,7 @@ namespace Mellero.Common.Rom
 				trigger = (Script.Trigger)reader.ReadInt32();
 				graphic = Util.readGuid(reader);
 				script = Util.readGuid(reader);
-				condList = Condition.readList(reader);
+				GameSettings.readList(reader, condList);
 			}
 		}
 
@@ -74,8 +74,8 @@ namespace Mellero.Common.Rom
 		/// One condition. Variable conditions name their variable (local to the event when local
 		/// is set, or by a numeric index from older data while index is not negative); battle AI
 		/// conditions keep their range in index..option, their comparison or target in cond and
-		/// the record they test in refGuid. It saves without a chunk frame, so its fields are read
-		/// back in the same order whatever follows.
+		/// the record they test in refGuid. ActionInfo and AISheet save it without a chunk frame, so
+		/// its fields are read back in the same order whatever follows.
 		/// </summary>
 		public class Condition : IChunk
 		{
@@ -135,28 +135,6 @@ namespace Mellero.Common.Rom
 				pointerName = reader.ReadString();
 				refGuid = Util.readGuid(reader);
 				attrList = Script.Attr.readList(reader);
-			}
-
-			internal static void writeList(BinaryWriter writer, List<Condition> list)
-			{
-				writer.Write(list.Count);
-				foreach (var cond in list)
-				{
-					cond.save(writer);
-				}
-			}
-
-			internal static List<Condition> readList(BinaryReader reader)
-			{
-				var list = new List<Condition>();
-				int count = reader.ReadInt32();
-				for (int i = 0; i < count; i++)
-				{
-					var cond = new Condition();
-					cond.load(reader);
-					list.Add(cond);
-				}
-				return list;
 			}
 		}
 

@@ -11,7 +11,7 @@ namespace Mellero.Common.Rom
     /// </summary>
     public class Hero : RomItem
     {
-        public const int MAX_LEVEL = 99;
+        public const int MAX_LEVEL = GameData.Hero.MAX_LEVEL;
 
         /// <summary>
         /// Equipment worn at the start. Two accessory slots, matching Cast.equipAccessory.

@@ -68,7 +68,6 @@ namespace Mellero.Common.Rom
 			/// </summary>
 			public string usName = "";
 			public string text = "";
-			public ActionType action;
 			/// <summary>
 			/// The menu (MenuSettings.guId) the action opens.
 			/// </summary>
@@ -91,7 +90,6 @@ namespace Mellero.Common.Rom
 				writer.Write(name);
 				writer.Write(usName);
 				writer.Write(text);
-				writer.Write((int)action);
 				writer.Write(openMenu.ToByteArray());
 				writer.Write((int)layoutType);
 				writer.Write(image.ToByteArray());
@@ -112,7 +110,6 @@ namespace Mellero.Common.Rom
 				name = reader.ReadString();
 				usName = reader.ReadString();
 				text = reader.ReadString();
-				action = (ActionType)reader.ReadInt32();
 				openMenu = Util.readGuid(reader);
 				layoutType = (LayoutType)reader.ReadInt32();
 				image = Util.readGuid(reader);

@@ -164,7 +164,11 @@ namespace Mellero.Common.Rom
 			}
 		}
 
-		public class StringAttr : Attr
+		/// <summary>
+		/// An attribute whose value is a text: StringAttr holds the text itself, the variable
+		/// attributes a variable's name.
+		/// </summary>
+		public abstract class TextAttr : Attr
 		{
 			public string value = "";
 
@@ -182,6 +186,10 @@ namespace Mellero.Common.Rom
 			{
 				value = reader.ReadString();
 			}
+		}
+
+		public class StringAttr : TextAttr
+		{
 		}
 
 		public class GuidAttr : Attr
@@ -207,10 +215,8 @@ namespace Mellero.Common.Rom
 		/// <summary>
 		/// A global variable named by value.
 		/// </summary>
-		public class VariableAttr : Attr
+		public class VariableAttr : TextAttr
 		{
-			public string value = "";
-
 			public VariableAttr()
 			{
 			}
@@ -219,30 +225,13 @@ namespace Mellero.Common.Rom
 			{
 				value = name;
 			}
-
-			public override string GetString()
-			{
-				return value;
-			}
-
-			public override void save(BinaryWriter writer)
-			{
-				writer.Write(value);
-			}
-
-			public override void load(BinaryReader reader)
-			{
-				value = reader.ReadString();
-			}
 		}
 
 		/// <summary>
 		/// A variable local to the event that runs the script.
 		/// </summary>
-		public class LocalVariableAttr : Attr
+		public class LocalVariableAttr : TextAttr
 		{
-			public string value = "";
-
 			public LocalVariableAttr()
 			{
 			}
@@ -250,21 +239,6 @@ namespace Mellero.Common.Rom
 			public LocalVariableAttr(string name)
 			{
 				value = name;
-			}
-
-			public override string GetString()
-			{
-				return value;
-			}
-
-			public override void save(BinaryWriter writer)
-			{
-				writer.Write(value);
-			}
-
-			public override void load(BinaryReader reader)
-			{
-				value = reader.ReadString();
 			}
 		}
 
@@ -295,12 +269,12 @@ namespace Mellero.Common.Rom
 
 			public override void save(BinaryWriter writer)
 			{
-				Event.Condition.writeList(writer, condList);
+				GameSettings.writeList(writer, condList);
 			}
 
 			public override void load(BinaryReader reader)
 			{
-				condList = Event.Condition.readList(reader);
+				GameSettings.readList(reader, condList);
 			}
 		}
 
@@ -328,24 +302,13 @@ namespace Mellero.Common.Rom
 		public override void save(BinaryWriter writer)
 		{
 			base.save(writer);
-			writer.Write(commands.Count);
-			foreach (var command in commands)
-			{
-				command.save(writer);
-			}
+			GameSettings.writeList(writer, commands);
 		}
 
 		public override void load(BinaryReader reader)
 		{
 			base.load(reader);
-			commands.Clear();
-			int count = reader.ReadInt32();
-			for (int i = 0; i < count; i++)
-			{
-				var command = new Command();
-				command.load(reader);
-				commands.Add(command);
-			}
+			GameSettings.readList(reader, commands);
 		}
 	}
 }
