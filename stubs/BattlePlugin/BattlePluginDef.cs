@@ -1,5 +1,5 @@
-// Stand-in for the game's battle plugin bakinbattle.dll (outside this project), which
-// EnginePluginManager.LoadBattlePlugin loads from the executable's folder and whose SetFactory it
+// Stand-in for the game's battle plugin DLL (outside this project) that PluginManager.cs names,
+// which EnginePluginManager.LoadBattlePlugin loads from the executable's folder and whose SetFactory it
 // calls, and calls again on RestoreEntry: written from that caller, it only says that it was called.
 using System;
 
