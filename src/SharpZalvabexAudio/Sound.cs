@@ -167,6 +167,7 @@ namespace SharpZalvabexAudio {
 			if(_native == IntPtr.Zero) return false;
 			
 			this.typeIndex = typeIndex;
+			UInt32 resumePos = pausePos;
 			
 			// まずは止める
 			stop();
@@ -203,11 +204,11 @@ namespace SharpZalvabexAudio {
 				});
 			}
 
-			// Resumes from the position returned by pause; pausePos is never reset here, so later
-			// plays also seek to it.
-			if (sePlayerId >= 0 && pausePos > 0) {
+			// Resumes from the position returned by pause; the stop above has cleared pausePos, so
+			// only the play right after a pause seeks.
+			if (sePlayerId >= 0 && resumePos > 0) {
 				Common.callPInvoke(() => {
-					zalvabexSoundSoundSystemSeekPosition(sePlayerId, pausePos);
+					zalvabexSoundSoundSystemSeekPosition(sePlayerId, resumePos);
 				});
 			}
 			// Returns false when no player could be obtained, for example when every slot of the
@@ -215,6 +216,7 @@ namespace SharpZalvabexAudio {
 			return sePlayerId >= 0;
 		}
 		public void stop() {
+			pausePos = 0;
 			if(sePlayerId >= 0) {
 				Common.callPInvoke(() => {
 					zalvabexSoundStopSE(sePlayerId, 0.0f);

@@ -5,7 +5,8 @@
 #include <stdio.h>
 #include <stdlib.h>
 
-enum { KIND_SERVER = 0x53525652, PATH_MAX_BYTES = 512, MAX_SERVERS = 32 };
+/* KIND_MATERIAL: a material's kind, as material.c makes it. */
+enum { KIND_SERVER = 0x53525652, KIND_MATERIAL = 0x4D41544C, PATH_MAX_BYTES = 512, MAX_SERVERS = 32 };
 
 /* ---- StdResourceServer: list 0 holds texture paths, list 1 shader paths ---- */
 
@@ -195,5 +196,28 @@ API void zalvabexBaseAssetCreateAllAssetsInternalFormatWithCallback(AssetCallbac
         }
 }
 
-/* Textures bound to a material's normal-map slot: the stand-in's shaders define no such slot. */
-API int zalvabexBaseAssetFindTexturesBoundAsNormal(void **buffer, int size) { return 0; }
+/* Textures bound to a material's normal-map slot, each once: the slots that the project's material
+ * definitions name so, NMap and NormalMap (as material.c keeps them, "tex:<slot>"). Returns their
+ * count; buffer, unless NULL, takes up to size of them. */
+API int zalvabexBaseAssetFindTexturesBoundAsNormal(void **buffer, int size)
+{
+    void **found = NULL;
+    int n = 0;
+    zlock();
+    for (size_t i = 0; i < obj_count(); i++)
+        for (int s = 0; s < 2 && obj_at(i)->kind == KIND_MATERIAL; s++) {
+            void *t = obj_getp(obj_at(i), s ? "tex:NormalMap" : "tex:NMap");
+            int j = 0;
+            while (j < n && found[j] != t)
+                j++;
+            if (t && j == n) {
+                found = realloc(found, (n + 1) * sizeof *found);
+                found[n++] = t;
+            }
+        }
+    zunlock();
+    if (buffer)
+        memcpy(buffer, found, (n < size ? n : size) * sizeof *found);
+    free(found);
+    return n;
+}

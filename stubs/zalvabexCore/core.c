@@ -94,6 +94,7 @@ void obj_unset(void *p, const char *key)
 }
 
 size_t obj_count(void) { return g_live_count; }
+Obj *obj_at(size_t i) { return g_live[i]; }
 
 static Prop **find(const Obj *o, const char *key)
 {

@@ -50,7 +50,11 @@ API RBOOL zalvabexNonameEntryInitialize(const char *name)
     return 1;
 }
 
-API void zalvabexNonameEntryFinalize(void) { obj_seti(zsys(), "initialized", 0); }
+API void zalvabexNonameEntryFinalize(void)
+{
+    obj_seti(zsys(), "initialized", 0);
+    job_thread_end();
+}
 API void zalvabexPlatformPlatformAddMessageTask(void) { obj_seti(zsys(), "messageTask", 1); }
 
 /* Lists the plugin libraries (*.dll) of a folder; a missing folder has none (its errno is kept for

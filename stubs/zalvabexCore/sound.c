@@ -15,7 +15,7 @@ typedef struct {
 /* loops: passes to play, 0 = until stopped. A player is free while wave is NULL. */
 typedef struct {
     Obj *wave;
-    int type, surround, rolloff, loops, is3d, playing;
+    int type, surround, rolloff, loops, is3d, playing, id;
     float min_dist, max_dist, volume, pan, speed;
     Vec3 pos;
     double t0, seek;
@@ -23,7 +23,7 @@ typedef struct {
 
 enum { KIND_WAVE = 0x57415645, MAX_PLAYERS = 64, MAX_TYPES = 32 };
 static Player g_players[MAX_PLAYERS];
-static int g_type_max[MAX_TYPES], g_type_count;
+static int g_type_max[MAX_TYPES], g_type_count, g_given;
 static Mat4 g_listener;
 static float g_max_distance;
 
@@ -120,14 +120,22 @@ static void release(Player *p)
     memset(p, 0, sizeof *p);
 }
 
-/* The player of an id; one that has played all its passes is released here. */
-static Player *player(int id)
+/* The player in a slot; one that has played all its passes is released here. */
+static Player *slot(int i)
 {
-    Player *p = id >= 0 && id < MAX_PLAYERS && g_players[id].wave ? &g_players[id] : NULL;
+    Player *p = g_players[i].wave ? &g_players[i] : NULL;
     Wave *w = p ? wave(p->wave) : NULL;
     if (w && p->playing && p->loops && p->seek + (znow() - p->t0) * w->rate * p->speed >= (double)w->frames * p->loops)
         release(p), p = NULL;
     return p;
+}
+
+/* An id is its slot plus MAX_PLAYERS times the count (modulo 2^24) of players given out before it,
+ * so once its player is gone it names no other. */
+static Player *player(int id)
+{
+    Player *p = id >= 0 ? slot(id % MAX_PLAYERS) : NULL;
+    return p && p->id == id ? p : NULL;
 }
 
 /* Frames played since the start; past the end it wraps into the loop range. */
@@ -141,18 +149,17 @@ static uint32_t position(Player *p)
 
 API int zalvabexSoundGetSEId(Obj *o, int type, int surround, int rolloff, float min_dist, float max_dist)
 {
-    int busy = 0, id = -1;
+    int busy = 0, at = -1, id = -1;
     zlock();
     for (int i = 0; i < MAX_PLAYERS; i++)
-        if (!player(i))
-            id = id < 0 ? i : id;
+        if (!slot(i))
+            at = at < 0 ? i : at;
         else
             busy += g_players[i].type == type;
-    if (!wave(o) || id < 0 || (type < g_type_count && busy >= g_type_max[type]))
-        id = -1;
-    else {
+    if (wave(o) && at >= 0 && !(type < g_type_count && busy >= g_type_max[type])) {
         o->refs++;
-        g_players[id] = (Player){ o, type, surround, rolloff, 1, 0, 0, min_dist, max_dist, 1, 0, 1 };
+        id = at + MAX_PLAYERS * (g_given++ & 0xFFFFFF);
+        g_players[at] = (Player){ o, type, surround, rolloff, 1, 0, 0, id, min_dist, max_dist, 1, 0, 1 };
     }
     zunlock();
     return id;

@@ -110,9 +110,11 @@ API void zalvabexBaseTaskShutDown(void) { g_quit = 1; }
 API void zalvabexBaseTaskSetTimeScale(float scale) { g_scale = scale; }
 API float zalvabexBaseTaskGetFrameElapsed(void) { return obj_getf(zsys(), "frameElapsed"); }
 
-/* Jobs run one after another on the job thread, in the order they were added. */
+/* Jobs run one after another on the job thread, in the order they were added. Entry.finalize
+ * ends the thread once the jobs added before it have run. */
 static Obj *g_jobs[MAX_JOBS];
-static int g_job_head, g_job_tail, g_job_thread;
+static int g_job_head, g_job_tail, g_job_thread, g_job_end;
+static pthread_t g_job_id;
 static pthread_mutex_t g_job_lock = PTHREAD_MUTEX_INITIALIZER;
 static pthread_cond_t g_job_cond = PTHREAD_COND_INITIALIZER;
 
@@ -120,8 +122,12 @@ static void *job_thread(void *arg)
 {
     for (;;) {
         pthread_mutex_lock(&g_job_lock);
-        while (g_job_head == g_job_tail)
+        while (g_job_head == g_job_tail && !g_job_end)
             pthread_cond_wait(&g_job_cond, &g_job_lock);
+        if (g_job_head == g_job_tail) {
+            pthread_mutex_unlock(&g_job_lock);
+            return arg;
+        }
         Obj *o = g_jobs[g_job_head++ % MAX_JOBS];
         pthread_mutex_unlock(&g_job_lock);
         ((JobProc)obj_getp(o, "proc"))(obj_geti(o, "id"));
@@ -146,7 +152,18 @@ API RBOOL zalvabexBaseJobIsEndExternalJob(Obj *o) { return obj_geti(o, "done") !
 
 API void zalvabexBaseJobStartJobThread(void)
 {
-    pthread_t t;
-    if (!g_job_thread++ && pthread_create(&t, NULL, job_thread, NULL) == 0)
-        pthread_detach(t);
+    if (!g_job_thread++ && pthread_create(&g_job_id, NULL, job_thread, NULL) != 0)
+        g_job_thread = 0;
+}
+
+void job_thread_end(void)
+{
+    if (!g_job_thread)
+        return;
+    pthread_mutex_lock(&g_job_lock);
+    g_job_end = 1;
+    pthread_cond_signal(&g_job_cond);
+    pthread_mutex_unlock(&g_job_lock);
+    pthread_join(g_job_id, NULL);
+    g_job_end = g_job_thread = 0;
 }

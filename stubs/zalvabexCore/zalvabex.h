@@ -90,11 +90,15 @@ void *mtlinst_new(void *mtl);
  * "frames") and settings that have no getter. znow: seconds on a monotonic clock. */
 Obj *zsys(void);
 double znow(void);
+/* Ends the job thread, if one runs, once its queued jobs have run (task.c; Entry.finalize). */
+void job_thread_end(void);
 /* The error that Entry's popLastError reads; the plugin scan sets it. */
 extern unsigned g_platform_error;
-/* Drops one value stored on an object; obj_count: the live objects. */
+/* Drops one value stored on an object; obj_count: the live objects; obj_at: the i-th of them
+ * (walk them under zlock). */
 void obj_unset(void *o, const char *key);
 size_t obj_count(void);
+Obj *obj_at(size_t i);
 /* Runs a game view's draw work (hooks, commands) in zalvabexGfxGameViewDraw; gameview.c has an
  * empty weak default, the graphics part the real one. */
 void view_draw_callbacks(Obj *view);

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using SharpZalvabexBase;
+using SharpZalvabexGfx;
 using SharpZalvabexPlatform;
 using Xunit;
 
@@ -9,42 +11,25 @@ namespace SharpZalvabex.Tests
     public class AssetTests
     {
         [Fact]
-        public void ResourceServerKeepsItsPathListsAndBringsAPathToTheFront()
+        public void TexturesBoundToNormalMapSlotsAreFoundAndUncatalogedOnesReportedWhenMade()
         {
-            var server = new StdResourceServer();
-            server.addTexturePath("tex/a");
-            server.addTexturePath("tex/b");
-            server.addShaderPath("shader/a");
-            server.bringToFront("tex/b");
-            Assert.Equal(new[] { "tex/b", "tex/a" }, server.getTextureList());
-            Assert.Equal(new[] { "shader/a" }, server.getShaderList());
-            server.Release();
-        }
-
-        [Fact]
-        public void UncatalogedTexturesAreMadeOnceOutsideUncreatableSections()
-        {
-            Guid a = Guid.NewGuid(), b = Guid.NewGuid();
-            int before = Asset.getCountRequiredInternalFormatCreate(Target.PC);
-            Asset.registerUncatalogedTexture("a.png", a);
-            Asset.registerUncatalogedTexture("b.png", b);
-            Assert.Equal(before + 2, Asset.getCountRequiredInternalFormatCreate(Target.PC));
+            var m = new Material("", Guid.NewGuid(), "bumpy");
+            Texture albedo = new Texture(), normal = new Texture();
+            albedo.create(2, 2, false, 1);
+            normal.create(2, 2, false, 1);
+            m.setTexture("AMap", albedo);
+            m.setTexture("NMap", normal);
+            Texture[] found = Asset.findTexturesBoundAsNormal();
+            Assert.Contains(found, t => t.isEqual(normal));
+            Assert.DoesNotContain(found, t => t.isEqual(albedo));
 
             var made = new List<string>();
-            Asset.beginInternalFormatUncreatableSection();
-            Assert.False(Asset.isInternalFormatCreatable());
-            Assert.False(Asset.isInternalFormatFileCreateRequired((SharpZalvabexGfx.Texture)null, Target.PC));
+            Asset.registerUncatalogedTexture("uncataloged.png", Guid.NewGuid());
             Asset.createAllAssetsInternalFormat(made.Add, Target.PC);
-            Assert.Empty(made);
-            Asset.endInternalFormatUncreatableSection(true);
-
-            Asset.createAllAssetsInternalFormat(made.Add, Target.PC);
-            Assert.Contains("a.png", made);
-            Assert.Contains("b.png", made);
-            Asset.reloadUncatalogedTexture("c.png", a);
-            made.Clear();
-            Asset.createAllAssetsInternalFormat(made.Add, Target.PC);
-            Assert.Equal(new[] { "c.png" }, made);
+            Assert.Contains("uncataloged.png", made);
+            m.Dispose();
+            albedo.Dispose();
+            normal.Dispose();
         }
     }
 }

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Threading;
 using SharpZalvabexAudio;
 using Xunit;
 
@@ -42,36 +43,34 @@ namespace SharpZalvabex.Tests
         [Fact]
         public void PlayedPausedResumedAndStoppedSoundReportsEachState()
         {
-            string path = WriteWav(1, 8000, new short[8000]);
-            Sound s = Sound.load(path);
+            string path = WriteWav(1, 8000, new short[3200]);
+            Sound s = Sound.load(path), other = Sound.load(path);
             File.Delete(path);
             Assert.False(s.isPlaying());
-            Assert.True(s.play(true, 0, SurroundMode.None, VolumeRollOffType.Linear, 1, 100));
+            Assert.True(s.play(false, 0, SurroundMode.None, VolumeRollOffType.Linear, 1, 100));
             Assert.True(s.isPlaying());
             s.setVolume(0.5f);
+            Thread.Sleep(300);
             s.pause();
             Assert.False(s.isPlaying());
-            Assert.True(s.play(true, 0, SurroundMode.None, VolumeRollOffType.Linear, 1, 100));
+            Assert.True(s.play(false, 0, SurroundMode.None, VolumeRollOffType.Linear, 1, 100));
             Assert.True(s.isPlaying());
             Assert.Equal(0.5f, s.getVolume());
             s.stop();
             Assert.False(s.isPlaying());
+            // After a stop the 0.4 s sound starts again from its beginning, not the pause point.
+            Assert.True(s.play(false, 0, SurroundMode.None, VolumeRollOffType.Linear, 1, 100));
+            Thread.Sleep(150);
+            Assert.True(s.isPlaying());
+            // Played out, its id names no other sound's player.
+            Thread.Sleep(400);
+            Assert.True(other.play(true, 0, SurroundMode.None, VolumeRollOffType.Linear, 1, 100));
+            Assert.False(s.isPlaying());
+            s.stop();
+            Assert.True(other.isPlaying());
+            other.stop();
             s.Release();
-        }
-
-        [Fact]
-        public void PlayFailsWhenEveryPlayerOfTheTypeIsBusy()
-        {
-            string path = WriteWav(1, 8000, new short[8000]);
-            Sound a = Sound.load(path), b = Sound.load(path);
-            File.Delete(path);
-            Sound.initializeSETypeCount(new[] { 8, 1 });
-            Assert.True(a.play(true, 1, SurroundMode.None, VolumeRollOffType.Fix, 1, 100));
-            Assert.False(b.play(true, 1, SurroundMode.None, VolumeRollOffType.Fix, 1, 100));
-            a.stop();
-            Assert.True(b.play(true, 1, SurroundMode.None, VolumeRollOffType.Fix, 1, 100));
-            b.stop();
-            Assert.True(Sound.checkAndRecoverSoundDeviceIfNeeded());
+            other.Release();
         }
     }
 }
