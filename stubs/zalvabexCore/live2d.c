@@ -2,8 +2,9 @@
  * there and nothing is drawn. The model's settings (.model3.json) are read for the files it uses,
  * its motions (named GROUP_INDEX, as the Cubism framework names them) and expressions; the display
  * info (.cdi3.json) for its parameters and a motion's file (.motion3.json) for its duration. The
- * .moc3 is not read: the canvas has no size and the parameters no ranges. Parameters given by the
- * calls (lip, blink, breath, expression, motion) are kept; a played motion runs with update. */
+ * .moc3 is not read: the parameters have no ranges, and the canvas takes the pixel size of the
+ * model's first texture (from its image header), one unit as wide as the canvas. Parameters given
+ * by the calls (lip, blink, breath, expression, motion) are kept; a played motion runs with update. */
 #include "zalvabex.h"
 #include <stdio.h>
 #include <stdlib.h>
@@ -113,6 +114,8 @@ static void on_model(Obj *o, const char *path, const char *s, double num)
         obj_sets(o, "moc", s);
     if (!strcmp(path, "DisplayInfo"))
         obj_sets(o, "displayinfo", s);
+    if (!strcmp(path, "Textures/0"))
+        obj_sets(o, "texture", s);
     if (sscanf(path, "Motions/%63[^/]/%d/%15s", group, &i, key) == 3 && !strcmp(key, "File")) {
         char name[80];
         snprintf(name, sizeof name, "%s_%d", group, i);
@@ -162,12 +165,17 @@ API void *zalvabexGfxLive2DInstanceRemoveRef(Obj *o)
     return NULL;
 }
 
-/* The model is valid when its .moc3 is there; its parameters come from the display info. */
+/* The model is valid when its .moc3 is there; its parameters come from the display info, its
+ * canvas from its first texture. */
 API void zalvabexGfxLive2DInstanceLoadModel(Obj *o)
 {
-    char moc[1024];
+    char moc[1024], tex[1024];
     snprintf(moc, sizeof moc, "%s%s", obj_gets(o, "dir"), obj_gets(o, "moc"));
     obj_seti(o, "model", obj_geti(o, "setting") && file_mtime(moc) >= 0);
+    snprintf(tex, sizeof tex, "%s%s", obj_gets(o, "dir"), obj_gets(o, "texture"));
+    void *t = obj_geti(o, "model") && *obj_gets(o, "texture") ? tex_load(tex, 0) : NULL;
+    obj_set(o, "canvas", (float[2]){ t ? zalvabexGfxTextureGetWidth(t) : 0, t ? zalvabexGfxTextureGetHeight(t) : 0 }, 8);
+    tex_unref(t);
     obj_seti(o, "nparam", 0);
     if (*obj_gets(o, "displayinfo"))
         read_json(o, obj_gets(o, "displayinfo"), on_display);
@@ -208,8 +216,20 @@ API void zalvabexGfxLive2DGetParameters(Obj *o, ParameterCallback cb)
         cb(obj_gets(o, keyf("pid%d", i)), obj_gets(o, keyf("pname%d", i)), 0, 0, 0);
 }
 
-API void zalvabexGfxLive2DGetCanvasSize(Obj *o, float *w, float *h) { *w = *h = 0; }
-API void zalvabexGfxLive2DGetCanvasPixelSize(Obj *o, float *w, float *h) { *w = *h = 0; }
+API void zalvabexGfxLive2DGetCanvasPixelSize(Obj *o, float *w, float *h)
+{
+    float c[2];
+    obj_get(o, "canvas", c, sizeof c);
+    *w = c[0], *h = c[1];
+}
+
+/* In units, a unit being the canvas's width. */
+API void zalvabexGfxLive2DGetCanvasSize(Obj *o, float *w, float *h)
+{
+    float c[2];
+    obj_get(o, "canvas", c, sizeof c);
+    *w = c[0] > 0, *h = c[0] > 0 ? c[1] / c[0] : 0;
+}
 API void zalvabexGfxLive2DInstanceSetCanvasScale(Obj *o, float s) { obj_setf(o, "canvasScale", s); }
 API void zalvabexGfxLive2DInstanceSetModelGUID(Obj *o, const uint8_t *g) { obj_set(o, "guid", g, 16); }
 /* The instance makes its own draw commands. */

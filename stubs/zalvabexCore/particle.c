@@ -1,7 +1,8 @@
 /* Stand-in for zalvabexCore.dll: particles (SharpZalvabexGfx.ParticleInstance, ParticleRoot,
- * LegacyParticleRoot, LegacyParticleDef). No effect file (Effekseer, legacy .ptcl) is read, so an
- * effect has no particles of its own: no lifetime beyond its emitter, no direction, no legacy tree.
- * An instance keeps its path, settings and posture and plays from start until it is stopped. */
+ * LegacyParticleRoot, LegacyParticleDef). An effect file (Effekseer, legacy .ptcl) must exist, but
+ * its contents are not read, so an effect has no particles of its own: no lifetime beyond its
+ * emitter, no direction, no legacy tree. An instance keeps its path, settings and posture and plays
+ * from start until it is stopped. */
 #include "zalvabex.h"
 
 enum { KIND_PARTICLE = 0x5054434C };
@@ -18,8 +19,11 @@ API void zalvabexGfxParticleFinalize(void) { obj_seti(zsys(), "particles", 0); }
 API void zalvabexGfxGfxDriverEffekseerPreReimport(const char *path) { obj_sets(zsys(), "particleReimport", path); }
 API void zalvabexGfxGfxDriverEffekseerPostReimport(const char *path) { obj_sets(zsys(), "particleReimport", ""); }
 
+/* NULL when there is no such file. */
 API Obj *zalvabexGfxParticleInstanceCreate(const char *path, uint32_t displayID, BOOL32 efkTransform)
 {
+    if (file_mtime(path) < 0)
+        return NULL;
     Obj *p = obj_new(KIND_PARTICLE);
     obj_sets(p, "path", path);
     obj_seti(p, "displayID", (int)displayID);

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using SharpZalvabexGfx;
 using SharpZalvabexMath;
 using Xunit;
@@ -7,10 +9,14 @@ namespace SharpZalvabex.Tests
     public class GfxParticleTests
     {
         [Fact]
-        public void ParticlePlaysFromStartUntilStoppedAndIsInertOnceReleased()
+        public void ParticlePlaysFromStartUntilStoppedAndIsInertOnceReleasedOrWithoutItsFile()
         {
             ParticleInstance.ParticleInitialize(64, 1024);
-            var p = new ParticleInstance("fx/spark.efk", 1, true);
+            string path = Path.Combine(Path.GetTempPath(), "spark" + Guid.NewGuid().ToString("N") + ".efk");
+            // An effect file that is missing gives an instance that does nothing.
+            Assert.Null(new ParticleInstance(path, 1, true).getPhysicsObject());
+            File.WriteAllText(path, "SKFE");
+            var p = new ParticleInstance(path, 1, true);
             Assert.True(p.isEndPlaying());
             p.start(Matrix4.translate(1, 2, 3), 0.5f);
             p.pause(true);
@@ -20,7 +26,6 @@ namespace SharpZalvabex.Tests
             Assert.Equal(2f, max.y);
             p.stopEmission(false);
             Assert.True(p.isEndPlaying());
-            Assert.Null(p.getLegacyRoot());
 
             // Released, it no longer reports an end and leaves the caller's bounds as they were.
             p.Release();

@@ -18,12 +18,20 @@ namespace Mellero.Common
         }
 
         /// <summary>
-        /// A file a resource refers to, relative to the resource's folder: true when it exists.
+        /// A file a resource refers to, relative to the resource's folder: true when its full path can be built.
         /// </summary>
         public static bool TryGetReferenceFullPath(string dir, string fileName, out string fullPath)
         {
-            fullPath = Path.GetFullPath(Path.Combine(dir, fileName));
-            return File.Exists(fullPath);
+            try
+            {
+                fullPath = Path.GetFullPath(Path.Combine(dir, fileName));
+                return true;
+            }
+            catch (System.Exception)
+            {
+                fullPath = null;
+                return false;
+            }
         }
     }
 }

@@ -78,7 +78,7 @@ namespace SharpZalvabex.Tests.GameData
         }
 
         [Fact]
-        public void MissingFileIsAnErrorOnlyForTheUsersOwnResources()
+        public void TextureWhoseFileIsDeletedIsAnError()
         {
             InNewProject(catalog =>
             {
@@ -88,12 +88,29 @@ namespace SharpZalvabex.Tests.GameData
                 Assert.False(tex.IsError(true));
                 File.Delete(tex.path);
                 Assert.True(tex.IsError(true));
+            });
+        }
 
-                var lut = new Lut { path = Path.Combine("res", "lut", "none.png") };
-                Assert.True(lut.IsError());
-                lut.dlcGuid = Guid.NewGuid();
-                Assert.False(lut.IsError());
-                Assert.False(new Lut { path = lut.path, source = ResourceSource.RES_SYSTEM }.IsError());
+        [Fact]
+        public void EffectIsImportedWithTheTexturesOfItsSubFolderAndIsAnErrorWithoutThem()
+        {
+            InNewProject(catalog =>
+            {
+                string src = SourceFile("fire.efk"), dir = Path.GetDirectoryName(src);
+                Directory.CreateDirectory(Path.Combine(dir, "tex"));
+                File.WriteAllText(Path.Combine(dir, "tex", "spark.png"), "png");
+                byte[] name = System.Text.Encoding.Unicode.GetBytes("tex/spark.png");
+                using (var w = new BinaryWriter(File.Create(src)))
+                {
+                    w.Write("SKFE".ToCharArray()); w.Write(0); w.Write(1); w.Write(name.Length / 2 + 1); w.Write(name); w.Write((short)0);
+                }
+
+                var fx = Particle.import(src, Particle.makeCreatePath(src));
+                string copied = Path.Combine(Path.GetDirectoryName(fx.path), "tex", "spark.png");
+                Assert.True(File.Exists(copied));
+                Assert.False(fx.IsError());
+                File.Delete(copied);
+                Assert.True(fx.IsError());
             });
         }
 

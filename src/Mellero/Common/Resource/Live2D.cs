@@ -1096,7 +1096,7 @@ namespace Mellero.Common.Resource
                 Guid texGuid;
                 // The GUID is read back from the file name built above and not derived again, so
                 // the registered ID always matches the exported path.
-                if (Guid.TryParseExact(Path.GetFileNameWithoutExtension(kv.Value), "N", out texGuid))
+                if (Guid.TryParseExact(Path.GetFileNameWithoutExtension(kv.Value.Replace('\\', Path.DirectorySeparatorChar)), "N", out texGuid))
                 {
                     Asset.registerUncatalogedTexture(kv.Key, texGuid, PREMULTIPLIEDTYPE.kStraight, WRAPTYPE.kREPEAT, WRAPTYPE.kREPEAT);
                 }

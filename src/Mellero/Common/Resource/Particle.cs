@@ -789,7 +789,7 @@ namespace Mellero.Common.Resource
                                     reader.ReadInt16();
 
                                     var fileName = System.Text.Encoding.Unicode.GetString(nameBuf);
-                                    fileName = fileName.Replace("/", "\\");
+                                    fileName = fileName.Replace('\\', '/').Replace('/', Path.DirectorySeparatorChar);
 
                                     if (!inSkip)
                                     {
