@@ -726,10 +726,7 @@ namespace Mellero.Common
                 if (!(list[slot] is Script.IntAttr intAttr)) return;
                 int index = intAttr.value;
                 if (index < 0) return;
-                bool isLocal = index >= 65536;
-                VariableDefs.VarType type = baseType;
-                if (isLocal) { type |= VariableDefs.VarType.ATTR_LOCAL; index -= 65536; }
-                var entry = vars.getVariableEntry(ev.guId, type, index);
+                var entry = vars.getVariableEntry(ev.guId, baseType, index);
                 if (entry == null || String.IsNullOrEmpty(entry.name)) return;
                 list[slot] = entry.isLocal()
                     ? (Script.Attr)new Script.LocalVariableAttr(entry.name)
@@ -841,11 +838,7 @@ namespace Mellero.Common
                         VariableDefs.VarType baseType = (cond.type == Event.Condition.Type.COND_TYPE_VARIABLE_OLD)
                             ? VariableDefs.VarType.FLAG
                             : VariableDefs.VarType.DOUBLE;
-                        int index = cond.index;
-                        bool isLocal = index >= 65536;
-                        VariableDefs.VarType type = baseType;
-                        if (isLocal) { type |= VariableDefs.VarType.ATTR_LOCAL; index -= 65536; }
-                        var entry = vars.getVariableEntry(ev.guId, type, index);
+                        var entry = vars.getVariableEntry(ev.guId, baseType, cond.index);
                         if (entry != null && !String.IsNullOrEmpty(entry.name))
                         {
                             cond.name = entry.name;

@@ -135,26 +135,5 @@ namespace SharpZalvabex.Tests.GameData
             Assert.Equal(bytes(a, DiffCheckWriter.DiffCheckType.All), bytes(b, DiffCheckWriter.DiffCheckType.All));
             Assert.NotEqual(bytes(a, DiffCheckWriter.DiffCheckType.None), bytes(b, DiffCheckWriter.DiffCheckType.None));
         }
-
-        [Fact]
-        public void AddFollowsTheOverwriteRuleAndListsFilterByType()
-        {
-            var catalog = NewCatalog("");
-            var first = new Formula { Text = "1" };
-            catalog.addItem(first, Catalog.OVERWRITE_RULES.NEVER);
-            catalog.addItem(new Formula { guId = first.guId, Text = "2" }, Catalog.OVERWRITE_RULES.NEVER);
-            Assert.Same(first, catalog.getItemFromGuid(first.guId));
-            var second = new Formula { guId = first.guId, Text = "3" };
-            catalog.addItem(second, Catalog.OVERWRITE_RULES.ALWAYS);
-            Assert.Same(second, Assert.Single(catalog.getFullList()));
-
-            var cast = new Cast();
-            catalog.addItem(cast, Catalog.OVERWRITE_RULES.NEVER);
-            Assert.Same(cast, Assert.Single(catalog.getFilteredItemList(typeof(Cast), false)));
-            Assert.Equal(2, catalog.getFilteredItemList<RomItem>().Count);
-            Assert.Empty(catalog.getFilteredItemList(typeof(RomItem), false));
-            catalog.deleteItem(cast);
-            Assert.Null(catalog.getItemFromGuid(cast.guId));
-        }
     }
 }

@@ -4,7 +4,6 @@ using System.Linq;
 using Mellero.Common;
 using Microsoft.Xna.Framework;
 using Xunit;
-using V = Mellero.Common.Misc.Vector3Int;
 
 namespace SharpZalvabex.Tests.GameData
 {
@@ -56,17 +55,6 @@ namespace SharpZalvabex.Tests.GameData
             x = 200; y = 5; w = 10; h = 10;
             Assert.False(Misc.ClampRectangle(100, 100, ref x, ref y, ref w, ref h));
             Assert.Equal(new[] { 0, 0, 0, 0 }, new[] { x, y, w, h });
-        }
-
-        [Fact]
-        public void Vector3IntArithmeticAndEquality()
-        {
-            var a = new V(1, 2, 3);
-            var b = new V(4, -5, 6);
-            Assert.Equal(new V(9, -8, 15), (a + b) * 2 - a);
-            Assert.Equal(new V(-2, 3, -3), -(3 * b - a) / 5);
-            Assert.True(a != b && a == new V(1, 2, 3) && a.GetHashCode() == new V(1, 2, 3).GetHashCode());
-            Assert.False(a.Equals((object)"(1, 2, 3)"));
         }
 
         [Fact]

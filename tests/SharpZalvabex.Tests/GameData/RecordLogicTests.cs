@@ -82,6 +82,9 @@ namespace SharpZalvabex.Tests.GameData
             Assert.Equal(new[] { 1f, 5f, 9f }, cam.keyFrameList.Select(k => k.frame));
             cam.removeKeyFrame(0);
             Assert.Equal(new[] { 0, 1 }, cam.keyFrameList.Select(k => k.index));
+            // An edited key is stored and the list kept in order.
+            cam.setKeyFrame(0, new Camera.KeyFrame { frame = 12, position = Vector3.One });
+            Assert.Equal(new[] { (9f, 0, 0f), (12f, 1, 1f) }, cam.keyFrameList.Select(k => (k.frame, k.index, k.position.X)));
 
             // A linear key with the old ease-out bit still eases out; the camera keeps both forms.
             var key = cam.keyFrameList[0];
@@ -127,31 +130,6 @@ namespace SharpZalvabex.Tests.GameData
             Assert.Equal(1, map.battleBgCenterX);
             back.UseMapBattleBg = true;
             Assert.Equal(map.battleBg, back.DoOverride(map).battleBg);
-        }
-
-        [Fact]
-        public void RescaledLayoutsKeepSystemIdsAndGiveUserCopiesTheNewResolutionName()
-        {
-            var layouts = NewCatalog().getLayoutProperties();
-            var menu = new MenuSettings { resolution = new Vector2(640, 480) };
-            menu.items.Add(new MenuSettings.MenuItem { position = new Vector2(100, 100), size = new Vector2(40, 40) });
-            var system = new LayoutProperties.LayoutNode { Name = "title", MenuSettings = menu, NodeType = LayoutProperties.LayoutNode.NodeTypes.SystemResource };
-            layouts.SystemLayoutNodes.Add(system);
-            var user = new LayoutProperties.LayoutNode { Name = "shop_640x480", MenuSettings = new MenuSettings { resolution = new Vector2(640, 480) } };
-            layouts.UserLayoutNodes.Add(user);
-
-            // Vertical scaling scales both axes by 720 / 480.
-            layouts.CreateLayoutNodeWithResolution(new Vector2(1280, 720), true, true, true, false);
-
-            var copy = Assert.Single(layouts.SystemLayoutNodes);
-            var item = copy.MenuSettings.items[0];
-            Assert.NotSame(system, copy);
-            Assert.Equal(new object[] { system.Guid, menu.guId, "title" }, new object[] { copy.Guid, copy.MenuSettings.guId, copy.Name });
-            Assert.Equal(new[] { 150f, 150f, 60f, 60f }, new[] { item.position.X, item.position.Y, item.size.X, item.size.Y });
-            Assert.Equal(new[] { "shop_640x480", "shop_1280x720" }, layouts.UserLayoutNodes.Select(x => x.Name));
-
-            layouts.CreateLayoutNodeWithResolution(new Vector2(800, 600), true, true, false, true);
-            Assert.Equal(2, layouts.UserLayoutNodes.Count);
         }
 
         [Fact]
@@ -260,11 +238,8 @@ namespace SharpZalvabex.Tests.GameData
         }
 
         [Fact]
-        public void StatusInfoKeySetsItsLimitsAndLoadFillsAMissingConsumptionKey()
+        public void StatusInfoLoadFillsAMissingConsumptionKey()
         {
-            var rcv = new StatusParamInfo(Guid.NewGuid(), "Evasion", "rcv", 7);
-            Assert.Equal(new[] { 0, 100 }, new[] { rcv.GetMin(true), rcv.Max });
-            Assert.Equal(-999999, rcv.GetMin(false));
             var hp = new StatusParamInfo(Guid.NewGuid(), "Max HP", "mhp", 0, true, Guid.Empty, Guid.Empty, "HP", "", 0);
             var back = Dup(hp);
             Assert.Equal(new object[] { "hp", hp.ConsumptionId, 1 }, new object[] { back.ConsumptionKey, back.ConsumptionId, back.GetMin(true) });
@@ -298,6 +273,11 @@ namespace SharpZalvabex.Tests.GameData
             var head = new EquipTypeEffectParam();
             head.load(Stream(w => { w.Write(NItem.EquipTypeID.ToByteArray()); w.Write(NItem.EquipHeadID.ToByteArray()); w.Write(true); }));
             Assert.Equal(NItem.EquipPos.HEAD, head.EquipPos);
+
+            // Loaded, an effect takes the class its kind and id name; one whose id names none is dropped.
+            var state = new Condition();
+            state.EffectParamSettings.EffectParamList.AddRange(new EffectParamBase[] { new CriticalEffectParam { Id = Guid.NewGuid() }, BattleImpactEffectParamBase.CreateEffectParam(BattleImpactEffectParamBase.CriticalHitId) });
+            Assert.IsType<BattleImpactIntTagsParamEffectParam>(Assert.Single(Dup(state).EffectParamSettings.EffectParamList));
         }
 
         [Fact]

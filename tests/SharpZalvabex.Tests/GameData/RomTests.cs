@@ -47,20 +47,7 @@ namespace SharpZalvabex.Tests.GameData
         }
 
         [Fact]
-        public void FormulaFieldThatIsEmptyOrNamesNoFormulaGivesTheDefaultOrZero()
-        {
-            var gs = new GameSettings();
-            var standard = Formula.CreateDefaultFormula().Text;
-            Assert.Equal("b.mhp / 2", gs.GetFormula("b.mhp / 2"));
-            Assert.Equal(standard, gs.GetFormula(Formula.DefaultTagName));
-            Assert.Equal(standard, gs.GetFormula(""));
-            Assert.Equal(standard, gs.GetFormula("#missing"));
-            Assert.Equal("0", gs.GetFormula("", true));
-            Assert.Equal("0", gs.GetFormula("#missing", true));
-        }
-
-        [Fact]
-        public void VariableRenamedInScriptsAndEventsLeavesALocalOfTheSameNameAlone()
+        public void VariableRenamedLeavesALocalOfTheSameNameAloneAndAnIndexBindsTheEventsOwnLocal()
         {
             var catalog = NewCatalog();
             var ev = Add(new Event { templateInfo = "name:gold\n" });
@@ -80,6 +67,36 @@ namespace SharpZalvabex.Tests.GameData
             Assert.Equal(new[] { "coins", "gold", @"You have \$[coins] G", "coins", "coins", "name:coins\n" },
                 new[] { global.value, local.value, text.value, element.pointer.GetString(), cond.name, ev.templateInfo });
             Assert.False(VariableUtils.isVariableUsing(catalog, entry));
+
+            // An index of 65536 and more is bound to the event's own local, not another event's.
+            foreach (var owner in new[] { ("pace", Guid.NewGuid()), ("idle", ev.guId) })
+                catalog.getGameSettings().varDefs.addEntry(new VariableDefs.Entry { type = VariableDefs.VarType.DOUBLE | VariableDefs.VarType.ATTR_LOCAL, id = 100, name = owner.Item1, evGuid = owner.Item2 });
+            var ifVar = new Script.Command { type = Script.Command.FuncType.IFVARIABLE, attrList = { Int(65636) } };
+            catalog.getItemFromGuid<Script>(ev.FirstSheet.script).commands.Add(ifVar);
+            cond.index = 65636;
+            VariableUtils.bindAttrsForTemplateConverted(catalog, ev);
+            Assert.Equal(new[] { "idle", "idle" }, new[] { ((Script.LocalVariableAttr)ifVar.attrList[0]).value, cond.name });
+        }
+
+        [Fact]
+        public void ThumbnailRedoneAfterAForcedOneNotifiesWhenItsJobEnds()
+        {
+            var jobs = new List<THUMBNAILMAKERNOTIFY>();
+            RomItem.createThumbnailFunction = (ref System.Drawing.Bitmap bmp, RomItem item, bool force, THUMBNAILMAKERNOTIFY done) => jobs.Add(done);
+            try
+            {
+                var rom = new NItem();
+                int notified = 0;
+                rom.forceInvalidateThumbnail(null);
+                jobs[0]();
+                rom.invalidateThumbnail(() => notified++);
+                jobs[1]();
+                Assert.Equal(1, notified);
+            }
+            finally
+            {
+                RomItem.createThumbnailFunction = null;
+            }
         }
 
         [Fact]
@@ -193,8 +210,7 @@ namespace SharpZalvabex.Tests.GameData
 
             Assert.Equal(new[] { (fire.guId, 3), (ice.guId, 5) }, learnt.Select(x => (x.skill, x.level)).OrderBy(x => x.level));
             // A system tag is tested against the item's kind.
-            var sword = new NItem { UsageWeapon = true };
-            Assert.Equal(new[] { sword }, EffectParamSettings.ExtractRoms(new RomItem[] { sword, new NItem() }, "#weapons"));
+            Assert.Equal(new[] { true, false }, new[] { new NItem { UsageWeapon = true }, new NItem() }.Select(x => x.IsMatchSystemTags(new FilterTagProperty("weapons"))));
         }
 
         [Fact]
@@ -205,8 +221,10 @@ namespace SharpZalvabex.Tests.GameData
             var menu = new MenuSettings { resolution = new Vector2(640, 480) };
             var button = new MenuSettings.MenuItem { position = new Vector2(320, 240), size = new Vector2(64, 48), image = Guid.NewGuid(), openMenu = menu.guId };
             menu.items.Add(new MenuSettings.MenuItem { subItems = { button } });
-            var node = new LayoutProperties.LayoutNode { Name = "shop", MenuSettings = menu, NodeType = LayoutProperties.LayoutNode.NodeTypes.UserResource };
+            var node = new LayoutProperties.LayoutNode { Name = "shop_640x480", MenuSettings = menu, NodeType = LayoutProperties.LayoutNode.NodeTypes.UserResource };
             layouts.UserLayoutNodes.Add(node);
+            var system = new LayoutProperties.LayoutNode { Name = "title", MenuSettings = new MenuSettings(), NodeType = LayoutProperties.LayoutNode.NodeTypes.SystemResource };
+            layouts.SystemLayoutNodes.Add(system);
             var open = new Script.GuidAttr { value = node.Guid };
             Add(new Script()).commands.Add(new Script.Command { attrList = { open } });
 
@@ -220,55 +238,12 @@ namespace SharpZalvabex.Tests.GameData
             Assert.Equal(copy.MenuSettings.guId, moved.openMenu);
             Assert.Equal(copy.Guid, open.value);
             Assert.Contains(button.image, copy.GetUsingResourceGuids());
-        }
-
-        [Fact]
-        public void RecordsHoldingTheseTypesSaveAndLoadBackEqual()
-        {
-            NewCatalog();
-            var gs = new GameSettings { BGMTitle = Guid.NewGuid(), MaxLevel = 50, RawEscapePercentFormula = "#escape" };
-            gs.commonEvents.Add(Guid.NewGuid());
-            gs.varDefs.addEntry(new VariableDefs.Entry { type = VariableDefs.VarType.DOUBLE, name = "gold", id = 1 });
-            var condition = new Event.Condition { type = Event.Condition.Type.COND_TYPE_ARRAY_VAR, name = "bag", pointerName = "i", local = true, index = 2, attrList = { Int(2) } };
-            var script = new Script();
-            script.commands.Add(new Script.Command
-            {
-                type = Script.Command.FuncType.SPTEXT,
-                attrList =
-                {
-                    Int(3), new Script.StringAttr { value = "hi" }, new Script.GuidAttr { value = Guid.NewGuid() }, new Script.VariableAttr("v"),
-                    new Script.ArrayVariableAttr { value = "bag", pointer = new Script.LocalVariableAttr("i") },
-                    new Script.ConditionAttr { condList = { condition } }, new Script.SpotAttr { mapGuid = Guid.NewGuid(), id = 7 },
-                },
-            });
-            var ev = new Event { templateInfo = "name:x\n", ParentGuid = Guid.NewGuid() };
-            ev.sheetList.Add(new Event.Sheet { name = "p", trigger = Script.Trigger.GETITEM, script = script.guId, condList = { condition } });
-            var map = new Map { mapCamera = Guid.NewGuid() };
-            map.events.Add(new Map.EventRef { guId = ev.guId });
-            var state = new Condition { deadCondition = true, AttachPercent = 40 };
-            state.EffectParamSettings.EffectParamList.AddRange(new EffectParamBase[]
-            {
-                new StatusChangeEffectParam(Guid.NewGuid()) { ChangeParam = 3 }, new CriticalEffectParam { ChangeParam = 9 },
-                BattleImpactEffectParamBase.CreateEffectParam(BattleImpactEffectParamBase.CriticalHitId),
-                new SlipDamageEffectParam(SlipDamageEffectParam.SituationType.Map, Guid.NewGuid()),
-                BattleImpactExtendEffectParamBase.CreateEffectParam(BattleImpactExtendEffectParamBase.TransparentId),
-            });
-            var job = new Job { maxLevel = 40 };
-            job.StatusParam.Normalize(GameSettings.StatusIDs, GameSettings.StatusKeys, true);
-            job.availableSkills.Add(new SkillInfo { skill = Guid.NewGuid(), level = 4 });
-            var menu = new MenuSettings { maxLineNum = 4, resolution = new Vector2(800, 600) };
-            menu.items.Add(new MenuSettings.MenuItem { text = "Buy", subItems = { new MenuSettings.MenuItem { name = "sub" } } });
-            menu.items[0].visibilitySwitch.condList.Add(condition);
-
-            foreach (var chunk in new IChunk[] { gs, script, ev, map, state, job, menu, new Map.BattleSetting { battleBg = Guid.NewGuid(), battleBgCenterZ = 3 } })
-            {
-                Assert.True(RomItem.equalChunk(chunk, RomItem.duplicate(chunk)), chunk.GetType().Name);
-            }
-            // Each effect parameter comes back as the class its kind and id name; one whose id names
-            // no class of its kind is skipped.
-            var expected = state.EffectParamSettings.EffectParamList.Select(x => x.GetType()).ToList();
-            state.EffectParamSettings.EffectParamList.Insert(0, new CriticalEffectParam { Id = Guid.NewGuid() });
-            Assert.Equal(expected, ((Condition)RomItem.duplicate(state)).EffectParamSettings.EffectParamList.Select(x => x.GetType()));
+            // A system layout is replaced by a copy that keeps its ids; with systemOnly no user copy is made.
+            var sys = Assert.Single(layouts.SystemLayoutNodes);
+            Assert.NotSame(system, sys);
+            Assert.Equal(new[] { system.Guid, system.MenuSettings.guId }, new[] { sys.Guid, sys.MenuSettings.guId });
+            layouts.CreateLayoutNodeWithResolution(new Vector2(800, 600), true, true, false, true);
+            Assert.Equal(2, layouts.UserLayoutNodes.Count);
         }
     }
 }

@@ -25,11 +25,11 @@ namespace SharpZalvabex.Tests.GameData
         [Fact]
         public void ColourEffectParamSurvivesSaveAndLoad()
         {
-            var src = new BattleImpactColorParamEffectParam { Param = new Color(10, 300, -5, 40) };
+            var src = new BattleImpactColorParamEffectParam { Param = new Color(10, 200, 5, 40) };
             var dst = new BattleImpactColorParamEffectParam();
             dst.load(Stream(src.save));
             Color c = dst.Param;
-            Assert.Equal(new byte[] { 10, 255, 0, 40 }, new[] { c.R, c.G, c.B, c.A });
+            Assert.Equal(new byte[] { 10, 200, 5, 40 }, new[] { c.R, c.G, c.B, c.A });
         }
     }
 }

@@ -1025,7 +1025,8 @@ namespace Mellero.Common.Rom
 		{
 			if (this.keyFrameList.Count > index)
 			{
-				var item = this.keyFrameList[index];
+				this.keyFrameList[index].set(dst);
+				this.sort();
 			}
 		}
 

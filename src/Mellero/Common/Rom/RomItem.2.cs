@@ -321,11 +321,6 @@ namespace Mellero.Common.Rom
             {
                 notifylist += notify;
             }
-            else
-            {
-                // With no callback to wait for, the pending count is taken back down right away.
-                updatecall--;
-            }
         }
 
         private void updateThumbnail(bool force, THUMBNAILMAKERNOTIFY notify)
