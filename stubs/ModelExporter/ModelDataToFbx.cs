@@ -1,6 +1,7 @@
 // Stand-in for the outside ModelExporter assembly (an FBX exporter that is not part of this project):
 // written from its one caller (Model.import of a VRM), it writes an ASCII FBX file of what the engine
-// holds for the model: its collision vertices at the given scale and its nodes, named by the export type.
+// holds for the model: its nodes, named by the export type, and a mesh of its collision vertices at the
+// given scale, which is empty, as the engine stand-in holds no geometry.
 using System;
 using System.IO;
 using System.Linq;

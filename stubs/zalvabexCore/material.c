@@ -1,7 +1,8 @@
 /* Stand-in for zalvabexCore.dll: materials, material instances and infos, shaders, ICB uniforms and
- * render-state handles. No shader is compiled and no definition parsed: a material's slots are
- * the ones given parameters or textures, kept by slot name and channel; shaders are registered by
- * name (the file name without folder and extension) with reference counts. */
+ * render-state handles. No shader is compiled; of a definition text only its "shader NAME" line is
+ * read, which sets the shader: a material's slots are the ones given parameters or textures, kept
+ * by slot name and channel; shaders are registered by name (the file name without folder and
+ * extension) with reference counts. Live materials are listed, to be found by GUID. */
 #include "zalvabex.h"
 #include <stdio.h>
 #include <stdlib.h>
@@ -11,8 +12,8 @@ enum { T_VEC4 = 3, T_INT = 7, T_BOOL = 10, T_TEXTURE = 14, T_INVALID = 15, TEXTU
 
 typedef void (*CompileProgress)(int current, int total, const char *name);
 static CompileProgress g_progress;
-static Obj **g_shaders;
-static int g_nshaders;
+static Obj **g_shaders, **g_mtls;
+static int g_nshaders, g_nmtls;
 static int g_outline;
 static float g_outline_width;
 static Color g_outline_color;
@@ -126,6 +127,23 @@ void *material_new(const uint8_t *guid, const char *name)
     obj_set(m, "uvscale", &(Vec2){ 1, 1 }, sizeof(Vec2));
     obj_set(m, "outlinecolor", &(Color){ 1, 1, 1, 1 }, sizeof(Color));
     obj_seti(m, "castshadow", 1);
+    zlock();
+    g_mtls = realloc(g_mtls, (g_nmtls + 1) * sizeof(Obj *));
+    g_mtls[g_nmtls++] = m;
+    zunlock();
+    return m;
+}
+
+/* The material made last under guid that still lives. */
+void *material_find(const uint8_t *guid)
+{
+    uint8_t g[16];
+    void *m = NULL;
+    zlock();
+    for (int i = g_nmtls; !m && i-- > 0;)
+        if (obj_get(g_mtls[i], "guid", g, 16) && !memcmp(g, guid, 16))
+            m = g_mtls[i];
+    zunlock();
     return m;
 }
 
@@ -149,6 +167,11 @@ static void material_change(void *m, int ex, int d)
     shader_unref(obj_getp(m, "shader"));
     for (int i = obj_geti(m, "nslot"); i-- > 0;)
         tex_unref(obj_getp(m, keyf("tex:%s", slot_name(m, i))));
+    zlock();
+    for (int i = 0; i < g_nmtls; i++)
+        if (g_mtls[i] == m)
+            g_mtls[i] = g_mtls[--g_nmtls];
+    zunlock();
     obj_free(m);
 }
 
@@ -160,7 +183,6 @@ API void zalvabexGfxMaterialRemoveExRef(void *m) { material_change(m, 1, -1); }
 
 API void zalvabexGfxMaterialGetName(void *m, const char **s, int *len) { out_str(obj_gets(m, "name"), s, len); }
 API void zalvabexGfxMaterialSetName(void *m, const char *name) { obj_sets(m, "name", name); }
-API void zalvabexGfxMaterialSetDefText(void *m, const char *text) { obj_sets(m, "deftext", text); }
 
 /* The caller's buffer holds 4096 bytes. */
 API void zalvabexGfxMaterialGetDefText(void *m, char *buf, int *len)
@@ -179,6 +201,18 @@ API void zalvabexGfxMaterialSetShader(void *m, const char *name)
     void *old = obj_getp(m, "shader");
     obj_setp(m, "shader", shader_get(name));
     shader_unref(old);
+}
+
+/* The text is kept; its first "shader NAME" line sets the material's shader. */
+API void zalvabexGfxMaterialSetDefText(void *m, const char *text)
+{
+    char name[256];
+    obj_sets(m, "deftext", text);
+    for (const char *p = text; p; p = strchr(p, '\n') ? strchr(p, '\n') + 1 : NULL)
+        if (!strncmp(p, "shader ", 7) && sscanf(p + 7, "%255s", name) == 1) {
+            zalvabexGfxMaterialSetShader(m, name);
+            break;
+        }
 }
 
 API RBOOL zalvabexGfxMaterialGetShaderFileName(void *m, const char **s, int *len)

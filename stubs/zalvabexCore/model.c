@@ -1,11 +1,15 @@
 /* Stand-in for zalvabexCore.dll: model data, model instances and their nodes (SharpZalvabexGfx.
  * ModelData, ModelInstance, NodeInstance). No model file (FBX, VRM) is parsed: a model keeps its
  * path, and the model's description comes from its .def text, the file beside the model that the
- * managed code itself reads and writes ("mtl NAME" sections give the material infos, image files
- * named in them the texture names, "anim NAME START END" lines the motions). Its nodes are a root
- * ("_root", "_root_" for VRM) and the nodes that instances are given matrices for. Materials are
- * made from the GUIDs set on the model. Instances keep their materials, motions, morphs and node
- * matrices; the played motion runs on the clock. */
+ * managed code itself reads and writes, else from the model file's own text. "mtl NAME" lines
+ * start the sections that give the material infos ("anim" and "preview" lines end one); in a
+ * section "SLOT [GUID] FILE" lines name images (the texture names: DifMap and AMap the diffuse,
+ * NMap and NormalMap the normal, RMMap the specular, EmiMap the emission texture) and the other
+ * lines, such as "shader NAME", go with them into the material's definition text; "anim NAME
+ * START END" lines give the motions. Its nodes are a root ("_root", "_root_" for VRM) and the
+ * nodes that instances are given matrices for. A material is the one made under the GUID set on
+ * the model, else one made from its material info. Instances keep their materials, motions,
+ * morphs and node matrices; the played motion runs on the clock. */
 #include "zalvabex.h"
 #include <stdio.h>
 #include <stdlib.h>
@@ -14,6 +18,7 @@
 enum { KIND_MODEL = 0x4D444C44, KIND_MINST = 0x4D494E54, KIND_NODE = 0x4E4F4445, KIND_INFO = 0x4D494E46, MAX_LIST = 4096 };
 
 typedef struct { char name[64]; float start, end; } Anim;
+typedef struct { char slot[64], file[256]; } Image;
 typedef struct { char name[64], stack[64]; void *data; float start, end; int loop, combine; } Motion;
 typedef struct { char name[64]; float blend, speed; int force; double t0; } Play;
 /* A list handed out (motion entities, name lists, instance lists): items of size bytes. */
@@ -45,6 +50,31 @@ static const char *def_path(Obj *m)
     return s;
 }
 
+/* A file named in the description: beside the model. */
+static const char *beside(Obj *m, const char *name)
+{
+    static __thread char s[1024];
+    const char *p = obj_gets(m, "path"), *slash = strrchr(p, '/'), *bs = strrchr(p, '\\');
+    if (bs > slash)
+        slash = bs;
+    snprintf(s, sizeof s, "%.*s%s", slash ? (int)(slash - p + 1) : 0, p, name);
+    return s;
+}
+
+/* A section's image: kept with its slot, and the material info's texture name its slot gives. */
+static void info_image(Obj *info, const char *slot, const char *file)
+{
+    static const char *const names[][2] = { { "DifMap", "diffuse" }, { "AMap", "diffuse" }, { "NMap", "normal" },
+        { "NormalMap", "normal" }, { "RMMap", "specular" }, { "EmiMap", "emission" } };
+    Image im;
+    snprintf(im.slot, sizeof im.slot, "%.63s", slot);
+    snprintf(im.file, sizeof im.file, "%s", file);
+    obj_push(info, "nimg", "img%d", &im, sizeof im);
+    for (size_t i = 0; i < sizeof names / sizeof *names; i++)
+        if (!strcmp(names[i][0], slot))
+            obj_sets(info, names[i][1], file);
+}
+
 static int64_t files_time(Obj *m) { return file_mtime(obj_gets(m, "path")) + file_mtime(def_path(m)); }
 
 static void drop_infos(Obj *m)
@@ -63,6 +93,7 @@ static void read_def(Obj *m, const char *text)
     obj_sets(m, "def", text);
     obj_setf(m, "start", 0);
     obj_setf(m, "end", 0);
+    Obj *info = NULL;
     for (const char *p = text; p && *p;) {
         const char *e = strchr(p, '\n');
         char line[512], w[3][256] = { "", "", "" };
@@ -72,13 +103,19 @@ static void read_def(Obj *m, const char *text)
         int n = sscanf(line, "%255s %255s %255s", w[0], w[1], w[2]);
         const char *last = strrchr(line, ' ') ? strrchr(line, ' ') + 1 : line, *ext = strrchr(last, '.');
         if (n >= 2 && !strcmp(w[0], "mtl")) {
-            Obj *info = obj_new(KIND_INFO);
+            info = obj_new(KIND_INFO);
             const char *name = line + 4;
             while (*name == ' ')
                 name++;
             obj_sets(info, "name", name);
             obj_push(m, "ninfo", "info%d", &info, sizeof info);
-        } else if (n >= 1 && !strcmp(w[0], "anim")) {
+            continue;
+        }
+        if (!strcmp(w[0], "anim") || !strcmp(w[0], "preview"))
+            info = NULL;
+        else if (info)
+            obj_appendf(info, "def", "%s\n", line);
+        if (n >= 1 && !strcmp(w[0], "anim")) {
             Anim a = { "", 0, 0 };
             if (sscanf(line, "anim %63s %f %f", a.name, &a.start, &a.end) < 1)
                 continue;
@@ -87,15 +124,22 @@ static void read_def(Obj *m, const char *text)
             if (!obj_geti(m, "nanim") || a.end > obj_getf(m, "end"))
                 obj_setf(m, "end", a.end);
             obj_push(m, "nanim", "anim%d", &a, sizeof a);
-        } else if (n >= 2 && ext && (!strcasecmp(ext, ".png") || !strcasecmp(ext, ".bmp") || !strcasecmp(ext, ".jpg") || !strcasecmp(ext, ".tga") || !strcasecmp(ext, ".dds")) && obj_geti(m, "ntex") < 64)
-            obj_push(m, "ntex", "tex%d", last, strlen(last) + 1);
+        } else if (n >= 2 && ext && (!strcasecmp(ext, ".png") || !strcasecmp(ext, ".bmp") || !strcasecmp(ext, ".jpg") || !strcasecmp(ext, ".tga") || !strcasecmp(ext, ".dds"))) {
+            if (obj_geti(m, "ntex") < 64)
+                obj_push(m, "ntex", "tex%d", last, strlen(last) + 1);
+            if (info)
+                info_image(info, w[0], last);
+        }
     }
     obj_set(m, "mtime", &(int64_t){ files_time(m) }, sizeof(int64_t));
 }
 
+/* Without the .def, the model file's own text is its description. */
 static void read_def_file(Obj *m, const char *path)
 {
     char *text = read_file(path, NULL);
+    if (!text)
+        text = read_file(obj_gets(m, "path"), NULL);
     read_def(m, text ? text : "");
     free(text);
 }
@@ -224,17 +268,29 @@ static int material_count(Obj *m)
     return a > b ? a : b;
 }
 
-/* The material at index i, made from the GUID set there and the material info's name. */
+/* The material at index i: the one made under the GUID set there, else one made under it from
+ * the material info: its name, its section's text (and so its shader), its images in their slots. */
 API void *zalvabexGfxModelDataGetMaterial(Obj *m, uint32_t i)
 {
+    uint8_t guid[16];
+    Image im;
     if (!obj_live(m) || i >= (uint32_t)material_count(m))
         return NULL;
-    void *mtl = obj_getp(m, keyf("mtl%d", i));
-    if (!mtl) {
-        uint8_t guid[16];
+    void *mtl = obj_getp(m, keyf("mtl%d", i)), *made = NULL;
+    if (obj_get(m, keyf("mguid%d", i), guid, 16) && memcmp(guid, (uint8_t[16]){ 0 }, 16))
+        made = material_find(guid);
+    if (made && made != mtl) {
+        material_drop(m, (int)i);
+        zalvabexGfxMaterialAddRef(made);
+        obj_setp(m, keyf("mtl%d", i), mtl = made);
+    } else if (!mtl) {
         Obj *info = zalvabexGfxModelDataGetMaterialInfo(m, (int)i);
-        obj_get(m, keyf("mguid%d", i), guid, 16);
         obj_setp(m, keyf("mtl%d", i), mtl = material_new(guid, obj_gets(info, "name")));
+        zalvabexGfxMaterialSetDefText(mtl, obj_gets(info, "def"));
+        for (int j = 0, n = obj_geti(info, "nimg"); j < n; j++) {
+            obj_get(info, keyf("img%d", j), &im, sizeof im);
+            zalvabexGfxMaterialSetTextureFileName(mtl, im.slot, beside(m, im.file));
+        }
     }
     return mtl;
 }

@@ -82,6 +82,8 @@ int ref_change(void *o, int ex, int d);
 void *tex_load(const char *path, int srgb);
 void tex_unref(void *t);
 void *material_new(const uint8_t *guid, const char *name);
+/* The material made last under guid that still lives; NULL if none. */
+void *material_find(const uint8_t *guid);
 /* An instance of a material, holding a plain reference on it. */
 void *mtlinst_new(void *mtl);
 
@@ -132,5 +134,7 @@ void zalvabexGfxTextureStoreSubImage2DUInt32(void *t, int x, int y, int w, int h
 float zalvabexNonameGetMainWindowWidth(void), zalvabexNonameGetMainWindowHeight(void);
 int zalvabexGfxGameViewGetCurrentGameView3DScreenWidth(void), zalvabexGfxGameViewGetCurrentGameView3DScreenHeight(void);
 void zalvabexGfxMaterialRemoveRef(void *m), zalvabexGfxMaterialInstanceDelete(void *i);
+void zalvabexGfxMaterialAddRef(void *m), zalvabexGfxMaterialSetDefText(void *m, const char *text);
+void zalvabexGfxMaterialSetTextureFileName(void *m, const char *slot, const char *file);
 
 #endif

@@ -36,6 +36,17 @@ namespace SharpZalvabex.Tests
         }
 
         [Fact]
+        public void MaterialResourceTakesTheShaderItsDefTextNamesAndIsAnErrorWithout()
+        {
+            GameData.Roms.NewCatalog();
+            var named = new Mellero.Common.Resource.Material();
+            named.setText("shader map\n");
+            Assert.Equal("map", named.getMaterial().getShaderName());
+            Assert.False(named.IsError());
+            Assert.True(new Mellero.Common.Resource.Material().IsError());
+        }
+
+        [Fact]
         public void TextureSlotHoldsTheTextureAndANullTextureClearsIt()
         {
             var m = new Material("", Guid.NewGuid(), "slots");

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
+using Mellero.Common;
 using SharpZalvabexGfx;
 using SharpZalvabexMath;
 using Xunit;
@@ -23,14 +24,36 @@ namespace SharpZalvabex.Tests
             return path;
         }
 
+        static void Png(string path, int width)
+        {
+            using (var bmp = new System.Drawing.Bitmap(width, 2)) bmp.Save(path, System.Drawing.Imaging.ImageFormat.Png);
+        }
+
+        // Resource paths are relative to the project folder, the current directory while it is open.
+        static void InNewProject(Action<Catalog> test)
+        {
+            string previous = Directory.GetCurrentDirectory(), dir = Path.GetDirectoryName(ModelFile("project", null));
+            Directory.SetCurrentDirectory(dir);
+            try
+            {
+                test(Catalog.sInstance = new Catalog { ProjectDir = dir });
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(previous);
+            }
+        }
+
         [Fact]
         public void ModelKeepsTheMaterialsMotionsAndTexturesItsDefGives()
         {
             const string def = "mtl body\nshader map\nDifMap body.png\nmtl face cloth\nanim walk 0 2\nanim run 2 3.5\n";
             string path = ModelFile("hero.fbx", def);
+            Png(Path.Combine(Path.GetDirectoryName(path), "body.png"), 3);
             using (var md = new ModelData(path, Guid.NewGuid(), false))
             {
                 Assert.Equal(new[] { "body", "face cloth" }, new[] { md.getMaterialInfo(0).getName(), md.getMaterialInfo(1).getName() });
+                Assert.Equal(new[] { "body.png", "" }, new[] { md.getMaterialInfo(0).getDiffuseTextureName(), md.getMaterialInfo(1).getDiffuseTextureName() });
                 Assert.Null(md.getMaterialInfo(2));
                 Assert.Equal(1, md.getMaterialIndex("face cloth"));
                 Assert.Equal(new[] { "body.png" }, md.getTextureNameList());
@@ -43,13 +66,56 @@ namespace SharpZalvabex.Tests
                 Assert.False(md.evalMaterialCount());
                 md.setMaterialGUID(1, Guid.NewGuid());
                 Assert.True(md.evalMaterialCount());
+                // Its section gives it its shader and the image in its slot.
                 using (var m = md.getMaterial(0))
-                    Assert.Equal("body", m.getName());
+                using (var tex = m.getTexture("DifMap"))
+                    Assert.Equal(new object[] { "body", "map", 3 }, new object[] { m.getName(), m.getShaderName(), tex.getWidth() });
                 Assert.Null(md.getMaterial(2));
 
                 md.saveDefFile(path + ".def");
                 Assert.Equal(def, File.ReadAllText(path + ".def"));
             }
+        }
+
+        [Fact]
+        public void ImportedModelWithoutADefTakesItsMaterialsAndTexturesFromItsOwnText()
+        {
+            InNewProject(catalog =>
+            {
+                string src = ModelFile("hero.fbx", null);
+                File.WriteAllText(src, "mtl body\nDifMap body.png\n");
+                Png(Path.Combine(Path.GetDirectoryName(src), "body.png"), 2);
+
+                var model = Mellero.Common.Resource.Model.import(src, Mellero.Common.Resource.Model.makeCreatePath(src), false, 1, false);
+
+                var tex = catalog.getFiltered<Mellero.Common.Resource.Texture>().Single();
+                var mtl = model.m_materialSet.getMaterial(0);
+                Assert.Equal(src.Replace("hero.fbx", "body.png"), tex.ImportPath);
+                Assert.Equal("hero(body)", mtl.name);
+                Assert.Contains("AMap " + tex.guId.ToString("N") + " body.png", mtl.m_image);
+                // The model's material is the Material resource's own, with its shader.
+                using (var m = model.m_mdl.getMaterial(0))
+                    Assert.Equal(new object[] { mtl.getMaterial()._native, "a_n_rm" }, new object[] { m._native, m.getShaderName() });
+            });
+        }
+
+        [Fact]
+        public void ConvertedModelMakesATextureOfEachSectionImageAndAMaterialOfEachSection()
+        {
+            InNewProject(catalog =>
+            {
+                string path = Path.Combine("res", "map", "house.fbx");
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                File.WriteAllText(path, "");
+                File.WriteAllText(Path.ChangeExtension(path, ".def"), "mtl wall\nshader map\nDifMap wall.png\n");
+                Png(Path.Combine("res", "map", "wall.png"), 5);
+
+                var model = Mellero.Common.Resource.Model.convert(path, true, null);
+
+                var mtl = model.m_materialSet.getMaterial(0);
+                Assert.Equal(new object[] { "house(wall)", "map" }, new object[] { mtl.name, mtl.getMaterial().getShaderName() });
+                Assert.Equal(5, catalog.getFiltered<Mellero.Common.Resource.Texture>().Single().getTexture().getWidth());
+            });
         }
 
         [Fact]
