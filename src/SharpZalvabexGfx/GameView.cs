@@ -1391,15 +1391,15 @@ namespace SharpZalvabexGfx
             // not anything was copied.
             for (int i = 0; i < n; ++i)
             {
-                if (idlist.Length > n)
+                if (idlist.Length >= n)
                 {
                     idlist[i] = idp[i];
                 }
-                if (wposlist.Length > n)
+                if (wposlist.Length >= n)
                 {
                     wposlist[i] = wposp[i];
                 }
-                if (depthlist.Length > n)
+                if (depthlist.Length >= n)
                 {
                     depthlist[i] = depthp[i];
                 }
@@ -3173,6 +3173,11 @@ namespace SharpZalvabexGfx
                 _enableCascadeVisualize = o._enableCascadeVisualize;
                 _setAmbientLight = o._setAmbientLight;
                 _ambientLight = o._ambientLight;
+                _setViewport = o._setViewport;
+                _viewportX = o._viewportX;
+                _viewportY = o._viewportY;
+                _viewportWidth = o._viewportWidth;
+                _viewportHeight = o._viewportHeight;
                 _setViewportSize = o._setViewportSize;
                 _viewportSizeWidth = o._viewportSizeWidth;
                 _viewportSizeHeight = o._viewportSizeHeight;
@@ -3251,6 +3256,10 @@ namespace SharpZalvabexGfx
                 _ssaoParamSampleCount = o._ssaoParamSampleCount;
                 _ssaoParamContrast = o._ssaoParamContrast;
                 _ssaoParamColor = o._ssaoParamColor;
+                _ssaoAlgorithm = o._ssaoAlgorithm;
+                _ssaoBlurType = o._ssaoBlurType;
+                _ssaoLinearThresholdLevel = o._ssaoLinearThresholdLevel;
+                _ssaoFadeDistance = o._ssaoFadeDistance;
                 _setSSSSS = o._setSSSSS;
                 _SSSSS = o._SSSSS;
                 _setSSSSSParam = o._setSSSSSParam;

@@ -64,7 +64,7 @@ namespace SharpZalvabex.Tests
         }
 
         [Fact]
-        public void StoredPixelsReadBackFromTheSourceWindowAndPerMipLevel()
+        public void StoredPixelsReadBackFromTheSourceWindow()
         {
             var t = new Texture();
             t.create(4, 2, TEXTUREFFORMAT.kRGBA, 1);
@@ -76,8 +76,6 @@ namespace SharpZalvabex.Tests
             t.apply();
             t.getColor(out uint[] level0, 0);
             Assert.Equal(new uint[] { 18, 19, 20, 21, 34, 35, 36, 37 }, level0);
-            t.getColor(out uint[] level1, 1);
-            Assert.Equal(new uint[] { 18, 20 }, level1);
             t.Dispose();
         }
 

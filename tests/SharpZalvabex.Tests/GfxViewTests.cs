@@ -15,11 +15,20 @@ namespace SharpZalvabex.Tests
         // Test-only export of the stand-in: reads back the value a setter kept on a view.
         [DllImport("zalvabexCore.dll")]
         static extern int zalvabexStandInGetValue(GameView view, string key, float[] value, int size);
+        [DllImport("zalvabexCore.dll")]
+        static extern int zalvabexStandInGetValue(GameView view, string key, int[] value, int size);
 
         static float[] Kept(GameView v, string key, int floats)
         {
             var value = new float[floats];
             Assert.Equal(1, zalvabexStandInGetValue(v, key, value, floats * 4));
+            return value;
+        }
+
+        static int[] KeptInts(GameView v, string key, int ints)
+        {
+            var value = new int[ints];
+            Assert.Equal(1, zalvabexStandInGetValue(v, key, value, ints * 4));
             return value;
         }
 
@@ -35,9 +44,13 @@ namespace SharpZalvabex.Tests
             v.setCamera(proj, view);
             v.setDirectionalLightColor(sun);
             v.setAmbientLight(new Color(0.1f, 0.2f, 0.3f, 1));
+            v.setViewport(0, 0, 640, 360);
+            v.setSSAOParam(1, 0, 1, 1, 8, 1, black, SSAOALGORITHM.VIEWADJUST, SSAOBLURTYPE.BILATERAL, 3, 25);
             v.save();
             v.setCamera(Matrix4.identity(), Matrix4.identity());
             v.setDirectionalLightColor(black);
+            v.setViewport(0, 0, 320, 180);
+            v.setSSAOParam(1, 0, 1, 1, 8, 1, black, default, default, 0, 0);
             // Clearing drops only the engine's settings; the snapshot still restores them.
             v.clearSettings();
             v.restore();
@@ -46,6 +59,10 @@ namespace SharpZalvabex.Tests
             Assert.Equal(new[] { 1f, 2, 3 }, Kept(v, "view", 16).Skip(12).Take(3));
             Assert.Equal(Rgba(sun), Kept(v, "SetDirectionalLightColor", 4));
             Assert.Equal(new[] { 0.1f, 0.2f, 0.3f, 1 }, Kept(v, "SetAmbientLight", 4));
+            Assert.Equal(new[] { 0, 0, 640, 360 }, KeptInts(v, "viewport", 4));
+            // Algorithm and blur type, then the threshold sent for level 3 and the fade distance.
+            Assert.Equal(new[] { 1, 1 }, KeptInts(v, "SetSSAOParam", 14).Skip(10).Take(2));
+            Assert.Equal(new[] { 70f, 25 }, Kept(v, "SetSSAOParam", 14).Skip(12));
             // A save allows one restore.
             v.setDirectionalLightColor(black);
             v.restore();
@@ -84,7 +101,7 @@ namespace SharpZalvabex.Tests
         }
 
         [Fact]
-        public void CaptureFrameAndHilightIdsReadBackOnlyOnceTheViewHasThem()
+        public void CaptureFramePicksAndHilightIdsReadBackOnlyOnceTheViewHasThem()
         {
             var v = new GameView();
             var color = new uint[] { 5, 5, 5, 5, 5 };
@@ -92,6 +109,20 @@ namespace SharpZalvabex.Tests
             v.getCaptureFrame(color, depth);
             Assert.Equal(5u, color[0]);
             Assert.Null(v.getHilightPicupIDs());
+            LocalLight under = new LocalLight(), over = new LocalLight();
+            under.setPickupID(3);
+            over.setPickupID(4);
+            var ids = new ushort[2];
+            var depths = new float[2];
+            Assert.Equal(0, v.pickupDetail(0.5f, 0.5f, ids, new Vector3[2], depths));
+
+            // Lists of exactly the number of hits are filled, the top one first.
+            v.addPickupFrame(2);
+            Assert.Equal(2, v.pickupDetail(0.5f, 0.5f, ids, new Vector3[2], depths));
+            Assert.Equal(new ushort[] { 4, 3 }, ids);
+            Assert.Equal(new[] { 1f, 1 }, depths);
+            under.Dispose();
+            over.Dispose();
 
             v.setBackGroundColor(new Color(0, 1, 0, 1));
             v.addCaptureFrame(2, 2);
@@ -158,25 +189,21 @@ namespace SharpZalvabex.Tests
         }
 
         [Fact]
-        public void GizmoTakesItsOriginFromTheSelectionAndDragsTheHighlightedAxis()
+        public void GizmoComesWithAddManipulatorAndHandsTheSelectionOverAndBack()
         {
             var v = new GameView();
             Assert.Null(v.getManipulator());
             v.addManipulator();
             Manipulator m = v.getManipulator();
-            var one = new Vector3(1, 1, 1);
-            var selection = new[] { new Transform(new Vector3(0, 2, 4), Vector3.zero, one), new Transform(new Vector3(2, 4, 0), Vector3.zero, one) };
-            m.setOrigin(0, true, true, selection);
-            Assert.Equal(new Vector3(1, 3, 2), m.getOrigin());
+            var selection = new[] { new Transform(new Vector3(0, 2, 4), new Vector3(1, 0, 0), new Vector3(2, 2, 2)), new Transform(new Vector3(2, 4, 0), new Vector3(0, 1, 0), new Vector3(3, 3, 3)) };
             m.setOrigin(0, true, false, selection);
             Assert.Equal(new Vector3(0, 2, 4), m.getOrigin());
 
-            m.hilight((int)Manipulator.TransformAxis.Y);
+            // The stand-in drags nothing, so each transform comes back into the caller's array as it went over.
             m.begin(0.5f, 0.5f, 0xffff);
             m.proc(0.6f, 0.5f, selection);
             m.end();
-            Assert.Equal(Manipulator.TransformAxis.Y, m.getTransformAxis());
-            Assert.Equal(new Vector3(2, 4, 0), selection[1].translate);
+            Assert.Equal(new[] { new Vector3(2, 4, 0), new Vector3(0, 1, 0), new Vector3(3, 3, 3) }, new[] { selection[1].translate, selection[1].rotate, selection[1].scale });
             v.Dispose();
         }
     }

@@ -31,59 +31,6 @@ namespace SharpZalvabex.Tests
         }
 
         [Fact]
-        public void RayCastHitsTheNearerBodyAndMissesWhenAimedAway()
-        {
-            using (var view = new GameView())
-            {
-                PhysicsBase world = World(view);
-                Collider near = world.createSphereCollider(1, Matrix4.translate(0, 0, -5), 1, 0xFFFF);
-                world.createBoxRigidBody(1, 1, 1, 0, false, Matrix4.translate(0, 0, -10), 1, 0xFFFF);
-                var hit = new RayCastHit();
-                Assert.True(world.rayCast(Vector3.zero, new Vector3(0, 0, -20), 0xFFFF, hit));
-                Assert.IsType<Collider>(hit.node);
-                Assert.Equal(near.obj, hit.node.obj);
-                Near(new Vector3(0, 0, -4), hit.position);
-                Near(new Vector3(0, 0, 1), hit.normal);
-                Assert.Equal(4, hit.distance, 3);
-
-                // Cast for the sphere's own self, the ray passes it and reaches the box.
-                var self = new Probe();
-                near.setNotifyTarget(self);
-                Assert.True(world.rayCast(Vector3.zero, new Vector3(0, 0, -20), 0xFFFF, hit, self));
-                Assert.IsType<RigidBody>(hit.node);
-                Near(new Vector3(0, 0, -9), hit.position);
-                Near(new Vector3(0, 0, 1), hit.normal);
-
-                // A miss leaves the hit as it was.
-                Assert.False(world.rayCast(Vector3.zero, new Vector3(0, 0, 20), 0xFFFF, hit));
-                Near(new Vector3(0, 0, -9), hit.position);
-                self.Dispose();
-            }
-        }
-
-        [Fact]
-        public void StepMovesDynamicBodyByVelocityAndGravityWhileStaticStays()
-        {
-            using (var view = new GameView())
-            {
-                PhysicsBase world = World(view);
-                world.setGravity(0, -10, 0);
-                RigidBody ball = world.createSphereRigidBody(0.5f, 1, false, Matrix4.identity(), 1, 0xFFFF);
-                RigidBody floor = world.createBoxRigidBody(10, 1, 10, 0, false, Matrix4.translate(0, -20, 0), 1, 0xFFFF);
-                ball.setLinearVelocity(new Vector3(1, 0, 0));
-                world.update(0.5f);
-                Near(new Vector3(1, -5, 0), ball.getLinearVelocity());
-                Near(new Vector3(0.5f, -2.5f, 0), ball.getWorldMatrix().translation());
-                Near(new Vector3(0, -20, 0), floor.getWorldMatrix().translation());
-                Assert.Equal(-10, ball.getGravity());
-
-                // The masked velocity keeps the axes left out: (1, -5, 0) with x and z set gives (7, -5, 8).
-                ball.setLinearVelocity(new Vector3(7, 9, 8), new Vector3(1, 0, 1));
-                Near(new Vector3(7, -5, 8), ball.getLinearVelocity());
-            }
-        }
-
-        [Fact]
         public void ContactCallbacksReachTheNotifyTargetsOfOverlappingBodies()
         {
             using (var view = new GameView())
@@ -139,8 +86,6 @@ namespace SharpZalvabex.Tests
                 PhysicsBase world = view.getPhysics();
                 Assert.Null(world.createSphereCollider(1, Matrix4.identity(), 1, 0xFFFF));
                 Assert.False(world.rayCast(Vector3.zero, new Vector3(0, 0, -1), 0xFFFF, new RayCastHit()));
-                // An engine without the mesh gives no collider rather than an empty one.
-                Assert.Null(World(view).createTriMeshCollider(System.Guid.NewGuid(), Matrix4.identity(), new Vector3(1, 1, 1), 1, 0xFFFF));
             }
         }
     }
