@@ -1123,13 +1123,14 @@ namespace SharpZalvabexGfx
             // UnlockBits must run before Save, or the pixels written through Scan0 may not be in
             // the bitmap when it is encoded.
             bmp.UnlockBits(bmp_data);
-            // Only ArgumentException, which a bad path produces, is caught and logged. Any other
-            // exception from Save leaves this method.
+            // Only what a bad path produces is caught and logged: ArgumentException, GDI+'s
+            // ExternalException, or under Mono a plain Exception. Any other exception from Save
+            // leaves this method.
             try
             {
                 bmp.Save(savepath);
             }
-            catch (System.ArgumentException)
+            catch (System.Exception e) when (e is System.ArgumentException || e is System.Runtime.InteropServices.ExternalException || e.GetType() == typeof(System.Exception))
             {
                 System.Console.WriteLine("Invalid screenshot path");
             }

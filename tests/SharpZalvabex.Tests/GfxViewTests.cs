@@ -83,7 +83,7 @@ namespace SharpZalvabex.Tests
         }
 
         [Fact]
-        public void ScreenshotWritesTheViewsPixelsAtTheWholePath()
+        public void ScreenshotWritesTheViewsPixelsAtTheWholePathAndOnlyReportsABadPath()
         {
             var v = new GameView();
             v.setViewportSize(3, 2);
@@ -97,6 +97,8 @@ namespace SharpZalvabex.Tests
                 Assert.Equal(System.Drawing.Color.FromArgb(255, 128, 0).ToArgb(), bmp.GetPixel(2, 1).ToArgb());
             }
             File.Delete(path);
+            // A path that cannot be written is only reported.
+            v.createScreenShot("");
             v.Dispose();
         }
 
