@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
-using Mellero.Common;
 using SharpZalvabexGfx;
 using SharpZalvabexMath;
 using Xunit;
@@ -27,21 +26,6 @@ namespace SharpZalvabex.Tests
         static void Png(string path, int width)
         {
             using (var bmp = new System.Drawing.Bitmap(width, 2)) bmp.Save(path, System.Drawing.Imaging.ImageFormat.Png);
-        }
-
-        // Resource paths are relative to the project folder, the current directory while it is open.
-        static void InNewProject(Action<Catalog> test)
-        {
-            string previous = Directory.GetCurrentDirectory(), dir = Path.GetDirectoryName(ModelFile("project", null));
-            Directory.SetCurrentDirectory(dir);
-            try
-            {
-                test(Catalog.sInstance = new Catalog { ProjectDir = dir });
-            }
-            finally
-            {
-                Directory.SetCurrentDirectory(previous);
-            }
         }
 
         [Fact]
@@ -80,7 +64,7 @@ namespace SharpZalvabex.Tests
         [Fact]
         public void ImportedModelWithoutADefTakesItsMaterialsAndTexturesFromItsOwnText()
         {
-            InNewProject(catalog =>
+            GameData.ResourceTests.InNewProject(catalog =>
             {
                 string src = ModelFile("hero.fbx", null);
                 File.WriteAllText(src, "mtl body\nDifMap body.png\n");
@@ -102,7 +86,7 @@ namespace SharpZalvabex.Tests
         [Fact]
         public void ConvertedModelMakesATextureOfEachSectionImageAndAMaterialOfEachSection()
         {
-            InNewProject(catalog =>
+            GameData.ResourceTests.InNewProject(catalog =>
             {
                 string path = Path.Combine("res", "map", "house.fbx");
                 Directory.CreateDirectory(Path.GetDirectoryName(path));

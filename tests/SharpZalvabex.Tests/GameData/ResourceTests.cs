@@ -13,7 +13,7 @@ namespace SharpZalvabex.Tests.GameData
     public class ResourceTests
     {
         // Resource paths are relative to the project folder, the current directory while it is open.
-        static void InNewProject(Action<Catalog> test)
+        internal static void InNewProject(Action<Catalog> test)
         {
             string previous = Directory.GetCurrentDirectory();
             string dir = Path.Combine(Path.GetTempPath(), "proj" + Guid.NewGuid().ToString("N"));
