@@ -272,7 +272,7 @@ static int material_count(Obj *m)
  * the material info: its name, its section's text (and so its shader), its images in their slots. */
 API void *zalvabexGfxModelDataGetMaterial(Obj *m, uint32_t i)
 {
-    uint8_t guid[16];
+    uint8_t guid[16] = { 0 };
     Image im;
     if (!obj_live(m) || i >= (uint32_t)material_count(m))
         return NULL;
