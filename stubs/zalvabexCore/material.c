@@ -2,7 +2,7 @@
  * render-state handles. No shader is compiled; of a definition text only its "shader NAME" line is
  * read, which sets the shader: a material's slots are the ones given parameters or textures, kept
  * by slot name and channel; shaders are registered by name (the file name without folder and
- * extension) with reference counts. Live materials are listed, to be found by GUID. */
+ * extension) with reference counts. A live material is found by its GUID. */
 #include "zalvabex.h"
 #include <stdio.h>
 #include <stdlib.h>
@@ -12,8 +12,8 @@ enum { T_VEC4 = 3, T_INT = 7, T_BOOL = 10, T_TEXTURE = 14, T_INVALID = 15, TEXTU
 
 typedef void (*CompileProgress)(int current, int total, const char *name);
 static CompileProgress g_progress;
-static Obj **g_shaders, **g_mtls;
-static int g_nshaders, g_nmtls;
+static Obj **g_shaders;
+static int g_nshaders;
 static int g_outline;
 static float g_outline_width;
 static Color g_outline_color;
@@ -127,22 +127,18 @@ void *material_new(const uint8_t *guid, const char *name)
     obj_set(m, "uvscale", &(Vec2){ 1, 1 }, sizeof(Vec2));
     obj_set(m, "outlinecolor", &(Color){ 1, 1, 1, 1 }, sizeof(Color));
     obj_seti(m, "castshadow", 1);
-    zlock();
-    g_mtls = realloc(g_mtls, (g_nmtls + 1) * sizeof(Obj *));
-    g_mtls[g_nmtls++] = m;
-    zunlock();
     return m;
 }
 
-/* The material made last under guid that still lives. */
+/* The live material made last under guid, found among the live objects. */
 void *material_find(const uint8_t *guid)
 {
     uint8_t g[16];
     void *m = NULL;
     zlock();
-    for (int i = g_nmtls; !m && i-- > 0;)
-        if (obj_get(g_mtls[i], "guid", g, 16) && !memcmp(g, guid, 16))
-            m = g_mtls[i];
+    for (size_t i = obj_count(); !m && i-- > 0;)
+        if (obj_at(i)->kind == KIND_MATERIAL && obj_get(obj_at(i), "guid", g, 16) && !memcmp(g, guid, 16))
+            m = obj_at(i);
     zunlock();
     return m;
 }
@@ -167,11 +163,6 @@ static void material_change(void *m, int ex, int d)
     shader_unref(obj_getp(m, "shader"));
     for (int i = obj_geti(m, "nslot"); i-- > 0;)
         tex_unref(obj_getp(m, keyf("tex:%s", slot_name(m, i))));
-    zlock();
-    for (int i = 0; i < g_nmtls; i++)
-        if (g_mtls[i] == m)
-            g_mtls[i] = g_mtls[--g_nmtls];
-    zunlock();
     obj_free(m);
 }
 
