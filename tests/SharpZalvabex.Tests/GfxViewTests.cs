@@ -14,21 +14,15 @@ namespace SharpZalvabex.Tests
     {
         // Test-only export of the stand-in: reads back the value a setter kept on a view.
         [DllImport("zalvabexCore.dll")]
-        static extern int zalvabexStandInGetValue(GameView view, string key, float[] value, int size);
-        [DllImport("zalvabexCore.dll")]
-        static extern int zalvabexStandInGetValue(GameView view, string key, int[] value, int size);
+        static extern int zalvabexStandInGetValue(GameView view, string key, byte[] value, int size);
 
-        static float[] Kept(GameView v, string key, int floats)
+        // What the stand-in keeps under key: count values of 4 bytes each (float or int).
+        static T[] Kept<T>(GameView v, string key, int count)
         {
-            var value = new float[floats];
-            Assert.Equal(1, zalvabexStandInGetValue(v, key, value, floats * 4));
-            return value;
-        }
-
-        static int[] KeptInts(GameView v, string key, int ints)
-        {
-            var value = new int[ints];
-            Assert.Equal(1, zalvabexStandInGetValue(v, key, value, ints * 4));
+            var bytes = new byte[count * 4];
+            Assert.Equal(1, zalvabexStandInGetValue(v, key, bytes, bytes.Length));
+            var value = new T[count];
+            Buffer.BlockCopy(bytes, 0, value, 0, bytes.Length);
             return value;
         }
 
@@ -56,17 +50,17 @@ namespace SharpZalvabex.Tests
             v.restore();
             Assert.Equal(proj, v.getCameraProj());
             Assert.Equal(view, v.getCameraView());
-            Assert.Equal(new[] { 1f, 2, 3 }, Kept(v, "view", 16).Skip(12).Take(3));
-            Assert.Equal(Rgba(sun), Kept(v, "SetDirectionalLightColor", 4));
-            Assert.Equal(new[] { 0.1f, 0.2f, 0.3f, 1 }, Kept(v, "SetAmbientLight", 4));
-            Assert.Equal(new[] { 0, 0, 640, 360 }, KeptInts(v, "viewport", 4));
+            Assert.Equal(new[] { 1f, 2, 3 }, Kept<float>(v, "view", 16).Skip(12).Take(3));
+            Assert.Equal(Rgba(sun), Kept<float>(v, "SetDirectionalLightColor", 4));
+            Assert.Equal(new[] { 0.1f, 0.2f, 0.3f, 1 }, Kept<float>(v, "SetAmbientLight", 4));
+            Assert.Equal(new[] { 0, 0, 640, 360 }, Kept<int>(v, "viewport", 4));
             // Algorithm and blur type, then the threshold sent for level 3 and the fade distance.
-            Assert.Equal(new[] { 1, 1 }, KeptInts(v, "SetSSAOParam", 14).Skip(10).Take(2));
-            Assert.Equal(new[] { 70f, 25 }, Kept(v, "SetSSAOParam", 14).Skip(12));
+            Assert.Equal(new[] { 1, 1 }, Kept<int>(v, "SetSSAOParam", 14).Skip(10).Take(2));
+            Assert.Equal(new[] { 70f, 25 }, Kept<float>(v, "SetSSAOParam", 14).Skip(12));
             // A save allows one restore.
             v.setDirectionalLightColor(black);
             v.restore();
-            Assert.Equal(Rgba(black), Kept(v, "SetDirectionalLightColor", 4));
+            Assert.Equal(Rgba(black), Kept<float>(v, "SetDirectionalLightColor", 4));
             v.Dispose();
         }
 
@@ -77,7 +71,7 @@ namespace SharpZalvabex.Tests
             foreach (var (level, sent) in new[] { (2, 60f), (-3, 40f), (9, 80f) })
             {
                 v.setSSAOParam(1, 0, 1, 1, 8, 1, new Color(0, 0, 0, 1), default, default, level, 10);
-                Assert.Equal(sent, Kept(v, "SetSSAOParam", 14)[12]);
+                Assert.Equal(sent, Kept<float>(v, "SetSSAOParam", 14)[12]);
             }
             v.Dispose();
         }
