@@ -194,6 +194,10 @@ namespace SharpZalvabex.Tests.GameData
             Assert.Equal(40, member.calcMaxHitPoint());
             member.paramPercent = 50;
             Assert.Equal(20, member.calcMaxHitPoint());
+            // Without an experience table the level stays.
+            job.levelUpExpList = null;
+            member.AddExp(60, catalog, skills, conditions);
+            Assert.Equal(new[] { 3, 0 }, new[] { member.level, member.exp });
         }
 
         [Fact]

@@ -77,7 +77,7 @@ namespace Mellero.Common.GameData
 
             // This leaves level at the first i whose threshold has not been reached, or at
             // maxLevel. This assumes levelUpExpList has at least maxLevel entries.
-            for (int i = 1; i <= maxLevel; ++i)
+            for (int i = 1; rom.levelUpExpList != null && i <= maxLevel; ++i)
             {
                 level = i;
 
