@@ -395,7 +395,7 @@ namespace Mellero.Common.Resource
             }
             else if (shape == Shape.Sphere)
             {
-                rigidbody = physics.createSphereRigidBody(size.X * scale.x, mass, kinematic, mtx, group, mask);
+                rigidbody = physics.createSphereRigidBody(size.X * Math.Max(Math.Max(scale.x, scale.y), scale.z), mass, kinematic, mtx, group, mask);
             }
             else if (shape == Shape.Capsule)
             {
