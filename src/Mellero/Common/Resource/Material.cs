@@ -728,7 +728,11 @@ namespace Mellero.Common.Resource
 		public void clearMaterial(int index)
 		{
 			if (index >= 0 && index < list.Count)
+			{
 				list[index].setResource(null);
+				if (sharplistcache != null)
+					sharplistcache[index] = null;
+			}
 		}
 
 		public void save(System.IO.BinaryWriter writer) {
