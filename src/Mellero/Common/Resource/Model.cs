@@ -633,6 +633,10 @@ namespace Mellero.Common.Resource
                                         createpath = textureCreatePath + Path.DirectorySeparatorChar + Path.GetFileName(dt);
                                     }
                                     tex = Texture.import(texpath, createpath, Texture.Shape._2D); // テクスチャが途中で参照されているのにここで作ってしまうのはやむなし
+                                    if (tex == null)
+                                    {
+                                        continue;
+                                    }
                                     // The sRGB flag is set only on newly imported textures.
                                     // Textures already in the catalog keep their existing setting.
                                     tex.tags = TAG_3D;
