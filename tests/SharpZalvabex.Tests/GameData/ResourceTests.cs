@@ -156,7 +156,7 @@ namespace SharpZalvabex.Tests.GameData
             {
                 index = 1,
                 rotate = new NSprite.RotateDef { angle = 90, interpolate = NSprite.InterpolateType.LINEAR },
-                cell = new NSprite.CellDef { srcX = 133, srcY = 2, graphicIndex = 2 },
+                cell = new NSprite.CellDef { srcX = 5, srcY = 2, graphicIndex = 2 },
             });
             sprite.timeline.Add(first);
             sprite.timeline.Add(new NSprite.Frame { timing = 10 });
@@ -167,6 +167,11 @@ namespace SharpZalvabex.Tests.GameData
                 "{0},{255,0,255,255},{},{boom},{},{rotate=90,LINEAR,cell=c,5,2},\n" +
                 "{10},{},{},{},{},{},\n",
                 sprite.saveToCsv(catalog));
+
+            // A position left at its defaults writes no z, so the next node is read from its own place.
+            first.nodes.Insert(0, new NSprite.NodeDef { index = 0, pos = new NSprite.PosDef() });
+            var frame = (NSprite.Frame)RomItem.duplicate(first);
+            Assert.Equal(new object[] { (byte)1, 90f }, new object[] { frame.nodes[1].index, frame.nodes[1].rotate.angle });
         }
 
         [Fact]

@@ -287,7 +287,7 @@ namespace Mellero.Common.Resource
             {
                 writer.Write(cell.graphicIndex);
             }
-            if (pos != null)
+            if ((use & USE_POS) != 0)
             {
                 writer.Write(pos.z);
             }
@@ -1318,11 +1318,11 @@ namespace Mellero.Common.Resource
                         {
                             if (flag) s += ",";
                             char advance = 'a';
-                            // The image letter comes from the top two bits of srcX, the same
-                            // packing that convert() unpacks. For example, srcX 133 prints as
-                            // cell=c,5,srcY.
-                            advance = (char)(advance + (ushort)(node.cell.srcX >> 6));
-                            s += "cell="+ advance + "," + (node.cell.srcX & 0x3f) + "," + node.cell.srcY;
+                            // The image letter comes from the cell's graphic index, which
+                            // convert() has already unpacked from srcX. For example, graphic
+                            // index 2 with srcX 5 prints as cell=c,5,srcY.
+                            advance = (char)(advance + node.cell.graphicIndex);
+                            s += "cell="+ advance + "," + node.cell.srcX + "," + node.cell.srcY;
                             flag = true;
                         }
                         s += "},";
