@@ -161,8 +161,8 @@ namespace Mellero.Common.Resource
             if (Util.isEndOfStream(reader))
                 return;
 
-            // This byte is written by save from useAlpha but is discarded on load.
-            reader.ReadBoolean();
+            // This byte is written by save from useAlpha.
+            useAlpha = reader.ReadBoolean();
 
             if (Util.isEndOfStream(reader))
                 return;
