@@ -168,7 +168,7 @@ namespace Mellero.Common.Resource
             billboardType = (BillboardType)reader.ReadInt32();
             if (Util.isEndOfStream(reader))
                 return;
-            reader.ReadBoolean();   // useAlpha
+            useAlpha = reader.ReadBoolean();   // useAlpha
             if (Util.isEndOfStream(reader))
                 return;
             useLighting = reader.ReadBoolean();
