@@ -161,8 +161,8 @@ namespace Mellero.Common.Rom
             CameraSet = reader.ReadString();
             ShareBattleEventsGuid = Util.readGuid(reader);
             var sz = reader.ReadInt32();
-            // Appends without clearing, so loading into an instance that already has events keeps
-            // the old ones too.
+            // Cleared before reading so a reused instance does not keep earlier events.
+            battleEvents.Clear();
             for (int i = 0; i < sz; ++i)
             {
                 var guid = Util.readGuid(reader);
