@@ -123,6 +123,9 @@ namespace SharpZalvabex.Tests.GameData
             party.battleEvents.Add(Guid.NewGuid());
             var back = Dup(party);
             Assert.True(RomItem.equalChunk(party, back));
+            // Loaded again into the same party, its events are not doubled.
+            back.copyFrom(party);
+            Assert.True(RomItem.equalChunk(party, back));
 
             var map = new Map.BattleSetting { battleBg = Guid.NewGuid(), battleBgCenterX = 1, battleBgCenterZ = 1 };
             var fight = back.DoOverride(map);

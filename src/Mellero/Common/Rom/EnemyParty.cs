@@ -197,6 +197,7 @@ namespace Mellero.Common.Rom
             CameraSet = reader.ReadString();
             ShareBattleEventsGuid = Util.readGuid(reader);
             int count = reader.ReadInt32();
+            battleEvents.Clear();
             for (int i = 0; i < count; i++) {
                 Guid guid = Util.readGuid(reader);
                 battleEvents.Add(guid);
