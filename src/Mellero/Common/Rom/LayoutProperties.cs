@@ -1850,7 +1850,7 @@ namespace Mellero.Common.Rom
             {
                 // 末尾が数字ならその数を書き換える
                 string last = names.Last();
-                if (last.All(c => char.IsDigit(c)))
+                if (last.Length > 0 && last.All(c => char.IsDigit(c)))
                 {
                     // int.Parse throws on a digit run too long for int, for example eleven nines.
                     int no = int.Parse(last) + 1;
