@@ -663,6 +663,7 @@ namespace Mellero.Common.Rom
             _equipable = new Equipable(this);
             _weapon = new Weapon(this);
             EffectParamSettings.UseOldEffectParam = true;
+            flavorTexts = new FlavorTexts(this);
             srcGuid = rom.guId;
             guId = rom.guId;
             srcItemType = rom.type;

@@ -1940,6 +1940,7 @@ namespace Mellero.Common.Rom
         {
             _friendEffect.EffectParamSettings.UseOldEffectParam = true;
             _enemyEffect.EffectParamSettings.UseOldEffectParam = true;
+            flavorTexts = new FlavorTexts(this);
             srcGuid = rom.guId;
             guId = rom.guId;
             name = rom.name;
@@ -2033,7 +2034,7 @@ namespace Mellero.Common.Rom
 
         public bool IsOnlyForDown(Catalog inCatalog = null)
         {
-            return friendEffect.HasDeadCondition(inCatalog) && option.onlyForDown;
+            return (friendEffect?.HasDeadCondition(inCatalog) ?? false) && option.onlyForDown;
         }
 
         /// <summary>
