@@ -119,6 +119,10 @@ namespace SharpZalvabex.Tests.GameData
             Assert.Equal(new[] { "#blade" }, tags.GetInfoListByType(typeof(NItem)).Select(x => x.name));
             // Menu item tags are never pruned.
             Assert.Equal(new[] { "#button" }, tags.GetInfoListByType(typeof(MenuSettings.MenuItem)).Select(x => x.name));
+            // A name is matched as it is written, and only as a whole tag.
+            var lib = new NItem { tags = " #c++-old #c++" };
+            tags.RenameTag(lib, "c++", "cpp");
+            Assert.Equal(" #c++-old #cpp", lib.tags);
         }
 
         [Fact]

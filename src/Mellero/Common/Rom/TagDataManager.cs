@@ -47,6 +47,14 @@ namespace Mellero.Common.Rom
                     // Add throws if the same kind appears twice in the stream.
                     tagDic.Add(type, nameAndinfo);
                 }
+                else
+                {
+                    int skipCount = reader.ReadInt32();
+                    for (int j = 0; j < skipCount; j++)
+                    {
+                        RomItem.readChunk(reader, new ManagedTagInfo());
+                    }
+                }
             }
         }
 
@@ -244,8 +252,8 @@ namespace Mellero.Common.Rom
             var newInfo = AddToDictionaryIfNeeded(item, newName);
             if (ContainsTag(item, oldName))
             {
-                var pattern = @"\b*" + NormalizeName(oldName) + @"\b";
-                var replacement = NormalizeName(newName);
+                var pattern = @"\b*" + Regex.Escape(NormalizeName(oldName)) + @"(?=\s|\z)";
+                var replacement = NormalizeName(newName).Replace("$", "$$");
                 if (item is RomItem romItem)
                 {
                     romItem.tags = Regex.Replace(romItem.tags, pattern, replacement);
@@ -290,7 +298,7 @@ namespace Mellero.Common.Rom
             {
                 // Also consumes the whitespace after the tag, or the end of the text, so removal
                 // does not leave a double space. The space before the tag is kept.
-                var pattern = @"\b*" + NormalizeName(name) + @"(\s|\z)";
+                var pattern = @"\b*" + Regex.Escape(NormalizeName(name)) + @"(\s|\z)";
                 var replacement = "";
                 if (item is RomItem romItem)
                 {
