@@ -574,6 +574,7 @@ namespace SharpZalvabex
                 // A collection is requested before the native call; removing it could leave assets
                 // that are still unreleased when cleanup ends.
                 System.GC.Collect();
+                System.GC.WaitForPendingFinalizers();
                 zalvabexGfxGfxObjectEndAssetCleanup();
             });
         }
