@@ -72,10 +72,10 @@ namespace SharpZalvabexGfx
             // The result of this conversion is thrown away; the name is converted again inside the
             // call below.
             StringConv.convert(name);
+            if (_shader.getShaderNativePtr() == IntPtr.Zero) return;
             SharpZalvabex.Common.callPInvoke(() =>
             {
-                // Unused components are passed as 0; this overload does not check the shader
-                // pointer, unlike the others.
+                // Unused components are passed as 0.
                 zalvabexGfxShaderSetParameterF(_shader.getShaderNativePtr(), StringConv.convert(name), _materialUniform, v, 0.0f , 0.0f , 0.0f);
             });
 
