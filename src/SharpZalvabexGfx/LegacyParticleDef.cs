@@ -38,8 +38,8 @@ namespace SharpZalvabexGfx {
 			var p = Common.callPInvokeFunc(()=>{
 				return zalvabexGfxLegacyParticleDefGetFirstChild(_native);
 			});
-			// A zero result is still wrapped rather than turned into null; the returned object
-			// then answers null to every getter.
+			// A zero result means there is no child, so null is returned.
+			if(p==IntPtr.Zero) return null;
 			return new LegacyParticleDef(p);
 		}
 		public LegacyParticleDef getNextSibling() {
@@ -47,8 +47,8 @@ namespace SharpZalvabexGfx {
 			var p = Common.callPInvokeFunc(()=>{
 				return zalvabexGfxLegacyParticleDefGetNextSibling(_native);
 			});
-			// Same as getFirstChild: the end of the sibling list gives a wrapper around zero
-			// instead of null.
+			// Same as getFirstChild: the end of the sibling list gives null.
+			if(p==IntPtr.Zero) return null;
 			return new LegacyParticleDef(p);
 		}
 	}
