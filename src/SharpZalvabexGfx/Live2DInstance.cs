@@ -540,6 +540,7 @@ namespace SharpZalvabexGfx
             if (_isSRGB != enable)
             {
                 _isSRGB = enable;
+                DisposeFrameBuffer();
                 CreateFrameBuffer();
             }
         }
