@@ -755,6 +755,8 @@ namespace SharpZalvabexGfx {
 
         public int getLODLevelCount()
         {
+            if (_native == IntPtr.Zero)
+                return 0;
             return zalvabexGfxModelDataGetLODLevelCount(_native);
         }
 
