@@ -320,15 +320,23 @@ namespace SharpZalvabexGfx
 
 		public void create(int width, int height, bool srgb, int miplevel)
 		{
-			// Overwrites the handle without releasing a previous one and adds no external
-			// reference, so Release later removes an external reference that create never added.
+			// Overwrites the handle without releasing a previous one, then adds the external
+			// reference that Release later removes.
 			_native= SharpZalvabex.Common.callPInvokeFunc(() => zalvabexGfxTextureCreateRGBA(width, height, srgb, miplevel));
+			if (_native != IntPtr.Zero)
+			{
+				SharpZalvabex.Common.callPInvoke(() => zalvabexGfxTextureAddExRef(_native));
+			}
 		}
 
 		public void create(int width, int height, TEXTUREFFORMAT format, int miplevel)
 		{
 			// Same as the RGBA overload: any earlier handle is replaced, not released.
 			_native = SharpZalvabex.Common.callPInvokeFunc(() => zalvabexGfxTextureCreateWithFormat(width, height, (int)format, miplevel));
+			if (_native != IntPtr.Zero)
+			{
+				SharpZalvabex.Common.callPInvoke(() => zalvabexGfxTextureAddExRef(_native));
+			}
 		}
 
 		//テクスチャで一塊の書き込み命令が始まるときにつけるラベルみたいなもん

@@ -61,6 +61,12 @@ namespace SharpZalvabex.Tests
             Assert.Equal(2, d.getRef());
             d.Dispose();
             Assert.Null(Texture.load(path + ".missing", false, TEXTURESHAPE.k2D, TEXTUREUSAGE.k2D));
+
+            // A created texture holds the same two references as a loaded one.
+            var e = new Texture();
+            e.create(2, 2, false, 1);
+            Assert.Equal(2, e.getRef());
+            e.Dispose();
         }
 
         [Fact]
