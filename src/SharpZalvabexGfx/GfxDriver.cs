@@ -48,7 +48,7 @@ namespace SharpZalvabexGfx
         /// </summary>
         /// <returns></returns>
         /// <remarks>
-        /// DirextとGLはYの原点が異なるのでそれを吸収するため
+        /// DirectXとGLはYの原点が異なるのでそれを吸収するため
         /// </remarks>
         [DllImport("zalvabexCore.dll")]
         [return: MarshalAs(UnmanagedType.I1)]

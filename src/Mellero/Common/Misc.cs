@@ -207,7 +207,7 @@ namespace Mellero.Common
             #region IEquatable<Vector3Int> メンバ
 
             /// <summary>
-            /// IEqitable.Equals
+            /// IEquatable<Vector3Int>.Equals
             /// </summary>
             /// <param name="other">比較したいオブジェクト</param>
             /// <returns>等値判定結果</returns>

@@ -259,12 +259,12 @@ namespace Mellero.Common.Resource
             string conv = Model.tryConvert(srcpath, optimize, scale);
             if (conv == null)
             {
-                // No.4555 モデルの変換ができない場合はインポートできないので中断
+                // モデルの変換ができない場合はインポートできないので中断
                 return null;
             }
             if (errorHandle != 0)
             {
-                // No.4555 エラーがある場合はエラー表示済みのインポートしないので中断
+                // エラーがある場合はエラー表示済みのインポートしないので中断
                 return null;
             }
 
