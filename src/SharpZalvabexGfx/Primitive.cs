@@ -85,7 +85,7 @@ namespace SharpZalvabexGfx
             }
             Common.callPInvoke(() =>
             {
-                zalvabexPhysicsPhysicsObjectSetPickupID(_native, (UInt16)id);
+                zalvabexPhysicsPhysicsObjectSetPickupID(_native, id);
             });
         }
         public void stopPickup(bool flg)

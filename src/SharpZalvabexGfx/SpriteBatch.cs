@@ -119,14 +119,13 @@ namespace SharpZalvabexGfx
         }
 
         /// <summary>
-        /// Every argument is already a float, so the casts change nothing. Rotation is given per
-        /// axis, and pivot is passed through as given.
+        /// Rotation is given per axis, and pivot is passed through as given.
         /// </summary>
         public static Matrix4 makeMatrix(float posX, float posY, float rotX, float rotY, float rotZ, float scaleX, float scaleY, float pivotX, float pivotY)
         {
             return Common.callPInvokeFunc(() =>
             {
-                return zalvabexGfxSpriteBatchMakeMatrix(new Vector2((float)posX, (float)posY), new Vector3((float)rotX, (float)rotY, (float)rotZ), new Vector2((float)scaleX, (float)scaleY), new Vector2((float)pivotX, (float)pivotY));
+                return zalvabexGfxSpriteBatchMakeMatrix(new Vector2(posX, posY), new Vector3(rotX, rotY, rotZ), new Vector2(scaleX, scaleY), new Vector2(pivotX, pivotY));
             });
         }
 
@@ -144,8 +143,8 @@ namespace SharpZalvabexGfx
             Common.callPInvoke(() =>
             {
                 zalvabexGfxSpriteBatchDrawSprite(_native, mtx, tex._native,
-                    new Vector2((float)ofsx, (float)ofsy), new Vector2((float)w, (float)h),
-                    new Vector2((float)u0, 1 - (float)v0), new Vector2((float)u1, 1 - (float)v1),
+                    new Vector2(ofsx, ofsy), new Vector2(w, h),
+                    new Vector2(u0, 1 - v0), new Vector2(u1, 1 - v1),
                     new Color(r, g, b, a), zOrder, clip, (shd != null) ? shd.getShaderNativePtr() : IntPtr.Zero,
                     uniform, (int)uniformSize);
             });
@@ -170,8 +169,8 @@ namespace SharpZalvabexGfx
             Common.callPInvoke(() =>
             {
                 zalvabexGfxSpriteBatchSetMask(_native, mtx, tex._native,
-                    new Vector2((float)ofsx, (float)ofsy), new Vector2((float)w, (float)h),
-                    new Vector2((float)u0, 1 - (float)v0), new Vector2((float)u1, 1 - (float)v1),
+                    new Vector2(ofsx, ofsy), new Vector2(w, h),
+                    new Vector2(u0, 1 - v0), new Vector2(u1, 1 - v1),
                     new Color(r, g, b, a));
             });
         }
@@ -222,8 +221,8 @@ namespace SharpZalvabexGfx
             Common.callPInvoke(() =>
             {
                 zalvabexGfxSpriteBatchDrawSpriteVr(_native, SpriteBatch.makeMatrix(x, y, 0, 0, rot, 1, 1, 0, 0), tex._native,
-                    new Vector2((float)ofsx, (float)ofsy), new Vector2((float)w, (float)h),
-                    new Vector2((float)u0, 1 - (float)v0), new Vector2((float)u1, 1 - (float)v1),
+                    new Vector2(ofsx, ofsy), new Vector2(w, h),
+                    new Vector2(u0, 1 - v0), new Vector2(u1, 1 - v1),
                     new Color(r, g, b, a), zOrder);
             });
         }
@@ -235,8 +234,8 @@ namespace SharpZalvabexGfx
             Common.callPInvoke(() =>
             {
                 zalvabexGfxSpriteBatchDrawSpriteVr(_native, mtx, tex._native,
-                    new Vector2((float)ofsx, (float)ofsy), new Vector2((float)w, (float)h),
-                    new Vector2((float)u0, 1 - (float)v0), new Vector2((float)u1, 1 - (float)v1),
+                    new Vector2(ofsx, ofsy), new Vector2(w, h),
+                    new Vector2(u0, 1 - v0), new Vector2(u1, 1 - v1),
                     new Color(r, g, b, a), zOrder);
             });
         }
@@ -264,7 +263,7 @@ namespace SharpZalvabexGfx
             if (GameView.isDrawSuspending()) { return; }
             Common.callPInvoke(() =>
             {
-                zalvabexGfxSpriteBatchDrawFillRect(_native, mtx, new Vector2(0, 0), new Vector2((float)w, (float)h), new Color(r, g, b, a), zOrder, useClip);
+                zalvabexGfxSpriteBatchDrawFillRect(_native, mtx, new Vector2(0, 0), new Vector2(w, h), new Color(r, g, b, a), zOrder, useClip);
             });
         }
 
@@ -277,7 +276,7 @@ namespace SharpZalvabexGfx
             if (GameView.isDrawSuspending()) { return; }
             Common.callPInvoke(() =>
             {
-                zalvabexGfxSpriteBatchDrawLineRect(_native, mtx, new Vector2((float)ofsx, (float)ofsy), new Vector2((float)w, (float)h), new Color(r, g, b, a), zOrder, false);
+                zalvabexGfxSpriteBatchDrawLineRect(_native, mtx, new Vector2(ofsx, ofsy), new Vector2(w, h), new Color(r, g, b, a), zOrder, false);
             });
         }
 

@@ -23,7 +23,7 @@ namespace Mellero.Common
             var c = rom as Rom.Cast;
             e.ParentGuid = rom.guId;
             // rom is dereferenced above, so a null rom throws before this point.
-            if( c != null ) s.graphic = ( ( Rom.Cast ) rom ).graphic;
+            if( c != null ) s.graphic = c.graphic;
             e.name = rom.name;
             catalog.getGameSettings( true ).sourceEvents.Add( e.guId );
 

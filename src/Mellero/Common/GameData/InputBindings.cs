@@ -77,20 +77,20 @@ namespace Mellero.Common.GameData
         {
             // Format version. load only reads BaseBindingsHashCode when the version is 2 or
             // higher, so older data written without it still loads.
-            writer.Write((int)2);
+            writer.Write(2);
             writer.Write(BaseBindingsHashCode);
-            writer.Write((int)inputBindings.Count);
+            writer.Write(inputBindings.Count);
 
             for(int i = 0; i < inputBindings.Count; ++i)
             {
                 var one = inputBindings[i];
-                writer.Write((int)one.Count);
+                writer.Write(one.Count);
 
                 foreach(var elm in one)
                 {
-                    writer.Write((int)elm.Key);
+                    writer.Write(elm.Key);
                     var list = elm.Value;
-                    writer.Write((int)list.Count);
+                    writer.Write(list.Count);
 
                     for(int k = 0; k < list.Count; ++k)
                     {

@@ -310,18 +310,18 @@ namespace Mellero.Common.Resource
             {
                 // Load reads the alias block only when this is 2 or higher. Any new block must
                 // come after it and raise the version again.
-                writer.Write((int)2);       // version : エイリアスを導入したので version 2 にあげる
-                writer.Write((int)_motionLoopSettings.Count);
+                writer.Write(2);       // version : エイリアスを導入したので version 2 にあげる
+                writer.Write(_motionLoopSettings.Count);
                 foreach (var entry in _motionLoopSettings)
                 {
-                    writer.Write((string)entry.Key);
-                    writer.Write((Boolean)entry.Value);
+                    writer.Write(entry.Key);
+                    writer.Write(entry.Value);
                 }
-                writer.Write((int)_motionAliasSettings.Count);
+                writer.Write(_motionAliasSettings.Count);
                 foreach (var entry in _motionAliasSettings)
                 {
-                    writer.Write((string)entry.Key);
-                    writer.Write((string)entry.Value);
+                    writer.Write(entry.Key);
+                    writer.Write(entry.Value);
                 }
             }
 
@@ -331,7 +331,7 @@ namespace Mellero.Common.Resource
                 int settingCount = reader.ReadInt32();
                 // Each name is assigned, not added, so a duplicate name in the stream keeps its
                 // last value and does not throw.
-                _motionLoopSettings = new Dictionary<string, bool>((int)settingCount);
+                _motionLoopSettings = new Dictionary<string, bool>(settingCount);
                 for (int i = 0; i < settingCount; ++i)
                 {
                     string name = reader.ReadString();
@@ -439,8 +439,8 @@ namespace Mellero.Common.Resource
 
             public void Save(BinaryWriter writer)
             {
-                writer.Write((int)1); // version
-                writer.Write((int)_entries.Count);
+                writer.Write(1); // version
+                writer.Write(_entries.Count);
                 foreach (var entry in _entries)
                 {
                     writer.Write(entry.Id);
@@ -488,7 +488,7 @@ namespace Mellero.Common.Resource
 
             // load reads fields in exactly this order and gates them by this number. New fields
             // must be appended and the version raised, and load needs a matching branch.
-            writer.Write((int)8);          // ver 8 : _alphaMode を int 型に変更
+            writer.Write(8);          // ver 8 : _alphaMode を int 型に変更
 
             writer.Write(_canvasScale);
             writer.Write(_drawScale);

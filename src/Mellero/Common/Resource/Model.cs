@@ -234,7 +234,7 @@ namespace Mellero.Common.Resource
 
             using (ModelData importer = new ModelData(srcpath)) {
                 Vector3 size = importer.getSize();
-                scale = (float)Math.Max( size.x, Math.Max( size.y, size.z ) );
+                scale = Math.Max( size.x, Math.Max( size.y, size.z ) );
             }
             return scale;
         }
@@ -1717,7 +1717,7 @@ namespace Mellero.Common.Resource
                         tex.bottom = window.bottom;
                         tex.left = window.left;
                         tex.right = window.right;
-                        tex.fillType = (Texture.FillType)window.fillType;
+                        tex.fillType = window.fillType;
                         tex.option = window.option;
                         catalog.addItem(tex, Catalog.OVERWRITE_RULES.NEVER);
                     }

@@ -1116,7 +1116,7 @@ namespace Mellero.Common.Resource
                     extraGraphic.Add(g);
                     graphics.Add(g);
                 }
-                origPos = (OrigPos)effect.origPos;
+                origPos = effect.origPos;
             }
 
             /// <summary>

@@ -104,8 +104,8 @@ namespace Mellero.Common.Resource
             writer.Write((int)VolumeRollOffType);
             // Written at the end so data from before v0.7 simply stops before them and loads with
             // the defaults.
-            writer.Write((float)MinimumDistance);
-            writer.Write((float)MaximumDistance);
+            writer.Write(MinimumDistance);
+            writer.Write(MaximumDistance);
         }
 
         public override void load(BinaryReader reader)

@@ -1534,7 +1534,7 @@ namespace Mellero.Common.Rom
             this.deathResistant = rom.deathResistant;
 
             this.encountType = rom.encountType;
-            this.aiPattern = (AIPattern)rom.aiPattern;
+            this.aiPattern = rom.aiPattern;
 
             // Slot 0 takes drop A and slot 1 takes drop B. Empty item ids are skipped, so the
             // result holds zero to two drops.
@@ -1556,7 +1556,7 @@ namespace Mellero.Common.Rom
                 iteration.turn = iterator.turn;
                 iteration.minHPPercent = iterator.minHPPercent;
                 iteration.maxHPPercent = iterator.maxHPPercent;
-                iteration.type = (ActionType)iterator.action;
+                iteration.type = iterator.action;
                 iteration.refByAction = iterator.refByAction;
                 iteration.option = iterator.option;
                 this.battleActions.Add(iteration);

@@ -935,7 +935,7 @@ namespace Mellero.Common.Rom
             this.RawFormula = reader.ReadString();
 
             if (Util.isEndOfStream(reader)) { return; }
-            this.ShowValue = ((bool)reader.ReadBoolean());
+            this.ShowValue = reader.ReadBoolean();
         }
     }
 
@@ -1125,7 +1125,7 @@ namespace Mellero.Common.Rom
             // ShowValue is optional in the data; if the stream ends after Percent, it stays at its
             // default of true.
             if (Util.isEndOfStream(reader)) { return; }
-            this.ShowValue = ((bool)reader.ReadBoolean());
+            this.ShowValue = reader.ReadBoolean();
         }
     }
 
