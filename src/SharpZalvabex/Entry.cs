@@ -386,8 +386,7 @@ namespace SharpZalvabex
         {
             Common.callPInvoke(() =>
             {
-                byte[] bytename = StringConv.convert(filename);
-                zalvabexGfxSetGfxFileError((int)type, bytename);
+                zalvabexGfxSetGfxFileError((int)type, StringConv.convert(filename));
             });
         }
         /// <summary>

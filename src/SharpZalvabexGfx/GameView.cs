@@ -1080,10 +1080,9 @@ namespace SharpZalvabexGfx
         /// </summary>
         unsafe static void screenShotCallBack(int w, int h, System.IntPtr buffer, byte[] path,int pathLength)
         {
-            string p = SharpZalvabexBase.StringConv.New(path , pathLength);
+            string savepath = SharpZalvabexBase.StringConv.New(path , pathLength);
             byte* buf = (byte*)buffer;
             System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(w, h, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
-            string savepath = p;
             System.Drawing.Imaging.BitmapData bmp_data = bmp.LockBits(new System.Drawing.Rectangle(0, 0, w, h), System.Drawing.Imaging.ImageLockMode.WriteOnly, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
             byte* bmp_p = (byte*)bmp_data.Scan0;
 

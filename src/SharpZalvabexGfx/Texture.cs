@@ -65,8 +65,7 @@ namespace SharpZalvabexGfx
 		{
 			// The new wrapper adds its own external reference, so each copy must be disposed
 			// independently of this one.
-			Texture ret = new Texture(_native);
-			return ret;
+			return new Texture(_native);
 
 		}
 

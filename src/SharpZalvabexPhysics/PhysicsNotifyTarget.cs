@@ -140,8 +140,7 @@ namespace SharpZalvabexPhysics
             var m = this.GetType().GetMethod(methodName, flags);
             if (m != null)
             {
-                var cb = (T)Delegate.CreateDelegate(typeof(T), this, m);
-                return cb;
+                return (T)Delegate.CreateDelegate(typeof(T), this, m);
             }
             return null;
         }

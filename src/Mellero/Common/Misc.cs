@@ -579,8 +579,7 @@ namespace Mellero.Common
             try
             {
                 System.IO.Directory.SetCurrentDirectory( "C:\\" );
-                var stringComparison = StringComparison.OrdinalIgnoreCase;
-                return string.Equals( System.IO.Path.GetFullPath( path1 ), System.IO.Path.GetFullPath( path2 ), stringComparison );
+                return string.Equals( System.IO.Path.GetFullPath( path1 ), System.IO.Path.GetFullPath( path2 ), StringComparison.OrdinalIgnoreCase );
             }
             finally
             {

@@ -44,10 +44,8 @@ namespace Mellero.Common
                 return info;
             }
 
-            string arg = "svn";
-
             var startInfo = new ProcessStartInfo();
-            startInfo.FileName = arg;
+            startInfo.FileName = "svn";
             startInfo.CreateNoWindow = true;
             startInfo.UseShellExecute = false;
             startInfo.Arguments = "info --xml";

@@ -148,8 +148,7 @@ namespace Mellero.Common.GameData
                         }
                         else
                         {
-                            var inputName = reader.ReadString();
-                            newList.Add(inputName);
+                            newList.Add(reader.ReadString());
                         }
                     }
                     // An indexer assignment is used, so a duplicate key in the data replaces the

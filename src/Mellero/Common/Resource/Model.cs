@@ -904,8 +904,7 @@ namespace Mellero.Common.Resource
                 // The converted or original file overwrites the model's current asset file in
                 // place, so the GUID and path stay stable.
                 File.Copy(conv, path, true);
-                string filename = path;
-                string textureCreatePath = Path.GetDirectoryName(filename) + Path.DirectorySeparatorChar + "texture";
+                string textureCreatePath = Path.GetDirectoryName(path) + Path.DirectorySeparatorChar + "texture";
 
                 string defpath = Path.ChangeExtension(importPath, ".def");
 

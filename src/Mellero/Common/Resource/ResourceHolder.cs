@@ -81,8 +81,7 @@ namespace Mellero.Common.Resource
         {
             if (cache == null)
             {
-                Catalog catalogTemp = inCatalog == null ? Catalog : inCatalog;
-                cache = catalogTemp.getItemFromGuid(guid, inCatalog == null) as ResourceItem;
+                cache = (inCatalog ?? Catalog).getItemFromGuid(guid, inCatalog == null) as ResourceItem;
             }
             return cache;
         }
