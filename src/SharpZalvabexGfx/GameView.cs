@@ -2154,9 +2154,8 @@ namespace SharpZalvabexGfx
             {
                 return;
             }
-            // 1 is the trigger type used when the caller gives none. It is cast the same way
-            // SubGameViewDrawTrigger is cast in the other overload.
-            SharpZalvabex.Common.callPInvoke(()=>zalvabexGfxGameViewAddSubGameView(this, sub, 1));
+            // With no trigger given, the sub view draws always.
+            SharpZalvabex.Common.callPInvoke(()=>zalvabexGfxGameViewAddSubGameView(this, sub, (int)SubGameViewDrawTrigger.Always));
         }
         public void addSubGameView(GameView sub,SubGameViewDrawTrigger type)
         {

@@ -359,8 +359,8 @@ namespace SharpZalvabexGfx {
 		public void drawScreen(Material mtl) {
 			if(_obj==IntPtr.Zero) return;
 			Common.callPInvoke(()=>{
-				// Always records pass 0 for the screen material.
-				zalvabexGfxGameViewDrawCommandBufferDrawScreen(_obj,mtl._native,0);
+				// Always records the main pass for the screen material.
+				zalvabexGfxGameViewDrawCommandBufferDrawScreen(_obj,mtl._native,(int)ShaderPass.Main);
 			});
 		}
 		public void copyFramebuffer(Texture tex,int x,int y,int w,int h) {

@@ -840,7 +840,7 @@ namespace SharpZalvabexGfx
             // The model is rendered into the offscreen buffer first, then that texture is drawn.
             // With no framebuffer, both steps return without drawing.
             draw2();
-            DrawImage(batch, GetTexture(), 0, 0, _frameBufferWidth, _frameBufferHeight, 0, false, new Color(1.0f, 1.0f, 1.0f, 1.0f));
+            DrawImage(batch, GetTexture(), 0, 0, _frameBufferWidth, _frameBufferHeight, 0, false, Color.White);
         }
 
         public void Draw(SpriteBatch batch, float x, float y, float scaleW, float scaleH)
@@ -850,7 +850,7 @@ namespace SharpZalvabexGfx
             // size.
             var w = _frameBufferWidth * scaleW;
             var h = _frameBufferHeight * scaleH;
-            DrawImage(batch, GetTexture(), x, y, w, h, 0, false, new Color(1.0f, 1.0f, 1.0f, 1.0f));
+            DrawImage(batch, GetTexture(), x, y, w, h, 0, false, Color.White);
         }
 
         /// <summary>

@@ -241,7 +241,7 @@ namespace SharpZalvabexGfx
         }
 
         /// <summary>
-        /// Text is drawn from the origin (0,0), with halign 0 and valign 1 fixed. A null font would
+        /// Text is drawn from the origin (0,0), left-aligned and vertically centred. A null font would
         /// throw before reaching native code.
         /// </summary>
         public void drawText(Matrix4 mtx, Font font, string text, float r, float g, float b, float a, int zOrder, bool italic, bool clip)
@@ -250,7 +250,7 @@ namespace SharpZalvabexGfx
             if (GameView.isDrawSuspending()) { return; }
             Common.callPInvoke(() =>
             {
-                zalvabexGfxSpriteBatchDrawText(_native, mtx, font.getNativeFontPtr(), StringConv.convert(text), new Vector2(0, 0), new Color(r, g, b, a), zOrder, 0, 1, italic, clip);
+                zalvabexGfxSpriteBatchDrawText(_native, mtx, font.getNativeFontPtr(), StringConv.convert(text), new Vector2(0, 0), new Color(r, g, b, a), zOrder, (int)HTEXTALIGN.kALIGN_HLEFT, (int)VTEXTALIGN.kALIGN_VCENTER, italic, clip);
             });
         }
 

@@ -143,7 +143,7 @@ namespace SharpZalvabexVr
                 });
             }
             // A zero direction is returned when not ready, so normalizing it will divide by zero.
-            return new Vector3(0.0f, 0.0f, 0.0f);
+            return Vector3.zero;
         }
 
         public static Vector3 GetHmdPosePos()
@@ -155,7 +155,7 @@ namespace SharpZalvabexVr
                     return zalvabexVrGetHmdPosePos();
                 });
             }
-            return new Vector3(0.0f, 0.0f, 0.0f);
+            return Vector3.zero;
         }
 
         public static float GetHmdRotateY()

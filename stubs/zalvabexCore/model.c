@@ -650,7 +650,7 @@ API Obj *zalvabexGfxNodeInstanceGetNextSibling(Obj *n) { return obj_geti(n, "ind
 /* Its matrix (identity when none is set) times its parent's world matrix. */
 API Mat4 zalvabexGfxNodeInstanceGetWorldMatrix(Obj *n)
 {
-    Mat4 w = { { 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1 } }, l;
+    Mat4 w = IDENTITY, l;
     for (Obj *p = n; obj_live(p); p = zalvabexGfxNodeInstanceGetParent(p))
         if (obj_get(obj_getp(p, "inst"), keyf("matrix%d", obj_geti(p, "index")), &l, sizeof l))
             w = zalvabexMathMatrix4Mul(w, l);

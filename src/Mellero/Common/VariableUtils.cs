@@ -53,12 +53,12 @@ namespace Mellero.Common
 
                 // Indexes from 65536 up mark event-local variables. For example, 65538 becomes
                 // local slot 2 of this event, and 5 stays global slot 5.
-                bool isLocal = index >= 65536;
+                bool isLocal = index >= VariableDefs.LOCAL_SWITCH_OFFSET_old;
                 if (isLocal)
                 {
                     entry.type |= VariableDefs.VarType.ATTR_LOCAL;
                     entry.evGuid = ev.guId;
-                    index -= 65536;
+                    index -= VariableDefs.LOCAL_SWITCH_OFFSET_old;
                 }
                 // The name only has to be unique. The id keeps the original index, so later
                 // lookups by index still find this entry.

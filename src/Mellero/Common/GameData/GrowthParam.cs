@@ -54,26 +54,26 @@ namespace Mellero.Common.GameData
                 inSetParamList?.Clear();
                 // The list ends up holding one entry per level, with index 0 being level 1.
                 inSetParamList.Capacity = inLevel;
-                // List entries are truncated to int and clamped to [inMin, 999999] before the
+                // List entries are truncated to int and clamped to [inMin, MAX_STATUS] before the
                 // percent is applied, with integer division.
-                inSetParamList?.Add(Math.Min(Math.Max((Int32)(curParam), inMin), 999999) * inParamPercent / 100);
+                inSetParamList?.Add(Math.Min(Math.Max((Int32)(curParam), inMin), CastJob.MAX_STATUS) * inParamPercent / 100);
             }
             for (int lv = 1; lv < inLevel; lv++)
             {
                 // Growth stops once the value reaches the cap, so later levels repeat the same
                 // value.
-                if (curParam < 999999f)
+                if (curParam < CastJob.MAX_STATUS)
                 {
                     curParam += curGrowth;
                     curGrowth *= inGrowthParam != null ? inGrowthParam.growthRate : 0;
                 }
 
-                inSetParamList?.Add(Math.Min(Math.Max((Int32)(curParam), inMin), 999999) * inParamPercent / 100);
+                inSetParamList?.Add(Math.Min(Math.Max((Int32)(curParam), inMin), CastJob.MAX_STATUS) * inParamPercent / 100);
             }
 
             // The final result is clamped the same way as the list entries, and the percent is
             // applied in float.
-            curParam = (Int32)Math.Min(Math.Max(curParam, (float)inMin), 999999f);
+            curParam = (Int32)Math.Min(Math.Max(curParam, (float)inMin), CastJob.MAX_STATUS);
 
             return (Int32)((curParam * inParamPercent / 100.0f));
         }

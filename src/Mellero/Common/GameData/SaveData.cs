@@ -34,7 +34,7 @@ namespace Mellero.Common.GameData
         internal Dictionary<Guid, int> elementDefense = new Dictionary<Guid, int>();
 
         public int exp;
-        public int maxLevel = 99;
+        public int maxLevel = Hero.MAX_LEVEL;
 
         public StatusValue statusValue = new StatusValue();
 

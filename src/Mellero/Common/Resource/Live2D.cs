@@ -775,7 +775,7 @@ namespace Mellero.Common.Resource
             return item;
         }
 
-        public static List<string> GetOversizeTextureFiles(string srcModelPath, int limit = 8192)
+        public static List<string> GetOversizeTextureFiles(string srcModelPath, int limit = (int)MaxTextureSize)
         {
             List<string> result = new List<string>();
 

@@ -158,7 +158,7 @@ namespace Mellero.Common.Resource
             if (Util.isEndOfStream(reader))
             {
                 //旧フォーマット
-                scale = 48.0f / resolution;
+                scale = (float)SLICEANIM_BASE_RESOLUTION / resolution;
                 return;
             }
 

@@ -413,7 +413,7 @@ namespace Mellero.Common.Rom
                 this.ShouldLockControl = false;
                 this.SuspendEvents = false;
                 this.CanHideWithCancel = false;
-                this.PreviewScale = 0.5f;
+                this.PreviewScale = DEFAULT_PREVIEW_SCALE;
                 this.PreviewOffset = Vector2XNA.Zero;
                 this.CastFilteringTag = string.Empty;
                 this.FilteringTag = string.Empty;
