@@ -612,8 +612,7 @@ namespace SharpZalvabexGfx
                 return (ushort)0xc000;
             }
 
-            // issgn is true for positive values; the sign bit is set only when it is false.
-            bool issgn = (0 < val);
+            bool isPositive = (0 < val);
             val = Math.Abs(val);
 
             int exp = 0;
@@ -643,7 +642,7 @@ namespace SharpZalvabexGfx
 
             // Worked example for 3.0: the sign bit is 0, (16 << 10) = 0x4000, and the fraction is
             // 0x200, giving 0x4200. For 0.5 the biased exponent is 14, giving 0x3800.
-            return (ushort)((issgn ? 0 : (1 << 15)) | (iexp << 10) | frac);
+            return (ushort)((isPositive ? 0 : (1 << 15)) | (iexp << 10) | frac);
         }
     }
 

@@ -338,10 +338,10 @@ namespace SharpZalvabexGfx {
 		/// </summary>
 		private static FilterCallback s_callback = drawGeometriesFilterCallback;
 		static bool drawGeometriesFilterCallback(IntPtr filterId,IntPtr gi) {
-			var del = (System.Runtime.InteropServices.GCHandle)filterId;
+			var handle = (System.Runtime.InteropServices.GCHandle)filterId;
 
-			Func<GeometryInstance,bool> fun = del.Target as Func<GeometryInstance,bool>;
-			return fun(new GeometryInstance(gi));
+			Func<GeometryInstance,bool> filter = handle.Target as Func<GeometryInstance,bool>;
+			return filter(new GeometryInstance(gi));
 		}
 		public void drawGeometries(Func<GeometryInstance,bool> filter,Material mtl,ShaderPass pass,bool ditherTranslucent) {
 			if(_obj==IntPtr.Zero) return;

@@ -86,17 +86,17 @@ namespace SharpZalvabexGfx
             }
             // Copies only translate, rotate and scale into the packed layout the native call
             // expects; other Transform members are not sent.
-            TransformSTR[] iox = new TransformSTR[list.Length];
-            for (int i = 0; i < iox.Length; i++)
+            TransformSTR[] transforms = new TransformSTR[list.Length];
+            for (int i = 0; i < transforms.Length; i++)
             {
-                iox[i].translate = list[i].translate;
-                iox[i].rotate = list[i].rotate;
-                iox[i].scale = list[i].scale;
+                transforms[i].translate = list[i].translate;
+                transforms[i].rotate = list[i].rotate;
+                transforms[i].scale = list[i].scale;
             }
 
             Common.callPInvoke(() =>
             {
-                zalvabexGfxManipulatorSetOrigin(_native, mode, global, center, iox, list.Length);
+                zalvabexGfxManipulatorSetOrigin(_native, mode, global, center, transforms, list.Length);
             });
         }
 
@@ -137,29 +137,29 @@ namespace SharpZalvabexGfx
             {
                 return;
             }
-            TransformSTR[] iox = new TransformSTR[list.Length];
-            for (int i = 0; i < iox.Length; i++)
+            TransformSTR[] transforms = new TransformSTR[list.Length];
+            for (int i = 0; i < transforms.Length; i++)
             {
-                iox[i].translate = list[i].translate;
-                iox[i].rotate = list[i].rotate;
-                iox[i].scale = list[i].scale;
+                transforms[i].translate = list[i].translate;
+                transforms[i].rotate = list[i].rotate;
+                transforms[i].scale = list[i].scale;
             }
 
             Common.callPInvoke(() =>
             {
                 // The array is pinned only for the duration of the call so the native code can
                 // write results into it.
-                fixed(TransformSTR* ptr = iox)
+                fixed(TransformSTR* ptr = transforms)
                     zalvabexGfxManipulatorProc(_native, x, y, ptr, list.Length);
             });
 
             // Copies the native results back, so callers see the moved, rotated or scaled values
             // in their own array.
-            for (int i = 0; i < iox.Length; i++)
+            for (int i = 0; i < transforms.Length; i++)
             {
-                list[i].translate = iox[i].translate;
-                list[i].rotate = iox[i].rotate;
-                list[i].scale = iox[i].scale;
+                list[i].translate = transforms[i].translate;
+                list[i].rotate = transforms[i].rotate;
+                list[i].scale = transforms[i].scale;
             }
         }
 

@@ -168,14 +168,14 @@ namespace SharpZalvabexGfx
         public Shader getShader()
         {
             if (_native == IntPtr.Zero) return null;
-            IntPtr nametextureptr = SharpZalvabex.Common.callPInvokeFunc(() =>
+            IntPtr shaderPtr = SharpZalvabex.Common.callPInvokeFunc(() =>
             {
                 return zalvabexGfxMaterialGetShader(_native);
 
             });
-            if (nametextureptr != IntPtr.Zero)
+            if (shaderPtr != IntPtr.Zero)
             {
-                return new Shader(nametextureptr);
+                return new Shader(shaderPtr);
             }
             return null;
         }

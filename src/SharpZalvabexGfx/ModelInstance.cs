@@ -856,7 +856,7 @@ namespace SharpZalvabexGfx
         {
             List<ModelInstance> list = new List<ModelInstance>();
             int count = 0;
-            IntPtr filist = Common.callPInvokeFunc<IntPtr>(() =>
+            IntPtr instanceList = Common.callPInvokeFunc<IntPtr>(() =>
             {
                 // The native side builds a list that must be released with
                 // zalvabexGfxModelInstanceDeleteList once every pointer has been read.
@@ -864,24 +864,24 @@ namespace SharpZalvabexGfx
             });
             // A null return, not an empty list, signals that the native lookup failed. Callers
             // must tell the two cases apart.
-            if (filist == IntPtr.Zero)
+            if (instanceList == IntPtr.Zero)
                 return null;
             for (int c = 0; c < count; c++)
             {
-                IntPtr mip = Common.callPInvokeFunc<IntPtr>(() =>
+                IntPtr instancePtr = Common.callPInvokeFunc<IntPtr>(() =>
                 {
-                    return zalvabexGfxModelInstanceGetInstancePtr(filist, c);
+                    return zalvabexGfxModelInstanceGetInstancePtr(instanceList, c);
                 });
-                if (mip == IntPtr.Zero)
+                if (instancePtr == IntPtr.Zero)
                     return null;
                 // Each wrapper takes its own reference through the IntPtr constructor, so the
                 // entries stay valid after the native list is deleted. Each entry must be disposed
                 // separately.
-                list.Add(new ModelInstance(mip));
+                list.Add(new ModelInstance(instancePtr));
             }
             Common.callPInvoke(() =>
             {
-                zalvabexGfxModelInstanceDeleteList(filist);
+                zalvabexGfxModelInstanceDeleteList(instanceList);
             });
             return list;
         }

@@ -475,8 +475,8 @@ namespace SharpZalvabexGfx
 			stream.Read(buffer, 0, (int)stream.Length);
 
 
-			IntPtr tmg = Common.callPInvokeFunc(() => zalvabexGfxGfxDriverCreateTextureByFileImage(buffer, (int)stream.Length, srgb, genmipmap, (int)shape, (int)usage));
-			if (tmg == IntPtr.Zero)
+			IntPtr nativeTexture = Common.callPInvokeFunc(() => zalvabexGfxGfxDriverCreateTextureByFileImage(buffer, (int)stream.Length, srgb, genmipmap, (int)shape, (int)usage));
+			if (nativeTexture == IntPtr.Zero)
 			{
 				return null;
 			}
@@ -484,8 +484,8 @@ namespace SharpZalvabexGfx
 			// Same ownership as the path loader: disposing this wrapper drops both the external
 			// and the creation reference.
 			Texture ret = new Texture();
-			ret._native = tmg;
-			Common.callPInvoke(() => zalvabexGfxTextureAddExRef(tmg));
+			ret._native = nativeTexture;
+			Common.callPInvoke(() => zalvabexGfxTextureAddExRef(nativeTexture));
 
 			return ret;
 

@@ -56,10 +56,10 @@ namespace SharpZalvabexIO
         {
             return SharpZalvabex.Common.callPInvokeFunc(() =>
             {
-                byte[] include = SharpZalvabexBase.StringConv.convert(inPath);
+                byte[] pathBytes = SharpZalvabexBase.StringConv.convert(inPath);
                 // A missing file is expected to give size zero, which yields an empty array rather
                 // than an error.
-                long length = zalvabexIOGetResourceFileSize(include);
+                long length = zalvabexIOGetResourceFileSize(pathBytes);
                 byte[] bytes = new byte[length];
                 if (length > 0)
                 {
@@ -68,7 +68,7 @@ namespace SharpZalvabexIO
                     // length is returned without an error.
                     if (fs != System.IntPtr.Zero)
                     {
-                        zalvabexIOFSReadFile(fs, include, bytes);
+                        zalvabexIOFSReadFile(fs, pathBytes, bytes);
                         // The file system object is deleted right after the single read so each
                         // call owns and frees its own handle.
                         zalvabexIOFSDeleteFS(fs);
@@ -109,11 +109,11 @@ namespace SharpZalvabexIO
             // never overflow it.
             byte[] compressBuff = new byte[length];
             long compressSize = length;
-            int cp = SharpZalvabex.Common.callPInvokeFunc(() =>
+            int status = SharpZalvabex.Common.callPInvokeFunc(() =>
             {
                 return zalvabexBaseCompressUtilCompress(srcBuff, inStream.Length, compressBuff, ref compressSize);
             });
-            if ((cp == Z_OK) || (cp == Z_STREAM_END))
+            if ((status == Z_OK) || (status == Z_STREAM_END))
             {
                 //圧縮成功時
                 long calcSize = Math.Min(compressSize, length);

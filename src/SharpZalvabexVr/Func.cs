@@ -74,20 +74,19 @@ namespace SharpZalvabexVr
         {
             if (IsReady())
             {
-                // The headset direction, not its position, is read here despite the variable name,
-                // and the view looks along it.
-                Vector3 hmdPos = SharpZalvabex.Common.callPInvokeFunc(() =>
+                // The view looks along the headset direction.
+                Vector3 hmdDirection = SharpZalvabex.Common.callPInvokeFunc(() =>
                 {
                     return zalvabexVrGetHmdPoseDirection();
                 });
                 // Translating by the direction and then taking the translation applies only the
                 // offset's rotation and its own translation to the direction vector.
-                Vector3 vecPy = (mtxRotateOffset * Matrix4.translate(hmdPos.x, hmdPos.y, hmdPos.z)).translation();
+                Vector3 lookDirection = (mtxRotateOffset * Matrix4.translate(hmdDirection.x, hmdDirection.y, hmdDirection.z)).translation();
 
                 // The look-at result is inverted before being returned; eyeType is not used in
                 // this calculation.
                 return Matrix4.inverse(
-                    Matrix4.lookat(vecEyePos, vecEyePos + vecPy, vecUp)
+                    Matrix4.lookat(vecEyePos, vecEyePos + lookDirection, vecUp)
                 );
             }
             return Matrix4.identity();
