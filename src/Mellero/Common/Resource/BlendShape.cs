@@ -45,10 +45,10 @@ namespace Mellero.Common.Resource
                 var numKeys = reader.ReadInt32();
                 for (int i = 0; i < numKeys; ++i)
                 {
-                    var str = new KeyValue();
-                    str.key = reader.ReadString();
-                    str.value = reader.ReadSingle();
-                    values.Add(str);
+                    var keyValue = new KeyValue();
+                    keyValue.key = reader.ReadString();
+                    keyValue.value = reader.ReadSingle();
+                    values.Add(keyValue);
                 }
             }
             #endregion

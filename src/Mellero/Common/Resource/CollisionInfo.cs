@@ -427,11 +427,11 @@ namespace Mellero.Common.Resource
 
             var PivotA = (rigidbody.getWorldMatrix() * Matrix4.scale(scl.x, scl.y, scl.z) * new Vector3(pivot.X, pivot.Y, pivot.Z)).getXYZ();
 
-            float PI_TO_RAD = MathHelper.Pi / 180.0f;
+            float DEG_TO_RAD = MathHelper.Pi / 180.0f;
             obj.addSixDofConstraint(parentname, name, PivotA, new Vector3(lowerSlideLimit.X, lowerSlideLimit.Y, lowerSlideLimit.Z),
                                                               new Vector3(upperSlideLimit.X, upperSlideLimit.Y, upperSlideLimit.Z),
-                                                              new Vector3(lowerAngularLimit.X * PI_TO_RAD, lowerAngularLimit.Y * PI_TO_RAD, lowerAngularLimit.Z * PI_TO_RAD),
-                                                              new Vector3(upperAngularLimit.X * PI_TO_RAD, upperAngularLimit.Y * PI_TO_RAD, upperAngularLimit.Z * PI_TO_RAD),
+                                                              new Vector3(lowerAngularLimit.X * DEG_TO_RAD, lowerAngularLimit.Y * DEG_TO_RAD, lowerAngularLimit.Z * DEG_TO_RAD),
+                                                              new Vector3(upperAngularLimit.X * DEG_TO_RAD, upperAngularLimit.Y * DEG_TO_RAD, upperAngularLimit.Z * DEG_TO_RAD),
                                                               spring, stiffness, damping);
         }
 

@@ -242,7 +242,7 @@ namespace Mellero.Common.Resource
 		//	一部Metarialは空欄に白テクスチャを入れて使いたい
 		public static List<Guid> getTextureIds( SharpZalvabexGfx.Material inMaterial, bool inIsRaw = false, bool inRemoveEmpty = true )
 		{
-			var texNames = new List<Guid>();
+			var texIds = new List<Guid>();
 			int slotnameIndex = 0;
 			SharpZalvabexGfx.UNIFORMPARAMTYPE ptype = SharpZalvabexGfx.UNIFORMPARAMTYPE.kINVALID;
 			while (true)
@@ -263,20 +263,20 @@ namespace Mellero.Common.Resource
 							// skipped unless inIsRaw is set. A slot with no texture object adds
 							// Guid.Empty only when inRemoveEmpty is false.
 							if( texId == Guid.Empty && inRemoveEmpty == true
-							||  inIsRaw == false && texNames.Contains( texId ) )
+							||  inIsRaw == false && texIds.Contains( texId ) )
 								continue;
 
-							texNames.Add( texId );
+							texIds.Add( texId );
 						}
 						else if( !inRemoveEmpty )
 						{
-							texNames.Add( Guid.Empty );
+							texIds.Add( Guid.Empty );
 						}
 					}
 				}
 			}
 
-			return texNames;
+			return texIds;
 		}
 
 		//MaterialEditor用 // リソース依存度再構築用
@@ -287,8 +287,8 @@ namespace Mellero.Common.Resource
 
         public static void saveUsedGUID(BinaryWriter writer, SharpZalvabexGfx.Material mtl)
         {
-            var texNames = getTextureIds( mtl );
-            foreach (var each in texNames)
+            var texIds = getTextureIds( mtl );
+            foreach (var each in texIds)
             {
                 writer.Write(each.ToByteArray());
             }

@@ -1532,9 +1532,9 @@ namespace Mellero.Common.Resource
             /// </summary>
             public bool isEmpty(int nodeIndex)
             {
-                foreach(var node in timeline)
+                foreach(var frame in timeline)
                 {
-                    if (!node.isEmpty(nodeIndex)) return false;
+                    if (!frame.isEmpty(nodeIndex)) return false;
                 }
                 return true;
             }

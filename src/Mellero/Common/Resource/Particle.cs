@@ -765,10 +765,10 @@ namespace Mellero.Common.Resource
                 {
                     using (var reader = new BinaryReader(file))
                     {
-                        var check = reader.ReadBytes(4);
-                        var crr = System.Text.Encoding.ASCII.GetBytes("SKFE");
+                        var magic = reader.ReadBytes(4);
+                        var expected = System.Text.Encoding.ASCII.GetBytes("SKFE");
 
-                        if (!check.SequenceEqual(crr))
+                        if (!magic.SequenceEqual(expected))
                         {
                             return result;
 
@@ -924,11 +924,11 @@ namespace Mellero.Common.Resource
             if (System.IO.Path.GetExtension(path).ToUpper() == ".PTCL" && Util.file.exists(this.path))
             {
                 List<string> newFileLineList = new List<string>();
-                using (var StreamReader = Util.file.getStreamReader(this.path))
+                using (var sr = Util.file.getStreamReader(this.path))
                 {
-                    while (!StreamReader.EndOfStream)
+                    while (!sr.EndOfStream)
                     {
-                        string line = StreamReader.ReadLine();
+                        string line = sr.ReadLine();
                         string[] items = line.Split(' ');
                         //一行目に"texture"が入っていたら入れ替え
                         if (items.Length > 2 && items[0] == "texture")
@@ -968,11 +968,11 @@ namespace Mellero.Common.Resource
 
             if (System.IO.Path.GetExtension(path).ToUpper() == ".PTCL")
             {
-                using (var StreamReader = Util.file.getStreamReader(this.path))
+                using (var sr = Util.file.getStreamReader(this.path))
                 {
-                    while (!StreamReader.EndOfStream)
+                    while (!sr.EndOfStream)
                     {
-                        string[] items = StreamReader.ReadLine().Split(' ');
+                        string[] items = sr.ReadLine().Split(' ');
                         //先頭が"texture"ならGUIDを追加
                         if (items.Length > 2 && items[0] == "texture")
                         {

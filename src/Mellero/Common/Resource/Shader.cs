@@ -81,10 +81,10 @@ namespace Mellero.Common.Resource
             while (!isEnd && reader.BaseStream.Position != reader.BaseStream.Length)
             {
                 BinaryReaderWrapper.sTemporaryIgnore = true;
-                var iArgType = reader.ReadString();
+                var tag = reader.ReadString();
                 BinaryReaderWrapper.sTemporaryIgnore = false;
 
-                switch (iArgType)
+                switch (tag)
                 {
                 case "SourceCode":
                     sourceCode = reader.ReadString();
@@ -106,11 +106,11 @@ namespace Mellero.Common.Resource
                     var paramCount = reader.ReadInt32();
                     for (int i = 0; i < paramCount; i++)
                     {
-                        var key1 = reader.ReadString();
-                        var key2 = reader.ReadString();
+                        var culture = reader.ReadString();
+                        var paramName = reader.ReadString();
                         var text = reader.ReadString();
 
-                        SetParamTranslation(key1, key2, text);
+                        SetParamTranslation(culture, paramName, text);
                     }
                     break;
 

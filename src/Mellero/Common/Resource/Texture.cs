@@ -1034,12 +1034,12 @@ namespace Mellero.Common.Resource
                     }
                     int idx = 0;
                     String name = "";
-                    bool hasOffset = false;
+                    bool hideInEditor = false;
                     UNIFORMPARAMTYPE type = UNIFORMPARAMTYPE.kINVALID;
                     // Walks the material's slots until getSlotName returns false. The return after
                     // the first match ends this material only; the enumeration moves on to the
                     // other materials.
-                    while (material.getSlotName(idx++, ref type, ref hasOffset, out name))
+                    while (material.getSlotName(idx++, ref type, ref hideInEditor, out name))
                     {
                         if (type == UNIFORMPARAMTYPE.kTEXTURE)
                         {
@@ -1142,8 +1142,8 @@ namespace Mellero.Common.Resource
                     SharpZalvabexGfx.UNIFORMPARAMTYPE type = SharpZalvabexGfx.UNIFORMPARAMTYPE.kTEXTURE;
                     for (int ti = 0; ; ++ti)
                     {
-                        bool hasOffset = false;
-                        if (!m.getSlotName(ti, ref type, ref hasOffset, out name))
+                        bool hideInEditor = false;
+                        if (!m.getSlotName(ti, ref type, ref hideInEditor, out name))
                         {
                             // mを取り出した時にnullで接続していないSlotがないので代わりにbreakしておく
                             break;
