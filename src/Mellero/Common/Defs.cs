@@ -203,7 +203,7 @@ namespace Mellero.Common
             return entries.FirstOrDefault(x => x.type == type && x.id == id);
         }
 
-        Dictionary<Tuple<Guid, string, bool>, Entry> sCacheDict;
+        Dictionary<Tuple<Guid, string, bool>, Entry> cacheDict;
         /// <summary>
         /// While the cache is on, every lookup is stored under (owner, name, isLocal), including
         /// misses that store null. Entries added after a miss are still reported as missing until
@@ -212,16 +212,16 @@ namespace Mellero.Common
         /// </summary>
         public Entry getVariableEntry(Guid owner, string name, bool isLocal)
         {
-            if (sCacheDict != null)
+            if (cacheDict != null)
             {
                 var key = new Tuple<Guid, string, bool>(owner, name, isLocal);
-                if (sCacheDict.ContainsKey(key))
+                if (cacheDict.ContainsKey(key))
                 {
-                    return sCacheDict[key];
+                    return cacheDict[key];
                 }
 
                 var res = entries.FirstOrDefault(x => x.name == name && x.isLocal() == isLocal && (!(isLocal) || x.evGuid == owner));
-                sCacheDict[key] = res;
+                cacheDict[key] = res;
 
                 return res;
             }
@@ -267,18 +267,18 @@ namespace Mellero.Common
         {
             if (enable)
             {
-                this.sCacheDict = new Dictionary<Tuple<Guid, string, bool>, Entry>();
+                this.cacheDict = new Dictionary<Tuple<Guid, string, bool>, Entry>();
             }
             else
             {
-                this.sCacheDict = null;
+                this.cacheDict = null;
             }
         }
         public List<VariableDefs.Entry> getAllUsedVariableEntries()
         {
             // Returns null while the cache is off. When it is on, the list holds every result
             // looked up by name so far, and it can contain nulls from misses.
-            return this.sCacheDict?.Values.ToList();
+            return this.cacheDict?.Values.ToList();
         }
 
         public Entry this[string name]

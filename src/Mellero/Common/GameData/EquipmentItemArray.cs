@@ -109,12 +109,12 @@ namespace Mellero.Common.GameData
         /// </summary>
         public NItem[] ToArray()
         {
-            NItem[] Array = new NItem[this.Length];
+            NItem[] items = new NItem[this.Length];
             for (int i = 0; i < this.Length; i++)
             {
-                Array[i] = this[i];
+                items[i] = this[i];
             }
-            return Array;
+            return items;
         }
 
         // This is the dictionary that has the equipment parameter name guid as the key and the equipped item as the item data.

@@ -133,13 +133,13 @@ namespace Mellero.Common.GameData
                     break;
                 }
                 var one = inputBindings[i];
-                var count2 = reader.ReadInt32();
-                for(int k = 0; k < count2; ++k)
+                var actionCount = reader.ReadInt32();
+                for(int k = 0; k < actionCount; ++k)
                 {
                     var key = reader.ReadInt32();
-                    var count3 = reader.ReadInt32();
+                    var nameCount = reader.ReadInt32();
                     var newList = new List<string>();
-                    for(int m = 0; m < count3; ++m)
+                    for(int m = 0; m < nameCount; ++m)
                     {
                         var isNull = reader.ReadBoolean();
                         if(isNull)

@@ -731,8 +731,8 @@ namespace Mellero.Common.GameData
             var count = inReader.ReadInt32();
             for (int i = 0; i < count; ++i)
             {
-                var index = Util.readGuid(inReader);
-                statusDic.Add(index, inReader.ReadInt32());
+                var id = Util.readGuid(inReader);
+                statusDic.Add(id, inReader.ReadInt32());
             }
         }
     }

@@ -930,32 +930,32 @@ namespace Mellero.Common.Rom
 		public static void convQuaternionToAngle(Microsoft.Xna.Framework.Quaternion quat, out Microsoft.Xna.Framework.Vector3 ang)
 		{
 
-			double x = quat.W * quat.W;
-			double y = quat.X * quat.X;
-			double z = quat.Y * quat.Y;
-			double q = quat.Z * quat.Z;
+			double ww = quat.W * quat.W;
+			double xx = quat.X * quat.X;
+			double yy = quat.Y * quat.Y;
+			double zz = quat.Z * quat.Z;
 			
-			double unit = y + z + q + x;
-			float surv = quat.X * quat.Y + quat.Z * quat.W;
-			// Near the poles (|surv| above 0.499 of unit) the general formula is unstable. Z is
+			double unit = xx + yy + zz + ww;
+			float singularity = quat.X * quat.Y + quat.Z * quat.W;
+			// Near the poles (|singularity| above 0.499 of unit) the general formula is unstable. Z is
 			// fixed at +90 or -90 degrees, X is set to 0 and Y absorbs the whole rotation.
-			if (surv > 0.499f * unit)
+			if (singularity > 0.499f * unit)
 			{
 				ang.Z = MathHelper.ToDegrees((float)Math.PI * 0.5f);
 				ang.Y = MathHelper.ToDegrees(2.0f * (float)Math.Atan2(quat.X, quat.W));
 				ang.X = 0.0f;
 				return;
 			}
-			if (surv < -0.499f * unit)
+			if (singularity < -0.499f * unit)
 			{
 				ang.Z = MathHelper.ToDegrees((float)-Math.PI * 0.5f);
 				ang.Y = MathHelper.ToDegrees(-2.0f * (float)Math.Atan2(quat.X, quat.W));
 				ang.X = 0.0f;
 				return;
 			}
-			ang.Y = MathHelper.ToDegrees((float)Math.Atan2(2.0f * quat.Y * quat.W - 2.0f * quat.X * quat.Z, y - z - q + x));
-			ang.X = MathHelper.ToDegrees((float)Math.Atan2(2.0f * quat.X * quat.W - 2.0f * quat.Y * quat.Z, -y + z - q + x));
-			ang.Z = MathHelper.ToDegrees((float)Math.Asin((2.0f * surv) / unit));
+			ang.Y = MathHelper.ToDegrees((float)Math.Atan2(2.0f * quat.Y * quat.W - 2.0f * quat.X * quat.Z, xx - yy - zz + ww));
+			ang.X = MathHelper.ToDegrees((float)Math.Atan2(2.0f * quat.X * quat.W - 2.0f * quat.Y * quat.Z, -xx + yy - zz + ww));
+			ang.Z = MathHelper.ToDegrees((float)Math.Asin((2.0f * singularity) / unit));
 		}
 
 		public KeyFrame getKeyFrame(int index)
@@ -1434,10 +1434,10 @@ namespace Mellero.Common.Rom
 			}
 		}
 
-		private void calcCameraParam(out Microsoft.Xna.Framework.Vector3 pos, out Microsoft.Xna.Framework.Vector3 otr,
+		private void calcCameraParam(out Microsoft.Xna.Framework.Vector3 pos, out Microsoft.Xna.Framework.Vector3 others,
 			out Microsoft.Xna.Framework.Quaternion quat, ThirdPersonCameraSettings c1, ThirdPersonCameraSettings c2, float ratio, int spinTp)
 		{
-			Microsoft.Xna.Framework.Vector3 vector;
+			Microsoft.Xna.Framework.Vector3 eyeOffset;
 			Microsoft.Xna.Framework.Matrix matrix;
 			// spinTp 2 and 3 interpolate Euler angles linearly so that a full spin can be
 			// expressed. Other values take the shortest path by slerp.
@@ -1461,67 +1461,66 @@ namespace Mellero.Common.Rom
 					}
 				}
 				
-				float ang2 = (c2.angle.X - c1.angle.X) * ratio + c1.angle.X;
-				float ang3 = (c2.angle.Y - c1.angle.Y) * ratio + c1.angle.Y;
+				float pitch = (c2.angle.X - c1.angle.X) * ratio + c1.angle.X;
+				float yaw = (c2.angle.Y - c1.angle.Y) * ratio + c1.angle.Y;
 				matrix = (Microsoft.Xna.Framework.Matrix.CreateFromAxisAngle(
 					new Microsoft.Xna.Framework.Vector3(1.0f, 0.0f, 0.0f),
-					MathHelper.ToRadians(ang2)) * Microsoft.Xna.Framework.Matrix.CreateFromAxisAngle(new Microsoft.Xna.Framework.Vector3(0.0f, 1f, 0.0f), MathHelper.ToRadians(ang3)));
+					MathHelper.ToRadians(pitch)) * Microsoft.Xna.Framework.Matrix.CreateFromAxisAngle(new Microsoft.Xna.Framework.Vector3(0.0f, 1f, 0.0f), MathHelper.ToRadians(yaw)));
 			}
 			else
 			{
-				Microsoft.Xna.Framework.Matrix matrix2 = Microsoft.Xna.Framework.Matrix.CreateFromAxisAngle(new Microsoft.Xna.Framework.Vector3(1.0f, 0.0f, 0.0f), MathHelper.ToRadians(c1.angle.X)) * Microsoft.Xna.Framework.Matrix.CreateFromAxisAngle(new Microsoft.Xna.Framework.Vector3(0.0f, 1.0f, 0.0f), MathHelper.ToRadians(c1.angle.Y));
-				Microsoft.Xna.Framework.Matrix matrix3 = Microsoft.Xna.Framework.Matrix.CreateFromAxisAngle(new Microsoft.Xna.Framework.Vector3(1.0f, 0.0f, 0.0f), MathHelper.ToRadians(c2.angle.X)) * Microsoft.Xna.Framework.Matrix.CreateFromAxisAngle(new Microsoft.Xna.Framework.Vector3(0.0f, 1.0f, 0.0f), MathHelper.ToRadians(c2.angle.Y));
-				Microsoft.Xna.Framework.Quaternion tmpQuat = Microsoft.Xna.Framework.Quaternion.Slerp(matrix2.Rotation, matrix3.Rotation, ratio);
+				Microsoft.Xna.Framework.Matrix startRotation = Microsoft.Xna.Framework.Matrix.CreateFromAxisAngle(new Microsoft.Xna.Framework.Vector3(1.0f, 0.0f, 0.0f), MathHelper.ToRadians(c1.angle.X)) * Microsoft.Xna.Framework.Matrix.CreateFromAxisAngle(new Microsoft.Xna.Framework.Vector3(0.0f, 1.0f, 0.0f), MathHelper.ToRadians(c1.angle.Y));
+				Microsoft.Xna.Framework.Matrix endRotation = Microsoft.Xna.Framework.Matrix.CreateFromAxisAngle(new Microsoft.Xna.Framework.Vector3(1.0f, 0.0f, 0.0f), MathHelper.ToRadians(c2.angle.X)) * Microsoft.Xna.Framework.Matrix.CreateFromAxisAngle(new Microsoft.Xna.Framework.Vector3(0.0f, 1.0f, 0.0f), MathHelper.ToRadians(c2.angle.Y));
+				Microsoft.Xna.Framework.Quaternion tmpQuat = Microsoft.Xna.Framework.Quaternion.Slerp(startRotation.Rotation, endRotation.Rotation, ratio);
 				tmpQuat.Normalize();
 				matrix = Microsoft.Xna.Framework.Matrix.CreateFromQuaternion(tmpQuat);
 			}
-			Microsoft.Xna.Framework.Vector3 vector2 = Microsoft.Xna.Framework.Vector3.Lerp(c1.offset, c2.offset, ratio);
+			Microsoft.Xna.Framework.Vector3 offset = Microsoft.Xna.Framework.Vector3.Lerp(c1.offset, c2.offset, ratio);
 			// Distance, offset and fov are blended linearly by ratio, where 0 is c1 and 1 is c2.
-			float num = (c2.distance - c1.distance) * ratio + c1.distance;
+			float distance = (c2.distance - c1.distance) * ratio + c1.distance;
 			// The near clip is distance - 50 when that is positive and 1 otherwise, capped at the
 			// setting's nearClip. For example, distance 60 gives 10, which becomes 0.1 if nearClip
 			// is 0.1.
-			float num2 = (c1.distance - 50.0f > 0.0f) ? (c1.distance - 50.0f) : 1.0f;
-			if (num2 > c1.nearClip)
+			float startNearClip = (c1.distance - 50.0f > 0.0f) ? (c1.distance - 50.0f) : 1.0f;
+			if (startNearClip > c1.nearClip)
 			{
-				num2 = c1.nearClip;
+				startNearClip = c1.nearClip;
 			}
-			float num3 = (c2.distance - 50.0f > 0.0f) ? (c2.distance - 50.0f) : 1.0f;
-			if (num3 > c2.nearClip)
+			float endNearClip = (c2.distance - 50.0f > 0.0f) ? (c2.distance - 50.0f) : 1.0f;
+			if (endNearClip > c2.nearClip)
 			{
-				num3 = c2.nearClip;
+				endNearClip = c2.nearClip;
 			}
-			otr.X = (c2.fov - c1.fov) * ratio + c1.fov;
-			otr.Y = (num3 - num2) * ratio + num2;
-			otr.Z = 0f;
+			others.X = (c2.fov - c1.fov) * ratio + c1.fov;
+			others.Y = (endNearClip - startNearClip) * ratio + startNearClip;
+			others.Z = 0f;
 			// The camera sits at distance along local +Z from the blended offset, rotated by the
 			// interpolated orientation.
-			vector = Microsoft.Xna.Framework.Vector3.Transform(new Microsoft.Xna.Framework.Vector3(0.0f, 0.0f, num), matrix);
-			Microsoft.Xna.Framework.Vector3 vector3 = new Microsoft.Xna.Framework.Vector3(vector2.X, vector2.Y, vector2.Z);
-			pos = vector3 + vector;
-			SharpZalvabexMath.Vector3 vector4 = new SharpZalvabexMath.Vector3(pos.X, pos.Y, pos.Z);
-			SharpZalvabexMath.Vector3 vector5 = new SharpZalvabexMath.Vector3(vector3.X, vector3.Y, vector3.Z);
+			eyeOffset = Microsoft.Xna.Framework.Vector3.Transform(new Microsoft.Xna.Framework.Vector3(0.0f, 0.0f, distance), matrix);
+			pos = offset + eyeOffset;
+			SharpZalvabexMath.Vector3 eye = new SharpZalvabexMath.Vector3(pos.X, pos.Y, pos.Z);
+			SharpZalvabexMath.Vector3 target = new SharpZalvabexMath.Vector3(offset.X, offset.Y, offset.Z);
 			// The orientation is taken from a look-at from the camera position toward the offset
 			// with +Y up. The angle matrix above only places the position.
-			SharpZalvabexMath.Matrix4 matrix4 = SharpZalvabexMath.Matrix4.lookat(vector4, vector5, new SharpZalvabexMath.Vector3(0f, 1f, 0f));
-			Microsoft.Xna.Framework.Matrix matrix5;
-			matrix5.M11 = matrix4.m00;
-			matrix5.M12 = matrix4.m01;
-			matrix5.M13 = matrix4.m02;
-			matrix5.M14 = matrix4.m03;
-			matrix5.M21 = matrix4.m10;
-			matrix5.M22 = matrix4.m11;
-			matrix5.M23 = matrix4.m12;
-			matrix5.M24 = matrix4.m13;
-			matrix5.M31 = matrix4.m20;
-			matrix5.M32 = matrix4.m21;
-			matrix5.M33 = matrix4.m22;
-			matrix5.M34 = matrix4.m23;
-			matrix5.M41 = matrix4.m30;
-			matrix5.M42 = matrix4.m31;
-			matrix5.M43 = matrix4.m32;
-			matrix5.M44 = matrix4.m33;
-			quat = matrix5.Rotation;
+			SharpZalvabexMath.Matrix4 lookAt = SharpZalvabexMath.Matrix4.lookat(eye, target, new SharpZalvabexMath.Vector3(0f, 1f, 0f));
+			Microsoft.Xna.Framework.Matrix lookAtXna;
+			lookAtXna.M11 = lookAt.m00;
+			lookAtXna.M12 = lookAt.m01;
+			lookAtXna.M13 = lookAt.m02;
+			lookAtXna.M14 = lookAt.m03;
+			lookAtXna.M21 = lookAt.m10;
+			lookAtXna.M22 = lookAt.m11;
+			lookAtXna.M23 = lookAt.m12;
+			lookAtXna.M24 = lookAt.m13;
+			lookAtXna.M31 = lookAt.m20;
+			lookAtXna.M32 = lookAt.m21;
+			lookAtXna.M33 = lookAt.m22;
+			lookAtXna.M34 = lookAt.m23;
+			lookAtXna.M41 = lookAt.m30;
+			lookAtXna.M42 = lookAt.m31;
+			lookAtXna.M43 = lookAt.m32;
+			lookAtXna.M44 = lookAt.m33;
+			quat = lookAtXna.Rotation;
 		}
 
 		public void convertOldCameraToNewCamera(float wait, TargetType ttpSt, TargetType ttpEd, Guid gidSt, Guid gidEd, Microsoft.Xna.Framework.Vector3 ofs, ThirdPersonCameraSettings camSt, ThirdPersonCameraSettings camEd, int division = 8, int spinTp = 0)

@@ -2541,11 +2541,11 @@ namespace Mellero.Common.Rom
                     availableItemsIterator.item = inChangeIdDic[availableItemsIterator.item].guId;
                 }
             }
-            foreach (DropInfo availableItemsIterator in this.dropItems)
+            foreach (DropInfo dropItem in this.dropItems)
             {
-                if (inChangeIdDic.ContainsKey(availableItemsIterator.item))
+                if (inChangeIdDic.ContainsKey(dropItem.item))
                 {
-                    availableItemsIterator.item = inChangeIdDic[availableItemsIterator.item].guId;
+                    dropItem.item = inChangeIdDic[dropItem.item].guId;
                 }
             }
 
@@ -2717,10 +2717,10 @@ namespace Mellero.Common.Rom
         /// </summary>
         public void ConvertOldEquipmentSettings()
         {
-            Guid[] oldedSlotIDs = GameSettings.EquipPositionIDs;
-            for (int index = 0; index < oldedSlotIDs.Length; ++index)
+            Guid[] oldSlotIds = GameSettings.EquipPositionIDs;
+            for (int index = 0; index < oldSlotIds.Length; ++index)
             {
-                EquipParam.Param newParam = this.EquipParam.GetParam(oldedSlotIDs[index]);
+                EquipParam.Param newParam = this.EquipParam.GetParam(oldSlotIds[index]);
                 newParam.FixType = this.equipFixed[index];
 
                 switch (index)

@@ -1190,7 +1190,7 @@ namespace Mellero.Common.Rom
             }
             // Every folder under every root goes into one flat list, so load can find nested
             // folders by id.
-            List<Folder> altFolders = new List<Folder>();
+            List<Folder> allFolders = new List<Folder>();
             writer.Write(dicRootFolder.Count);
             foreach (var dic in dicRootFolder)
             {
@@ -1199,11 +1199,11 @@ namespace Mellero.Common.Rom
                 writer.Write((int)dic.Key);
                 var rootFolder = dic.Value;
                 rootFolder.save(writer);
-                altFolders.AddRange(rootFolder.AllFolders());
+                allFolders.AddRange(rootFolder.AllFolders());
             }
 
-            writer.Write(altFolders.Count);
-            foreach(var folder in altFolders)
+            writer.Write(allFolders.Count);
+            foreach(var folder in allFolders)
             {
                 folder.save(writer);
             }
@@ -1823,7 +1823,7 @@ namespace Mellero.Common.Rom
             // 解像度表記を編集
             string[] names = layoutName.Split('_');
             // 「x」が含まれていて解像度表記が出来ているならそちらを上書き
-            bool isRelolution = false;
+            bool isResolution = false;
             foreach (var name in names)
             {
                 // A part counts as a resolution when it holds an 'x' and the rest is digits. A
@@ -1833,13 +1833,13 @@ namespace Mellero.Common.Rom
                 {
                     if (name.Replace("x", "").All(c => char.IsDigit(c)))
                     {
-                        isRelolution = true;
+                        isResolution = true;
                         break;
                     }
                 }
             }
 
-            if (!isRelolution)
+            if (!isResolution)
             {
                 return layoutNode.Name + "_" + resolution.X.ToString() + "x" + resolution.Y.ToString();
             }
@@ -1939,7 +1939,7 @@ namespace Mellero.Common.Rom
         public Dictionary<Guid, LayoutNode> GetLayoutDictionary(LayoutNode.UsageInGame usage)
         {
             var allNodes = FindAllLayoutsWithUsage(usage);
-            foreach (var gByName in
+            foreach (var sameGuid in
                     from x in allNodes
                     group x by x.Guid
                     into g
@@ -1947,7 +1947,7 @@ namespace Mellero.Common.Rom
                     select g)
             {
                 // 両方とも同じGuidで作ってしまっているケース
-                foreach (var node in gByName.Skip(1))
+                foreach (var node in sameGuid.Skip(1))
                 {
                     node.Guid = Guid.NewGuid(); // もう片方のGuidを書き換える
                 }

@@ -590,12 +590,12 @@ namespace Mellero.Common.Rom
         /// </summary>
         public override void saveUsedGUID(BinaryWriter writer, bool inIncludeChildUsedGUID)
         {
-            System.Guid tmp = srcGuid;
-            System.Guid tmp2 = pictBookItem;
+            System.Guid savedSrcGuid = srcGuid;
+            System.Guid savedPictBookItem = pictBookItem;
             srcGuid = pictBookItem = Guid.Empty;
             base.saveUsedGUID(writer, inIncludeChildUsedGUID);
-            srcGuid = tmp;
-            pictBookItem = tmp2;
+            srcGuid = savedSrcGuid;
+            pictBookItem = savedPictBookItem;
         }
 
         public override void load(BinaryReader reader)
@@ -1110,45 +1110,45 @@ namespace Mellero.Common.Rom
             GameSettings gameSettings = Common.Catalog.sInstance.getGameSettings(true);
             for (int idx = 0; idx < inParamList.Count; idx++)
             {
-                string statusxEffect = string.Empty;
+                string statusKey = string.Empty;
                 bool isPercent = false;
                 var i = inParamList[idx];
                 switch (idx)
                 {
                     case (int)EnhancedExpendableParamType.hitpoint:
                         Hitpoint = i;
-                        statusxEffect = "mhp";
+                        statusKey = "mhp";
                         break;
                     case (int)EnhancedExpendableParamType.hitpointPercent:
                         HitpointPercent = i;
-                        statusxEffect = "mhp";
+                        statusKey = "mhp";
                         isPercent = true;
                         break;
                     case (int)EnhancedExpendableParamType.magicpoint:
                         Magicpoint = i;
-                        statusxEffect = "mmp";
+                        statusKey = "mmp";
                         break;
                     case (int)EnhancedExpendableParamType.magicpointPercent:
                         MagicpointPercent = i;
-                        statusxEffect = "mmp";
+                        statusKey = "mmp";
                         isPercent = true;
                         break;
                     default:
                         continue;
                 }
-                var info = gameSettings.GetCastStatusParamInfo(statusxEffect);
+                var info = gameSettings.GetCastStatusParamInfo(statusKey);
                 if (info != null)
                 {
                     Util.StatusChangeType statusChangeType = (isPercent) ? Util.StatusChangeType.Percent : Util.StatusChangeType.Direct;
-                    var statussEffect = EffectParamSettings.GetConsumptionStatusChangeEffectParam(info.ConsumptionId, statusChangeType);
-                    if (statussEffect == null)
+                    var statusEffect = EffectParamSettings.GetConsumptionStatusChangeEffectParam(info.ConsumptionId, statusChangeType);
+                    if (statusEffect == null)
                     {
                         if (i == 0) continue;
-                        statussEffect = new ConsumptionStatusValueChangeEffectParam(info.ConsumptionId, info.guId);
-                        statussEffect.ChangeType = statusChangeType;
-                        EffectParamSettings.EffectParamList.Add(statussEffect);
+                        statusEffect = new ConsumptionStatusValueChangeEffectParam(info.ConsumptionId, info.guId);
+                        statusEffect.ChangeType = statusChangeType;
+                        EffectParamSettings.EffectParamList.Add(statusEffect);
                     }
-                    statussEffect.ChangeParam = i;
+                    statusEffect.ChangeParam = i;
                 }
             }
         }
@@ -1159,56 +1159,56 @@ namespace Mellero.Common.Rom
             GameSettings gameSettings = Common.Catalog.sInstance.getGameSettings(true);
             for (int idx = 0; idx < inParamList.Count; idx++)
             {
-                string statusxEffect = string.Empty;
+                string statusKey = string.Empty;
                 var i = inParamList[idx];
                 switch (idx)
                 {
                     case (int)EnhancedChangeType.maxHitpoint:
                         MaxHitpoint = i;
-                        statusxEffect = "mhp";
+                        statusKey = "mhp";
                         break;
                     case (int)EnhancedChangeType.maxMagicpoint:
                         MaxMagicpoint = i;
-                        statusxEffect = "mmp";
+                        statusKey = "mmp";
                         break;
                     case (int)EnhancedChangeType.attack:
                         Attack = i;
-                        statusxEffect = "atk";
+                        statusKey = "atk";
                         break;
                     case (int)EnhancedChangeType.defense:
                         Defense = i;
-                        statusxEffect = "def";
+                        statusKey = "def";
                         break;
                     case (int)EnhancedChangeType.magic:
                         Magic = i;
-                        statusxEffect = "mgc";
+                        statusKey = "mgc";
                         break;
                     case (int)EnhancedChangeType.speed:
                         Speed = i;
-                        statusxEffect = "spd";
+                        statusKey = "spd";
                         break;
                     case (int)EnhancedChangeType.evasion:
                         Evasion = i;
-                        statusxEffect = "rcv";
+                        statusKey = "rcv";
                         break;
                     case (int)EnhancedChangeType.dexterity:
                         Dexterity = i;
-                        statusxEffect = "dex";
+                        statusKey = "dex";
                         break;
                     default:
                         continue;
                 }
-                var info = gameSettings.GetCastStatusParamInfo(statusxEffect);
+                var info = gameSettings.GetCastStatusParamInfo(statusKey);
                 if (info != null)
                 {
-                    var statussEffect = EffectParamSettings.GetStatusChangeEffectParam(info.guId);
-                    if (statussEffect == null)
+                    var statusEffect = EffectParamSettings.GetStatusChangeEffectParam(info.guId);
+                    if (statusEffect == null)
                     {
                         if (i == 0) continue;
-                        statussEffect = new StatusChangeEffectParam(info.guId);
-                        EffectParamSettings.EffectParamList.Add(statussEffect);
+                        statusEffect = new StatusChangeEffectParam(info.guId);
+                        EffectParamSettings.EffectParamList.Add(statusEffect);
                     }
-                    statussEffect.ChangeParam = i;
+                    statusEffect.ChangeParam = i;
                 }
             }
         }
@@ -1295,23 +1295,23 @@ namespace Mellero.Common.Rom
             {
                 // 実値
                 // HPなど特殊なものは AdvancedEnhance(int inTargetIdx, double inValue, bool inUsePercent, int inOperation)が存在する
-                var statussEffect = EffectParamSettings.GetStatusChangeEffectParam(statusParamInfo.guId);
-                int current = statussEffect != null ? statussEffect.ChangeParam : 0;
+                var statusEffect = EffectParamSettings.GetStatusChangeEffectParam(statusParamInfo.guId);
+                int current = statusEffect != null ? statusEffect.ChangeParam : 0;
                 int value = (int)Math.Max(Math.Min(inUsePercent ? current * inValue / 100 : inValue, 999999d), -999999d);
-                if (statussEffect == null)
+                if (statusEffect == null)
                 {
                     if (value == 0)
                         return;
-                    statussEffect = new StatusChangeEffectParam(statusParamInfo.guId);
-                    EffectParamSettings.EffectParamList.Add(statussEffect);
+                    statusEffect = new StatusChangeEffectParam(statusParamInfo.guId);
+                    EffectParamSettings.EffectParamList.Add(statusEffect);
                 }
                 switch (inOperation)
                 {
                     case (int)EnhancedSameParamOperation.add:
-                        statussEffect.ChangeParam = Math.Max(Math.Min(statussEffect.ChangeParam + value, 999999), -999999);
+                        statusEffect.ChangeParam = Math.Max(Math.Min(statusEffect.ChangeParam + value, 999999), -999999);
                         break;
                     case (int)EnhancedSameParamOperation.overwrite:
-                        statussEffect.ChangeParam = value;
+                        statusEffect.ChangeParam = value;
                         break;
                     default:
                         break;
@@ -1320,28 +1320,28 @@ namespace Mellero.Common.Rom
                 switch (statusParamInfo.Key)
                 {
                     case "mhp":
-                        MaxHitpoint = statussEffect.ChangeParam;
+                        MaxHitpoint = statusEffect.ChangeParam;
                         break;
                     case "mmp":
-                        MaxMagicpoint = statussEffect.ChangeParam;
+                        MaxMagicpoint = statusEffect.ChangeParam;
                         break;
                     case "atk":
-                        Attack = statussEffect.ChangeParam;
+                        Attack = statusEffect.ChangeParam;
                         break;
                     case "def":
-                        Defense = statussEffect.ChangeParam;
+                        Defense = statusEffect.ChangeParam;
                         break;
                     case "mgc":
-                        Magic = statussEffect.ChangeParam;
+                        Magic = statusEffect.ChangeParam;
                         break;
                     case "spd":
-                        Speed = statussEffect.ChangeParam;
+                        Speed = statusEffect.ChangeParam;
                         break;
                     case "dex":
-                        Dexterity = statussEffect.ChangeParam;
+                        Dexterity = statusEffect.ChangeParam;
                         break;
                     case "rcv":
-                        Evasion = statussEffect.ChangeParam;
+                        Evasion = statusEffect.ChangeParam;
                         break;
                     default:
                         break;
@@ -1662,14 +1662,14 @@ namespace Mellero.Common.Rom
             {
                 var statusId = Util.readGuid(inReader);
                 var changeParam = inReader.ReadInt32();
-                var statussEffect = EffectParamSettings.GetStatusChangeEffectParam(statusId);
-                if (statussEffect == null)
+                var statusEffect = EffectParamSettings.GetStatusChangeEffectParam(statusId);
+                if (statusEffect == null)
                 {
-                    statussEffect = new StatusChangeEffectParam();
-                    statussEffect.StatusId = statusId;
-                    EffectParamSettings.EffectParamList.Add(statussEffect);
+                    statusEffect = new StatusChangeEffectParam();
+                    statusEffect.StatusId = statusId;
+                    EffectParamSettings.EffectParamList.Add(statusEffect);
                 }
-                statussEffect.ChangeParam = changeParam;
+                statusEffect.ChangeParam = changeParam;
             }
             if (Util.isEndOfStream(inReader)) return;
             GameSettings gameSettings = Common.Catalog.sInstance.getGameSettings(true);
@@ -1679,14 +1679,14 @@ namespace Mellero.Common.Rom
                 var statusId = Util.readGuid(inReader);
                 var changeType = (Util.StatusChangeType)inReader.ReadInt32();
                 var changeParam = inReader.ReadInt32();
-                var statussEffect = EffectParamSettings.GetConsumptionStatusChangeEffectParam(statusId, changeType);
-                if (statussEffect == null)
+                var statusEffect = EffectParamSettings.GetConsumptionStatusChangeEffectParam(statusId, changeType);
+                if (statusEffect == null)
                 {
-                    statussEffect = new ConsumptionStatusValueChangeEffectParam(statusId, gameSettings.GetCastStatusParamInfo(statusId, false)?.guId ?? System.Guid.Empty);
-                    statussEffect.ChangeType = changeType;
-                    EffectParamSettings.EffectParamList.Add(statussEffect);
+                    statusEffect = new ConsumptionStatusValueChangeEffectParam(statusId, gameSettings.GetCastStatusParamInfo(statusId, false)?.guId ?? System.Guid.Empty);
+                    statusEffect.ChangeType = changeType;
+                    EffectParamSettings.EffectParamList.Add(statusEffect);
                 }
-                statussEffect.ChangeParam = changeParam;
+                statusEffect.ChangeParam = changeParam;
             }
         }
 

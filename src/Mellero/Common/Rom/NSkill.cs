@@ -1816,12 +1816,12 @@ namespace Mellero.Common.Rom
         /// </summary>
         public override void saveUsedGUID(BinaryWriter writer, bool inIncludeChildUsedGUID)
         {
-            var save1 = srcGuid;
-            var save2 = pictBookSkill;
+            var savedSrcGuid = srcGuid;
+            var savedPictBookSkill = pictBookSkill;
             srcGuid = pictBookSkill = Guid.Empty;
             base.saveUsedGUID(writer, inIncludeChildUsedGUID);
-            srcGuid = save1;
-            pictBookSkill = save2;
+            srcGuid = savedSrcGuid;
+            pictBookSkill = savedPictBookSkill;
         }
 
         public override void load(BinaryReader reader)

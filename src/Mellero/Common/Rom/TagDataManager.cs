@@ -376,9 +376,9 @@ namespace Mellero.Common.Rom
             // has.
             if (cbdata != null && cbdata.tags.Count > 0)
             {
-                foreach (var jpart in cbdata.tags)
+                foreach (var tagInfo in cbdata.tags)
                 {
-                    AddTag(item, jpart.name);
+                    AddTag(item, tagInfo.name);
                 }
             }
         }
