@@ -52,7 +52,7 @@ namespace Mellero.Common.Rom
                     int skipCount = reader.ReadInt32();
                     for (int j = 0; j < skipCount; j++)
                     {
-                        RomItem.readChunk(reader, new ManagedTagInfo());
+                        RomItem.skipChunk(reader);
                     }
                 }
             }
