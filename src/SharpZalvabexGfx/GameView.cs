@@ -351,9 +351,10 @@ namespace SharpZalvabexGfx
         /// <returns></returns>
         override protected bool ReleaseHandle()
         {
-            // SafeHandle calls this once, for a handle that is not invalid. It always reports
-            // success.
-            zalvabexGfxGameViewDelete(handle);
+            // SafeHandle calls this once, for a handle that is not invalid. Only a view this
+            // wrapper created is deleted; a wrapper of a pointer handed out by the engine leaves it
+            // alive. It always reports success.
+            if (owning) zalvabexGfxGameViewDelete(handle);
             return true;
         }
 
@@ -2463,8 +2464,8 @@ namespace SharpZalvabexGfx
                 SharpZalvabex.Common.callPInvoke(()=>
             {
                 // The temporary wrapper is built inside the PInvoke lambda and disposed right
-                // after the call. Disposing a wrapper made with the IntPtr constructor runs
-                // ReleaseHandle on that pointer.
+                // after the call. A wrapper made with the IntPtr constructor does not own the
+                // view, so disposing it leaves the task view alive.
                 GameView _gv = new SharpZalvabexGfx.GameView(gv);
                 zalvabexGfxGameViewSetSpriteBatch(_gv, s.getNativePointer());
                 _gv.Dispose();

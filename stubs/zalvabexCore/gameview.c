@@ -1,8 +1,8 @@
 /* Stand-in for the native engine zalvabexCore.dll: the game view of SharpZalvabexGfx.GameView
  * (create, camera, viewport, the main view, sub views, pre-draw and draw). A view is an Obj that
  * keeps what is set on it; other files of the stand-in add its lights, effects and hooks.
- * Wrappers made by getMainGameView/getTaskGameView delete the view when disposed, so the view
- * gets one reference for each pointer handed out that way. */
+ * Wrappers made by getMainGameView/getTaskGameView do not own the view: the pointers are handed
+ * out as they are, and only the wrapper that created a view deletes it. */
 #include "zalvabex.h"
 
 enum { KIND_GAMEVIEW = 0x47564557, MAX_SUBS = 16, PERIOD_FIXED_UPDATE = 1, PERIOD_DRAW_CALL = 13 };
@@ -26,17 +26,10 @@ API void zalvabexGfxGameViewDelete(Obj *v)
     }
 }
 
-static Obj *hand_out(Obj *v)
-{
-    if (obj_live(v))
-        v->refs++;
-    return v;
-}
-
 API void zalvabexGfxGameViewSetMainGameView(Obj *v) { g_main = v; }
-API Obj *zalvabexGfxGameViewGetMainGameView(void) { return hand_out(g_main); }
+API Obj *zalvabexGfxGameViewGetMainGameView(void) { return g_main; }
 /* The task system draws the main view. */
-API Obj *zalvabexBaseTaskGetGameView(void) { return hand_out(g_main); }
+API Obj *zalvabexBaseTaskGetGameView(void) { return g_main; }
 
 static void block(Obj *v, int type, double start) { obj_setf(v, keyf("block%d", type), (float)(znow() - start)); }
 API float zalvabexGfxGameViewGetBlockElapsed(Obj *v, int type) { return obj_getf(v, keyf("block%d", type)); }

@@ -61,6 +61,13 @@ namespace SharpZalvabex.Tests
             v.setDirectionalLightColor(black);
             v.restore();
             Assert.Equal(Rgba(black), Kept<float>(v, "SetDirectionalLightColor", 4));
+            // Wrappers of the main and the task view do not own it: disposing them keeps it alive.
+            GameView.setMainGameView(v);
+            GameView.getMainGameView().Dispose();
+            var sb = new SpriteBatch();
+            GameView.setSpriteBatchToTaskGameView(sb);
+            Assert.Equal(v.DangerousGetHandle(), GameView.getMainGameView().DangerousGetHandle());
+            sb.Release();
             v.Dispose();
         }
 
