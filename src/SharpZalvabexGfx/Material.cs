@@ -1019,11 +1019,11 @@ namespace SharpZalvabexGfx
         /* アドバンストな関数 */
         public string getDefText()
         {
-            // A fixed 4096-byte buffer is passed. The native side reports the length, and the
-            // string is built from that many bytes.
+            // A fixed 4096-byte buffer is passed with its size in length. The native side reports
+            // the length it wrote, and the string is built from that many bytes.
             if (_native == IntPtr.Zero) return "";
             byte[] dataptr = new byte[4096];
-            int length = 0;
+            int length = dataptr.Length;
             SharpZalvabex.Common.callPInvoke(() =>
             {
                 zalvabexGfxMaterialGetDefText(_native, dataptr, ref length);
@@ -1348,7 +1348,8 @@ namespace SharpZalvabexGfx
         private static extern Vector2 zalvabexGfxMaterialGetUVScale(IntPtr ptr);
 
         /// <summary>
-        /// The native side writes into the caller's buffer and sets length to the bytes written.
+        /// The native side writes into the caller's buffer, of the size given in length, and sets
+        /// length to the bytes written.
         /// </summary>
         [DllImport("zalvabexCore.dll")]
         private static extern void zalvabexGfxMaterialGetDefText(IntPtr ptr, byte[] text, ref int length);

@@ -175,11 +175,12 @@ API void zalvabexGfxMaterialRemoveExRef(void *m) { material_change(m, 1, -1); }
 API void zalvabexGfxMaterialGetName(void *m, const char **s, int *len) { out_str(obj_gets(m, "name"), s, len); }
 API void zalvabexGfxMaterialSetName(void *m, const char *name) { obj_sets(m, "name", name); }
 
-/* The caller's buffer holds 4096 bytes. */
+/* The caller gives its buffer's size in *len. */
 API void zalvabexGfxMaterialGetDefText(void *m, char *buf, int *len)
 {
     const char *s = obj_gets(m, "deftext");
-    *len = (int)(strlen(s) < 4096 ? strlen(s) : 4096);
+    size_t size = *len > 0 ? (size_t)*len : 0;
+    *len = (int)(strlen(s) < size ? strlen(s) : size);
     memcpy(buf, s, (size_t)*len);
 }
 

@@ -42,6 +42,7 @@ namespace SharpZalvabex.Tests
             var named = new Mellero.Common.Resource.Material();
             named.setText("shader map\n");
             Assert.Equal("map", named.getMaterial().getShaderName());
+            Assert.Equal("shader map\n", named.getMaterial().getDefText());
             Assert.False(named.IsError());
             Assert.True(new Mellero.Common.Resource.Material().IsError());
         }
