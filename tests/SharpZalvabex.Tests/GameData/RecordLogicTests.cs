@@ -230,6 +230,8 @@ namespace SharpZalvabex.Tests.GameData
             Assert.Equal(new[] { 70, 100 }, at(3));
             Assert.Equal(new[] { 50, 95 }, at(0));
             Assert.Equal(new[] { 50 + 10 * 98, 100 }, at(500));
+            // An unknown stat is 0.
+            Assert.Equal(0, cast.StatusParam.GetParam(catalog, "no such stat", 3));
 
             var poison = Add(new Condition());
             var sleep = Add(new Condition());

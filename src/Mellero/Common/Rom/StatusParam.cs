@@ -75,7 +75,7 @@ namespace Mellero.Common.Rom
 
         public int GetParam(StatusParamInfo inInfo, int inLevel)
         {
-            return GetParam(inInfo.guId, inLevel);
+            return inInfo == null ? 0 : GetParam(inInfo.guId, inLevel);
         }
 
         public List<int> GetParamList(Catalog inCatalog, string inKey)
