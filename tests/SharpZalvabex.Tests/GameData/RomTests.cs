@@ -217,6 +217,10 @@ namespace SharpZalvabex.Tests.GameData
             var learnt = cast.GetAvailableSkillInfoAllList(new List<RomItem> { fire, ice, new NSkill { tags = "#melee" } });
 
             Assert.Equal(new[] { (fire.guId, 3), (ice.guId, 5) }, learnt.Select(x => (x.skill, x.level)).OrderBy(x => x.level));
+            // Items are expanded from the cast's own item list.
+            var potion = new NItem { tags = "#magic" };
+            cast.AvailableItemInfoList.Add(new AvailableItemInfo { TargetTags = "#magic", level = 2 });
+            Assert.Equal(new[] { (potion.guId, 2) }, cast.GetAvailableItemInfoAllList(new List<RomItem> { potion }).Select(x => (x.skill, x.level)));
             // A system tag is tested against the item's kind.
             Assert.Equal(new[] { true, false }, new[] { new NItem { UsageWeapon = true }, new NItem() }.Select(x => x.IsMatchSystemTags(new FilterTagProperty("weapons"))));
         }

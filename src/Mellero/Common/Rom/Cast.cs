@@ -768,11 +768,19 @@ namespace Mellero.Common.Rom
         }
 
         /// <summary>
-        /// Uses the same expansion as the skill list, applied to AvailableSkillInfoList.
+        /// Uses the same expansion as the skill list, applied to AvailableItemInfoList.
         /// </summary>
         public List<SkillInfo> GetAvailableItemInfoAllList(List<RomItem> inRomList)
         {
-            return GetAvailableSkillInfoAllList(inRomList);
+            var ret = new Dictionary<Guid, SkillInfo>();
+            foreach (var info in this.AvailableItemInfoList.Where(x => x.Enabled).OrderBy(x => x.Level))
+            {
+                foreach (var id in info.TargetTags == null ? new[] { info.Id } : EffectParamSettings.ExtractRoms(inRomList, info.TargetTags).Select(rom => rom.guId))
+                {
+                    ret[id] = new SkillInfo() { skill = id, level = info.Level };
+                }
+            }
+            return new List<SkillInfo>(ret.Values);
         }
 
         public MoveForwardType MoveForward
